@@ -1,0 +1,11 @@
+namespace Calvoro.CB.SDT.SDK.Controls
+{
+    /// <summary>
+    /// Location given either by index or by pixels.
+    /// </summary>
+    public enum LocationType
+    {
+        Index,
+        Pixels
+    }
+}

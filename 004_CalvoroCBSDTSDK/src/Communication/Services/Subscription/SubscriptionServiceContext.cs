@@ -1,0 +1,19 @@
+using Calvoro.CB.SDT.SDK.Communication.Core;
+using Calvoro.CB.SDT.SDK.Communication.Xml;
+using System;
+
+namespace Calvoro.CB.SDT.SDK.Communication.Services.Subscription
+{
+    /// <summary>
+    /// Captures the pending accumulators and the one in progress for a later SetContext.
+    /// </summary>
+    internal class SubscriptionServiceContext<U, D> : IServiceContext
+        where U : struct, IConvertible
+        where D : struct, IConvertible
+    {
+        public Type ServiceType => typeof(SubscriptionService<U, D>);
+
+        public SubscriptionAccumulator<U, D>[] _subscriptionQueueSnapshot { get; set; }
+        public SubscriptionAccumulator<U, D> _currentSnapshot { get; set; }
+    }
+}

@@ -1,0 +1,28 @@
+using System;
+using System.Collections.Generic;
+using System.Xml.Serialization;
+
+namespace Calvoro.CB.SDT.SDK.Controls
+{
+    /// <summary>
+    /// One hand control in the XML file: its name, bus frame, handsets and the handset types they
+    /// may refer to.
+    /// </summary>
+    [Serializable]
+    public class HandheldControl
+    {
+        [XmlAttribute("name")]
+        public string Name { get; set; }
+
+        [XmlAttribute("frame")]
+        public string Frame { get; set; }
+
+        [XmlArray("handsets")]
+        [XmlArrayItem("handset", typeof(Handset))]
+        public List<Handset> Handsets { get; set; }
+
+        [XmlArray("types")]
+        [XmlArrayItem("type", typeof(HandheldControlType))]
+        public List<HandheldControlType> Types { get; set; }
+    }
+}

@@ -1,0 +1,13 @@
+using System;
+
+namespace Calvoro.CB.SDT.SDK.Controls
+{
+    /// <summary>
+    /// Index is 0, the default for an unassigned field.
+    /// </summary>
+    public enum LocationType
+    {
+        Index,
+        Pixels
+    }
+}
