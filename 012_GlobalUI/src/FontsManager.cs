@@ -100,7 +100,19 @@ namespace GlobalUI
         /// </summary>
         static Font CreateFont(PrivateFontCollection fontCollection, string name, float size, FontStyle style)
         {
-            return new Font(fontCollection.Families.Where(s => s.Name == name).FirstOrDefault(), size, style, GraphicsUnit.Point);
+            Font font = new Font(fontCollection.Families.Where(s => s.Name == name).FirstOrDefault(), size, style, GraphicsUnit.Point);
+            try
+            {
+                _ = font.Height;
+                return font;
+            }
+            catch (ArgumentException)
+            {
+                // libgdiplus (Mono) cannot measure a font of a private collection
+                // (FontFamilyNotFound): the installed copy of the typeface (fonts-lato) is used.
+                font.Dispose();
+                return new Font(name, size, style, GraphicsUnit.Point);
+            }
         }
 
         public static void Cleanup()

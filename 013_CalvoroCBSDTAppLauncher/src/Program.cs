@@ -50,7 +50,7 @@ internal class Program
             {
                 Process processById = Process.GetProcessById(processId);
                 // Waits at most ten seconds for the old instance before ending it.
-                if (!processById.WaitForExit(10000))
+                if (!WaitForExit(processById, 10000))
                 {
                     processById.Kill();
                 }
@@ -64,5 +64,19 @@ internal class Program
         {
             Process.Start(fileName, launchArguments);
         }
+    }
+
+    /// <summary>
+    /// Process.WaitForExit(ms) under Mono returns false at once for a process this one did not
+    /// start, so HasExited is polled instead.
+    /// </summary>
+    private static bool WaitForExit(Process process, int milliseconds)
+    {
+        Stopwatch watch = Stopwatch.StartNew();
+        while (!process.HasExited && watch.ElapsedMilliseconds < milliseconds)
+        {
+            Thread.Sleep(100);
+        }
+        return process.HasExited;
     }
 }

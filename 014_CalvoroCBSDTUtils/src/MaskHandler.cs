@@ -150,8 +150,7 @@ public static class MaskHandler
             maskHex = "0" + maskHex;
         }
 
-        byte[] maskBytes = Convert.FromHexString(maskHex);
-        BigInteger mask = new(maskBytes, isUnsigned: true, isBigEndian: true);
+        BigInteger mask = FromUnsignedHex(maskHex);
 
         byte bitmaskRightShifts = 0;
         // A zero mask returns 0 instead of looping forever.
@@ -200,7 +199,20 @@ public static class MaskHandler
             strMask = "0" + strMask;
         }
 
-        byte[] maskBytes = Convert.FromHexString(strMask);
-        return new BigInteger(maskBytes, isUnsigned: true, isBigEndian: true);
+        return FromUnsignedHex(strMask);
+    }
+
+    /// <summary>
+    /// Big-endian unsigned hex (even length) to BigInteger, for net48: the bytes are reversed to
+    /// little-endian and a 0x00 is appended so the value never turns negative.
+    /// </summary>
+    private static BigInteger FromUnsignedHex(string hex)
+    {
+        byte[] bytes = new byte[hex.Length / 2 + 1];
+        for (int i = 0; i < hex.Length / 2; i++)
+        {
+            bytes[hex.Length / 2 - 1 - i] = byte.Parse(hex.Substring(2 * i, 2), NumberStyles.HexNumber);
+        }
+        return new BigInteger(bytes);
     }
 }

@@ -1,0 +1,5 @@
+#!/usr/bin/env bash
+# Starts the 003 demo form (under the current DISPLAY, or Xvfb when there is none).
+set -euo pipefail
+cd "$(dirname "$0")/bin/app"
+if [ -n "${DISPLAY:-}" ]; then exec mono CustomControls.exe; else exec xvfb-run -a mono CustomControls.exe; fi

@@ -1,0 +1,21 @@
+#!/usr/bin/env bash
+# Builds everything and runs all tests. Installs the Debian packages it needs when they are missing.
+set -euo pipefail
+cd "$(dirname "$0")"
+need=""
+for p in mono-complete libgdiplus xvfb xauth fonts-lato socat gcc; do
+  dpkg -s "$p" >/dev/null 2>&1 || need="$need $p"
+done
+if [ -n "$need" ]; then
+  apt-get update -qq && DEBIAN_FRONTEND=noninteractive apt-get install -y -qq $need >/dev/null
+fi
+dotnet build Calvoro.CB.SDT.sln -nologo -clp:ErrorsOnly
+pkgs=$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')
+export MONO_IOMAP=all
+status=0
+xvfb-run -a mono "$pkgs/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" tests/bin/Calvoro.Tests.dll \
+  -noshadow -xml tests/bin/results.xml "$@" || status=$?
+if [ -f tests/bin/results.xml ]; then
+  sed -n 's/.*<assembly [^>]*passed="\([0-9]*\)" failed="\([0-9]*\)".*/\1 passed, \2 failed/p' tests/bin/results.xml
+fi
+exit $status
