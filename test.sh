@@ -10,10 +10,12 @@ if [ -n "$need" ]; then
   apt-get update -qq && DEBIAN_FRONTEND=noninteractive apt-get install -y -qq $need >/dev/null
 fi
 dotnet build Calvoro.CB.SDT.sln -nologo -clp:ErrorsOnly
+# The serial-line stand-in: answers the modem-line ioctls that a pty refuses (see stubs/ttyshim.c).
+gcc -shared -fPIC -O2 -o bin/ttyshim.so stubs/ttyshim.c -ldl
 pkgs=$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')
 export MONO_IOMAP=all
 status=0
-xvfb-run -a mono "$pkgs/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" tests/bin/Calvoro.Tests.dll \
+LD_PRELOAD="$PWD/bin/ttyshim.so" xvfb-run -a mono "$pkgs/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" tests/bin/Calvoro.Tests.dll \
   -noshadow -xml tests/bin/results.xml "$@" || status=$?
 if [ -f tests/bin/results.xml ]; then
   sed -n 's/.*<assembly [^>]*passed="\([0-9]*\)" failed="\([0-9]*\)".*/\1 passed, \2 failed/p' tests/bin/results.xml

@@ -36,6 +36,12 @@ namespace LCICommunicationInterface
         CareNeeded = 1 << 6,
         NotSafe = 1 << 7,
         SystemStatusReady = 1 << 15,
+        // The names the BLE device list (005) uses. The box charges while it is on mains.
+        ONMAINS = OnMains,
+        BLE_SYSTEM_ERROR = SystemError,
+        SERVICE_MODE = ServiceNeeded,
+        CLEAN_MODE = CleaningNeeded,
+        MODE_CHARGING = OnMains,
     }
 
 }

@@ -327,7 +327,7 @@ namespace LCICommunicationInterface
                     }
                     byte[] hexBytes = Convert.FromHexString(value);
                     // Hex input is read as unsigned big-endian, so "0xFF" is 255, not -1.
-                    bigInteger = new BigInteger(hexBytes, isUnsigned: true, isBigEndian: true);
+                    bigInteger = new BigInteger(hexBytes.Reverse().Concat(new byte[] { 0 }).ToArray());
                 }
                 else
                 {
