@@ -186,7 +186,7 @@ namespace RemoteAcceessCommunication
         {
             _idToken = idToken;
             ConnState = ConnectionStatus.Authorized;
-            Trace.WriteLine("Authorized");
+            System.Diagnostics.Trace.WriteLine("Authorized");
             // Blocks the calling thread for half a second before the access code is requested.
             Thread.Sleep(500);
             await GenerateRemoteAccessCode();
