@@ -28,6 +28,7 @@ namespace ControlBoxSim
                 return 2;
             }
             store.Load(map, values);
+            ScaleSimulation.Start(store, map, values);
             var simulation = new Simulation(store);
             if (lci != null) new LciFrontEnd(store, simulation, lci).Start();
             if (ib != null) new IbFrontEnd(store, simulation, ib).Start();

@@ -467,7 +467,8 @@ namespace Calvoro.CBIB.Public
         {
             IB30 = 1,
             Programmer = 2,
-            MultiplePurpose = 3
+            MultiplePurpose = 3,
+            Safedesk = 4
         }
     }
 }

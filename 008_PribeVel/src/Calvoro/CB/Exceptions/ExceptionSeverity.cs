@@ -1,0 +1,8 @@
+namespace Calvoro.CB.Exceptions
+{
+    public enum ExceptionSeverity
+    {
+        Error,
+        Warn
+    }
+}
