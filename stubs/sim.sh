@@ -31,11 +31,11 @@ start)
   done
   for _ in $(seq 100); do [ -e "$run/lci" ] && [ -e "$run/ib" ] && break; sleep 0.05; done
   LD_PRELOAD="$root/bin/ttyshim.so" nohup mono "$root/bin/sim/ControlBoxSim.exe" --map "$map" --values "$values" \
-    --lci "$run/lci" --ib "$run/ib" </dev/null >"$run/sim.log" 2>&1 &
+    --lci "$run/lci" --ib "$run/ib" --ble 47010 </dev/null >"$run/sim.log" 2>&1 &
   echo $! > "$run/sim.pid"
   for _ in $(seq 300); do grep -q "running" "$run/sim.log" && break; sleep 0.1; done
   grep -q "running" "$run/sim.log" || { cat "$run/sim.log" >&2; stop; exit 1; }
-  echo "simulated box: LCI on /dev/ttyUSB0, IB on /dev/ttyUSB1 (log: $run/sim.log)"
+  echo "simulated box: LCI on /dev/ttyUSB0, IB on /dev/ttyUSB1, BLE radio on 127.0.0.1:47010 (log: $run/sim.log)"
   ;;
 stop)
   stop

@@ -42,6 +42,11 @@ namespace LCICommunicationInterface
 
         public bool ReadInProgress { get; private set; }
 
+        /// <summary>
+        /// Called when a read gets no answer: the owning link reports the loss (cable by default).
+        /// </summary>
+        public Action CommunicationLost { get; set; } = LCIConnectionInterface.ErrorCommunication;
+
         public LCIDataRetriever(string file, LCIService communicationService)
         {
             ConfigurationFiles = new List<string>();
@@ -301,7 +306,7 @@ namespace LCICommunicationInterface
                         SDTLoggerBase.Debug($"LCIDataRetriever: no answer reading {name}");
                         if (!token.IsCancellationRequested)
                         {
-                            LCIConnectionInterface.ErrorCommunication();
+                            CommunicationLost();
                         }
                         return;
                     }

@@ -5,7 +5,6 @@
 // The "air" text is described in stubs/BleRadio/BleRadio.cs.
 using System.Net;
 using System.Net.Sockets;
-using System.Reflection;
 using System.Text;
 using LCICommunicationInterface;
 
@@ -23,9 +22,6 @@ namespace ControlBoxSim
         // The second box is in range for 4 s of every 11 s.
         private const int FadeCycleMs = 11000;
         private const int FadeInRangeMs = 4000;
-
-        // LciFrontEnd keeps its frame handling private; this reaches its Answer(nid, nad, sid, data).
-        private static readonly MethodInfo AnswerMethod = typeof(LciFrontEnd).GetMethod("Answer", BindingFlags.NonPublic | BindingFlags.Instance);
 
         private sealed class Box
         {
@@ -155,7 +151,7 @@ namespace ControlBoxSim
                     var frame = reader.Add(buffer[i]);
                     if (frame != null)
                     {
-                        var answer = (byte[])AnswerMethod.Invoke(lci, new object[] { frame[1], frame[2], frame[3], frame.Skip(4).ToArray() });
+                        var answer = lci.Answer(frame[1], frame[2], frame[3], frame.Skip(4).ToArray());
                         stream.Write(answer, 0, answer.Length);
                     }
                 }

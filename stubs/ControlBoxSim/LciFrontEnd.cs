@@ -72,7 +72,7 @@ namespace ControlBoxSim
         }
 
         /// <summary>The answer frame to one request (LEN and checksum already checked).</summary>
-        private byte[] Answer(byte nid, byte nad, byte sid, byte[] data)
+        internal byte[] Answer(byte nid, byte nad, byte sid, byte[] data)
         {
             byte nrc = 0x13;
             byte[] positive = null;
