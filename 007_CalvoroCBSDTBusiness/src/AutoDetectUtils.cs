@@ -283,7 +283,7 @@ namespace Calvoro.CB.SDT.Business
                 {
                     devPath = devPath + System.IO.Path.DirectorySeparatorChar + "AutoScan" + System.IO.Path.DirectorySeparatorChar;
                     devPath += "Default.xml";
-                    configuration2 = GlobalCommunication.XmlHelper.ValidateAndLoadFromXmlDocument<Configuration>(devPath, Properties.Resources.Configuration);
+                    configuration2 = XmlHelper.ValidateAndLoadFromXmlDocument<Configuration>(devPath, Properties.Resources.Configuration);
 
                     foreach (ConfigurationDevice cd in configuration2.Devices)
                     {
@@ -297,7 +297,7 @@ namespace Calvoro.CB.SDT.Business
                 {
                     devPath = devPath + System.IO.Path.DirectorySeparatorChar + FoundDeviceName + System.IO.Path.DirectorySeparatorChar;
                     devPath += "Default.xml";
-                    configuration2 = GlobalCommunication.XmlHelper.ValidateAndLoadFromXmlDocument<Configuration>(devPath, Properties.Resources.Configuration);
+                    configuration2 = XmlHelper.ValidateAndLoadFromXmlDocument<Configuration>(devPath, Properties.Resources.Configuration);
                 }
 
 

@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Runtime.InteropServices;
-using System.Runtime.Loader;
 using System.Windows.Forms;
 using System.Xml.Serialization;
 using Calvoro.CB.SDT.GUI.BaseTabPage;
@@ -218,10 +217,7 @@ public class ConfigurationDeviceView : IDisposable
     {
         try
         {
-            // Each load creates a new collectible context, and it is not unloaded here.
-            var load = new AssemblyLoadContext("isolated", true);
-            
-            foreach (Type t in load.LoadFromAssemblyPath(filename).GetTypes())
+            foreach (Type t in Assembly.LoadFrom(filename).GetTypes())
             { 
               // Only direct subclasses of these page types match. A deeper subclass is skipped,
               // and the first match in GetTypes order is used.
@@ -271,9 +267,9 @@ public class ConfigurationDeviceView : IDisposable
             if (view.ViewType == "ExtendedTableTabPage")
             {
                 SubscribtionMode subscribtionMode = SubscribtionMode.Always;
-                if (Enum.TryParse(typeof(SubscribtionMode), view.Update, true, out object obj))
+                if (Enum.TryParse<SubscribtionMode>(view.Update, true, out var mode))
                 {
-                    subscribtionMode = (SubscribtionMode)obj;
+                    subscribtionMode = mode;
                 }
                 else if (view.Update.Equals("Continuous", StringComparison.InvariantCultureIgnoreCase))
                 {

@@ -32,8 +32,26 @@ namespace Calvoro.CB.SDT.Business
                 }
                 try
                 {
-                    // Files with the same names already in targetDir are overwritten.
-                    archive.ExtractToDirectory(targetDir, true);
+                    // Files with the same names already in targetDir are overwritten. Entry names made on
+                    // Windows hold backslashes, so they are split on either separator.
+                    string fullTarget = Path.GetFullPath(targetDir).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+                    foreach (ZipArchiveEntry entry in archive.Entries)
+                    {
+                        string name = entry.FullName.Replace('\\', '/');
+                        string destination = Path.GetFullPath(Path.Combine(fullTarget, name.Replace('/', Path.DirectorySeparatorChar)));
+                        // As ExtractToDirectory does, an entry may not lead out of the target directory.
+                        if (!destination.StartsWith(fullTarget, StringComparison.Ordinal))
+                        {
+                            throw new IOException("Extracting the zip entry would place it outside the target directory: " + entry.FullName);
+                        }
+                        if (name.EndsWith("/"))
+                        {
+                            Directory.CreateDirectory(destination);
+                            continue;
+                        }
+                        Directory.CreateDirectory(Path.GetDirectoryName(destination));
+                        entry.ExtractToFile(destination, true);
+                    }
                 }
                 catch (Exception e)
                 {

@@ -650,7 +650,15 @@ namespace Calvoro.CB.SDT.GUI.BaseTabPage
 
             if (!string.IsNullOrEmpty(helpProviderView.HelpNamespace))
             {
-                Help.ShowHelp(this, helpProviderView.HelpNamespace);
+                // Mono's Help.ShowHelp does nothing, so there the file goes to the desktop's opener.
+                if (Environment.OSVersion.Platform == PlatformID.Unix)
+                {
+                    Process.Start("xdg-open", "\"" + helpProviderView.HelpNamespace + "\"");
+                }
+                else
+                {
+                    Help.ShowHelp(this, helpProviderView.HelpNamespace);
+                }
             }
         }
 

@@ -9,8 +9,6 @@ using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using GlobalCommunication;
 using GlobalUI;
-using Calvoro.CB.SDT.Communication;
-using Calvoro.CB.SDT.Resources;
 using Calvoro.CB.SDT.Utils;
 using PribeVel;
 

@@ -9,6 +9,7 @@ using GlobalCommunication;
 using GlobalUI;
 using Calvoro.CB.SDT.Utils;
 using PribeVel;
+using View = Calvoro.CB.SDT.Utils.View;
 
 namespace Calvoro.CB.SDT.GUI.BaseTabPage
 {
@@ -83,17 +84,16 @@ namespace Calvoro.CB.SDT.GUI.BaseTabPage
             var str = view.Describtion;
             if (!string.IsNullOrEmpty(view.Version))
                 str += " - ver. " + view.Version;
-            using (var headerLabelFont = new System.Drawing.Font("Microsoft Sans Serif", 10.25F, FontStyle.Bold, GraphicsUnit.Point, ((byte)(0))))
+            // The label keeps using its font, so the font is not disposed here.
+            var headerLabelFont = new System.Drawing.Font("Microsoft Sans Serif", 10.25F, FontStyle.Bold, GraphicsUnit.Point, ((byte)(0)));
+            Controls.Add(new Label()
             {
-                Controls.Add(new Label()
-                {
-                    AutoSize = true,
-                    BackColor = ControlConstants.WindowColor,
-                    Location = new Point(3, 8),
-                    Text = str,
-                    Font = headerLabelFont
-                });
-            }
+                AutoSize = true,
+                BackColor = ControlConstants.WindowColor,
+                Location = new Point(3, 8),
+                Text = str,
+                Font = headerLabelFont
+            });
             // The outer panel is 58 pixels taller than dataPanel, leaving room for the controls
             // AddDateTimeAndRefreshButton adds to panel.
             panel = new Panel()
