@@ -12,6 +12,8 @@ fi
 dotnet build Calvoro.CB.SDT.sln -nologo -clp:ErrorsOnly
 # The serial-line stand-in: answers the modem-line ioctls that a pty refuses (see stubs/ttyshim.c).
 gcc -shared -fPIC -O2 -o bin/ttyshim.so stubs/ttyshim.c -ldl
+# Serial links left by an earlier run that ended abruptly would be scanned as ports.
+find /dev -maxdepth 1 -name "ttyUSB*" -xtype l -delete 2>/dev/null || true
 pkgs=$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')
 export MONO_IOMAP=all
 status=0

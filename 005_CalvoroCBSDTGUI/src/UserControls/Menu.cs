@@ -1,4 +1,5 @@
 using Calvoro.CB.SDT.GUI.BaseTabPage;
+using Trace = Calvoro.CB.SDT.Utils.Trace;
 
 namespace Calvoro.CB.SDT.GUI.UserControls
 {

@@ -1,0 +1,270 @@
+using System.Collections.Concurrent;
+using System.Drawing;
+using Calvoro.CB.SDT.Business;
+using Calvoro.CB.SDT.GUI;
+using Calvoro.CB.SDT.GUI.BaseTabPage;
+using GlobalCommunication;
+using MenuItem = Calvoro.CB.SDT.GUI.UserControls.MenuItem;
+
+namespace Calvoro.Tests
+{
+    /// <summary>
+    /// The program's start and the jobs of its menu (issue 9): Main on a copy of the shipped run-time
+    /// data (005_CalvoroCBSDTGUI/AppData) in Application.StartupPath, where the program reads it,
+    /// started on the LCI cable. The box is the simulated MELVALIN box on a pty linked as /dev/ttyUSB67.
+    /// </summary>
+    public sealed class MainTests : IDisposable
+    {
+        private const string Link = "/dev/ttyUSB67";
+        private static readonly string AppData = Path.Combine(SimulatedBox.Root, "005_CalvoroCBSDTGUI/AppData");
+        private static readonly string Key = Path.Combine(SimulatedBox.Root, "stubs/ControlBoxSim/keys/key1.pem");
+        private static readonly string App = Application.StartupPath;
+        private readonly string _tmp = Path.Combine(Path.GetTempPath(), "cbgui-" + Guid.NewGuid().ToString("N").Substring(0, 8));
+        private readonly List<string> _copied = new List<string>();
+        private readonly Context _context = Context.Instance;
+        private SimulatedBox _box;
+        private Main _main;
+
+        public MainTests()
+        {
+            Directory.CreateDirectory(_tmp);
+            File.Copy(Path.Combine(AppData, "Options.xml"), Path.Combine(App, "Options.xml"), true);
+            _copied.Add(Path.Combine(App, "Options.xml"));
+            HostApp.Copy(Path.Combine(AppData, "Configurations"), Path.Combine(App, "Configurations"));
+            _copied.Add(Path.Combine(App, "Configurations"));
+            foreach (string device in Directory.GetDirectories(Path.Combine(AppData, "Devices")))
+            {
+                HostApp.Copy(device, Path.Combine(App, "Devices", Path.GetFileName(device)));
+                _copied.Add(Path.Combine(App, "Devices", Path.GetFileName(device)));
+            }
+            // The shipped options name the key relative to bin/app; here it is given in full.
+            string options = Path.Combine(App, "Options.xml");
+            File.WriteAllText(options, File.ReadAllText(options).Replace("../../stubs/ControlBoxSim/keys/key1.pem", Key));
+        }
+
+        public void Dispose()
+        {
+            if (_main != null && !_main.IsDisposed)
+            {
+                _main.Close();
+                _main.Dispose();
+            }
+            _context.ActiveTabPage = null;
+            _context.WorkOffline = false;
+            _context.StopCommunication();
+            _context.CommunicationType = CommunicationTypeEnum.OpenBus;
+            _context.Options = new Options();
+            _box?.Dispose();
+            foreach (string path in _copied)
+            {
+                try
+                {
+                    if (Directory.Exists(path)) Directory.Delete(path, true); else File.Delete(path);
+                }
+                catch (IOException) { }
+            }
+            string devices = Path.Combine(App, "Devices");
+            if (Directory.Exists(devices) && Directory.GetFileSystemEntries(devices).Length == 0) Directory.Delete(devices);
+            try { Directory.Delete(_tmp, true); } catch (IOException) { }
+        }
+
+        [Fact]
+        public void Start_OnTheCable_ShowsTheBox_ItsValues_AndAuthorizesLocally()
+        {
+            _box = new SimulatedBox(Path.Combine(App, "Devices/MELVALIN/MELVALIN.xml"),
+                Path.Combine(SimulatedBox.Root, "stubs/ControlBoxSim/MELVALIN.values"), Link);
+            ConnectionInfo before = _context.ConnectionInfo;
+            Start();
+
+            // Options and configuration as shipped; the box has its menu item.
+            Assert.Equal(CommunicationTypeEnum.Cable, _context.CommunicationType);
+            Assert.Equal("MELVALIN", _context.Configuration.Name);
+            Assert.NotNull(Item(_main, "MELVALIN"));
+
+            // The link comes up and is authorized with the key of the options. With other boxes on
+            // this machine (or a scan of a previous test still running), ours is picked as the Port
+            // menu does.
+            var picked = System.Diagnostics.Stopwatch.StartNew();
+            Assert.True(Pump(() =>
+            {
+                if (_context.ConnectionInfo != before && _context.ConnectionInfo.Port != Link && picked.ElapsedMilliseconds > 3000
+                    && (Status == ConnectionStatus.MultipleDevicesFound || Status == ConnectionStatus.CommutationRefreshAuthorization)
+                    && _context.GetPortnameList().ContainsKey(Link))
+                {
+                    _context.SelectPort(Link);
+                    picked.Restart();
+                }
+                return Status == ConnectionStatus.CommutationRefreshAuthorization && _context.ConnectionInfo.Port == Link;
+            }, 60000), $"state {Status} on {_context.ConnectionInfo?.Port}; ports {string.Join(", ", _context.GetPortnameList().Keys)}");
+            Assert.Contains("CommutationRefreshAuthorization", Find<StatusStrip>(_main).Single().Items[0].Text);
+
+            // Vitals: the item shows the box's info with a green LED.
+            Assert.True(Pump(() => Info(Item(_main, "MELVALIN")).Contains("Firmware 2.1"), 30000), "no vitals");
+            MenuItem item = Item(_main, "MELVALIN");
+            Assert.Contains("Device no. 0x1A2B", Info(item));
+            Assert.Equal(Color.Green, Find<CustomControls.LED>(item).Single().LEDColor);
+
+            // A click shows the box's views; they got the box's data from the vitals.
+            Find<Button>(item).Single().PerformClick();
+            Assert.True(Pump(() => _context.ActiveTabPage != null, 10000), "no view");
+            Assert.Equal("2.1", _context.ActiveTabPage.FwVersion);
+            Assert.Equal(0x1A2BUL, _context.ActiveTabPage.DeviceId);
+
+            // The XML table view shows the box's values and writes one.
+            Assert.IsType<TableTabPageAdv>(_context.ActiveTabPage);
+            Assert.True(Pump(() => Cell("MELVALIN.FwVersionMajor")?.Text == "2" && Cell("MELVALIN.AppSoftwareNumber")?.Text == "123456", 30000), "no values in the view");
+            var serviceCode = (TextBox)Cell("MELVALIN.ServiceCode1");
+            serviceCode.Text = "42";
+            var grid = (TableLayoutPanel)serviceCode.Parent;
+            grid.Controls.OfType<Button>().Single(b => grid.GetRow(b) == grid.GetRow(serviceCode)).PerformClick();
+            Assert.True(Pump(() => Read("ServiceCode1") == 42, 30000), "value not written");
+
+            // Local authorization: a PEM file that does not exist is refused, the right key authorizes.
+            _main.AuthorizeLocal(Path.Combine(_tmp, "missing.pem"), 1, 15);
+            Assert.True(Pump(() => Status == ConnectionStatus.AuthorizationFailed, 30000), $"state {Status}");
+            _main.AuthorizeLocal(Key, 1, 15);
+            Assert.True(Pump(() => Status == ConnectionStatus.CommutationRefreshAuthorization, 30000), $"state {Status}");
+
+            // Closing saves the changed options.
+            _main.Close();
+            Options saved = Options.LoadFromXmlDocument(Path.Combine(App, "Options.xml"));
+            Assert.Equal(Key, saved.FullPEMFileName.Value);
+            Assert.True(saved.IsLocalAuthorization.Value);
+        }
+
+        [Fact]
+        public void Menu_ImportAtStart_OpenExport_WorkOfflineAutoDetect_CommunicationType()
+        {
+            // An archive handed over by the launcher (/unzip=) holding one more configuration.
+            string source = Path.Combine(_tmp, "source");
+            Directory.CreateDirectory(source);
+            File.WriteAllText(Path.Combine(source, "Imported.xml"),
+                File.ReadAllText(Path.Combine(AppData, "Configurations/MELVALIN.xml")).Replace("Name=\"MELVALIN\" Support", "Name=\"Imported\" Support"));
+            string archive = Path.Combine(_tmp, "import.zip");
+            ZipHelper.ExportCalvoroSDTZipArvhiveAdvanced(archive, source, Path.Combine(App, "Devices"), new List<string> { "Imported.xml" }, new Dictionary<string, List<string>>());
+            Start($"/unzip=\"{archive}\"");
+            string imported = Path.Combine(App, "Configurations/Imported.xml");
+            Assert.True(File.Exists(imported));
+
+            // Open configuration: loaded, menu rebuilt, kept in the options.
+            _main.OpenConfiguration(imported);
+            Assert.Equal("Imported", _context.Configuration.Name);
+            Assert.Equal("Imported.xml", _context.Options.Configuration.Value);
+            Assert.Equal(_context.Configuration.Devices.Length, Find<MenuItem>(_main).Count);
+
+            // Export: the configuration and the device folder with its views.
+            string export = Path.Combine(_tmp, "export.zip");
+            _main.ExportZip(export);
+            string unpacked = Path.Combine(_tmp, "unpacked");
+            ZipHelper.ImportCalvoroSDTZipArchive(export, unpacked);
+            Assert.True(File.Exists(Path.Combine(unpacked, "Configurations/Imported.xml")));
+            Assert.True(File.Exists(Path.Combine(unpacked, "Devices/MELVALIN/MELVALIN.xml")));
+            Assert.True(File.Exists(Path.Combine(unpacked, "Devices/MELVALIN/Views/Registers/Registers.xml")));
+
+            // Work offline, on and off.
+            Item("tsmiWorkOffline").PerformClick();
+            Assert.True(_context.WorkOffline);
+            Assert.True(_context.Options.WorkOffline.Value);
+            Item("tsmiWorkOffline").PerformClick();
+            Assert.False(_context.WorkOffline);
+
+            // Auto-detect, on and off.
+            Item("tsmiAutoDetect").PerformClick();
+            Assert.True(_context.AutoDetect);
+            Item("tsmiAutoDetect").PerformClick();
+            Assert.False(_context.AutoDetect);
+
+            // Communication type: remote access, then back to the cable. Remote access signs in to
+            // OneConnect, which cannot be configured here and ends in its own error.
+            bool signInRefused = false;
+            CloseWhenShown("OneConnect sign-in", () => signInRefused = true);
+            Item("tsmiRemoteAccess").PerformClick();
+            Assert.True(Pump(() => signInRefused, 30000), "no sign-in");
+            Assert.Equal(CommunicationTypeEnum.RemoteAccess, _context.CommunicationType);
+            Assert.Equal(CommunicationTypeEnum.RemoteAccess, (CommunicationTypeEnum)Enum.Parse(typeof(CommunicationTypeEnum), _context.Options.CommunicationType.Value));
+            Item("tsmiCable").PerformClick();
+            Assert.Equal(CommunicationTypeEnum.Cable, _context.CommunicationType);
+
+            // Closing saves the options: the next start opens the imported configuration on the cable.
+            _main.Close();
+            Options saved = Options.LoadFromXmlDocument(Path.Combine(App, "Options.xml"));
+            Assert.Equal("Imported.xml", saved.Configuration.Value);
+            Assert.Equal(CommunicationTypeEnum.Cable, (CommunicationTypeEnum)Enum.Parse(typeof(CommunicationTypeEnum), saved.CommunicationType.Value));
+        }
+
+        private ConnectionStatus? Status => _context.ConnectionInfo?.Status;
+
+        /// <summary>Shows the window, which starts the program (Load).</summary>
+        private void Start(params string[] args)
+        {
+            _main = new Main(args);
+            _main.Show();
+            Application.DoEvents();
+        }
+
+        /// <summary>The side-menu item of a device (its button carries the name).</summary>
+        private static MenuItem Item(Main main, string device) => Find<MenuItem>(main).SingleOrDefault(i => Find<Button>(i).Any(b => b.Text == device));
+
+        private static string Info(MenuItem item) => item == null ? string.Empty : string.Join("\n", Find<Label>(item).Select(l => l.Text));
+
+        private ToolStripMenuItem Item(string name) => Items(_main.MainMenuStrip.Items).Single(i => i.Name == name);
+
+        private static IEnumerable<ToolStripMenuItem> Items(ToolStripItemCollection items) =>
+            items.OfType<ToolStripMenuItem>().SelectMany(i => new[] { i }.Concat(Items(i.DropDownItems)));
+
+        /// <summary>The control that shows this parameter in the active view.</summary>
+        private Control Cell(string key) =>
+            Find<Control>(_context.ActiveTabPage).FirstOrDefault(c => (c is Label || c is TextBox) && (c.Tag as DisplayEntry)?.ParameterKey == key);
+
+        private static List<T> Find<T>(Control root) where T : Control
+        {
+            var found = new List<T>();
+            foreach (Control child in root.Controls)
+            {
+                if (child is T t) found.Add(t);
+                found.AddRange(Find<T>(child));
+            }
+            return found;
+        }
+
+        /// <summary>One one-shot read of a register through Context; null when no value came.</summary>
+        private ulong? Read(string name)
+        {
+            var values = new BlockingCollection<Dictionary<string, ulong>>();
+            Context.OnDataReady handler = values.Add;
+            Context.DataReady += handler;
+            try
+            {
+                _context.StartSubscribtion(SubscribtionMode.OneShot, DataType.Register, new[] { name });
+                while (values.TryTake(out var data, 5000))
+                {
+                    if (data.TryGetValue(name, out ulong value)) return value;
+                }
+                return null;
+            }
+            finally
+            {
+                Context.DataReady -= handler;
+            }
+        }
+
+        /// <summary>Closes the first message box with this caption once it shows up.</summary>
+        private static void CloseWhenShown(string caption, Action closed)
+        {
+            var timer = new System.Windows.Forms.Timer { Interval = 200 };
+            timer.Tick += (s, e) =>
+            {
+                Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == caption);
+                if (box != null)
+                {
+                    timer.Dispose();
+                    box.Close();
+                    closed();
+                }
+            };
+            timer.Start();
+        }
+
+        private static bool Pump(Func<bool> done, int milliseconds) => HostApp.Pump(done, milliseconds);
+    }
+}
