@@ -2,14 +2,15 @@ namespace GlobalCommunication
 {
     /// <summary>
     /// The link to the control box. The parts come from several product versions, so one link may
-    /// have several names: USB, OpenBus and Openbus are the IB box; LCI, Calvoro and Cable the LCI
-    /// cable. Options store the name and read it back with Enum.Parse.
+    /// have several names: USB, OpenBus, Openbus and IB30 are the IB box; LCI, Calvoro and Cable the
+    /// LCI cable. Options store the name and read it back with Enum.Parse.
     /// </summary>
     public enum CommunicationTypeEnum
     {
         OpenBus = 0,
         USB = OpenBus,
         Openbus = OpenBus,
+        IB30 = OpenBus,
         Cable = 1,
         LCI = Cable,
         Calvoro = Cable,
@@ -42,7 +43,6 @@ namespace GlobalCommunication
         RemoteCommunication,
         NoCommunication,
         Malgorm,
-        IB30,
         SysAuradInts,
         FDCAN,
         BleRaspberry
@@ -74,18 +74,21 @@ namespace GlobalCommunication
     }
 
     /// <summary>
-    /// The kind of data a parameter name stands for. Views read it by name from XML.
+    /// The kind of data a parameter name stands for. Views read it by name from XML. A register of
+    /// the map is ExtendedOpenbus on the IB link (008) and Register on the others, UInt8 when
+    /// auto-detect reads an id register: one value.
     /// </summary>
     public enum DataType
     {
         None = 0,
-        Register,
+        ExtendedOpenbus,
+        Register = ExtendedOpenbus,
+        UInt8 = ExtendedOpenbus,
         PCP,
         PCP2 = PCP,
         Openbus,
         OpenBus = Openbus,
         Service,
-        ExtendedOpenbus,
         NidNadParam,
         Frame,
         Raw,
@@ -96,7 +99,6 @@ namespace GlobalCommunication
         UDSWith24bByNID,
         Integer32Bit,
         ULong64Bit,
-        UInt8,
         UINT8,
         Uint32,
         DatatypeUInt,

@@ -101,7 +101,8 @@ namespace Calvoro.Tests
             // Vitals: the item shows the box's info with a green LED.
             Assert.True(Pump(() => Info(Item(_main, "MELVALIN")).Contains("Firmware 2.1"), 30000), "no vitals");
             MenuItem item = Item(_main, "MELVALIN");
-            Assert.Contains("Device no. 0x1A2B", Info(item));
+            // The name comes from CBNamesAndNumbers, by the high byte of the device number.
+            Assert.Contains("MELVALIN CB20 0x1A2B", Info(item));
             Assert.Equal(Color.Green, Find<CustomControls.LED>(item).Single().LEDColor);
 
             // A click shows the box's views; they got the box's data from the vitals.
@@ -109,6 +110,7 @@ namespace Calvoro.Tests
             Assert.True(Pump(() => _context.ActiveTabPage != null, 10000), "no view");
             Assert.Equal("2.1", _context.ActiveTabPage.FwVersion);
             Assert.Equal(0x1A2BUL, _context.ActiveTabPage.DeviceId);
+            Assert.Equal("MELVALIN CB20", _context.ActiveTabPage.DeviceDisplayName);
 
             // The XML table view shows the box's values and writes one.
             Assert.IsType<TableTabPageAdv>(_context.ActiveTabPage);

@@ -30,8 +30,8 @@ namespace Calvoro.Tests
             Assert.Equal("Serial", vitals.VitalSign.Single().Params.Single().Name);
             Assert.ThrowsAny<System.Xml.Schema.XmlSchemaException>(() => VitalSigns.LoadFromXmlDocument(Temp("<VitalSigns><VitalSign><Params><Param/></Params></VitalSign></VitalSigns>")));
 
-            Assert.Equal("MELVALIN", XmlHelper.GetDeviceName("0x1A2B"));
-            Assert.Equal("QLCI2", XmlHelper.GetDeviceName("0x2C3D"));
+            Assert.Equal("MELVALIN CB20", XmlHelper.GetDeviceName("0x1A"));
+            Assert.Equal("QLCI2 scale", XmlHelper.GetDeviceName("0x2C"));
         }
 
         [Fact]

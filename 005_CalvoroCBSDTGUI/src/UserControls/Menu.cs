@@ -297,6 +297,8 @@ namespace Calvoro.CB.SDT.GUI.UserControls
                 // Clear detaches it.
                 _context.ActiveTabPage.ViewPrimarySecondaryChanged += _context.BaseTabPage_PrimarySecondaryChanged;
             }
+            // Vitals reach only the active page, so they are read again for the page just shown.
+            _selectedMenuItem?.InvalidateVitals();
         }
     }
 }

@@ -250,9 +250,9 @@ namespace Calvoro.CB.SDT.GUI.UserControls
                     }
 
                     // Name lookup and placeholder renaming happen only for a header matching
-                    // CoVersionRegex or exactly "LIFT". Other headers skip the lookup and pass
-                    // every value except DeviceDisplayName.
-                    if (vRegex.IsMatch(btnMenuItem.Text) || btnMenuItem.Text == "LIFT")
+                    // CoVersionRegex or exactly "LIFT" or "MELVALIN". Other headers skip the lookup
+                    // and pass every value except DeviceDisplayName.
+                    if (vRegex.IsMatch(btnMenuItem.Text) || btnMenuItem.Text == "LIFT" || btnMenuItem.Text == "MELVALIN")
                     {
                         foreach (var configurationDeviceView in ConfigurationDevice.Views)
                         {
