@@ -2,7 +2,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using Calvoro.CB.SDT.SDK.Logging;
-using Calvoro.CB.SDT.SDK.Messaging;
 using MimeKit;
 using System;
 using GlobalCommunication;

@@ -6,6 +6,7 @@ namespace Calvoro.CB.SDT.SDK
 	public enum PCPMode
 	{
 		PCP1,
-		PCP2
+		PCP2,
+		Auto
 	}
 }

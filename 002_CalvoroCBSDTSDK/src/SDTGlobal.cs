@@ -95,7 +95,7 @@ namespace Calvoro.CB.SDT.SDK
         /// <summary>
         /// Converts the channel flags into an enumerable list of all the set bit flags
         /// </summary>
-        public static IEnumerable<Enum> ToEnumerable(ActiveChannels input)
+        public static IEnumerable<Enum> ToEnumerable(this ActiveChannels input)
         {
             foreach (var value in Enum.GetValues(input.GetType()))
             {

@@ -1,7 +1,7 @@
 // Stand-in: the partner app at the control box's end of a remote access session. It runs the
 // exchange that 001's RemoteAccessInterface expects (CheckConnectionEvent, ChallengeData,
 // AuthCompletedEvent) and answers batch reads (CommandsListRequestData -> CommandsListResponseData)
-// and custom commands from the simulated box's register store. Contract: stubs/PROTOCOLS-RA.md.
+// and custom commands from the simulated box's register store. Contract: README, "Remote access relay contract".
 using ControlBoxSim;
 
 namespace RemoteRelay

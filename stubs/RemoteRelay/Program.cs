@@ -1,6 +1,6 @@
 // Stand-in: the cloud relay of remote access (access codes, authorization, the session) together
 // with the partner app at the control box's end, which answers from the simulated box's register
-// store. Contract: stubs/PROTOCOLS-RA.md.
+// store. Contract: README, "Remote access relay contract".
 using ControlBoxSim;
 
 namespace RemoteRelay

@@ -16,7 +16,7 @@ namespace Calvoro.Tests
     {
         private const ulong Near = 0xC0FFEE002041;
         private const ulong Fading = 0xC0FFEE001187;
-        private readonly BleBox _box = new BleBox(Path.Combine(SimulatedBox.Root, "tests/BLE/Data/Box.xml"), Path.Combine(SimulatedBox.Root, "tests/BLE/Data/Box.values"));
+        private readonly SimulatedBox _box = new SimulatedBox(Path.Combine(SimulatedBox.Root, "tests/BLE/Data/Box.xml"), Path.Combine(SimulatedBox.Root, "tests/BLE/Data/Box.values"), ble: true);
         private readonly Context _context = Context.Instance;
         private readonly BlockingCollection<ConnectionStatus> _states = new BlockingCollection<ConnectionStatus>();
 

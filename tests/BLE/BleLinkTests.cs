@@ -21,7 +21,7 @@ namespace Calvoro.Tests
         private readonly BlockingCollection<BLEDeviceInfo> _found = new BlockingCollection<BLEDeviceInfo>();
         private readonly BlockingCollection<(BLEDeviceInfo info, short signal)> _updated = new BlockingCollection<(BLEDeviceInfo, short)>();
         private readonly BlockingCollection<BLEDeviceInfo> _removed = new BlockingCollection<BLEDeviceInfo>();
-        private readonly BleBox _box = new BleBox(Path.Combine(Data, "Box.xml"), Path.Combine(Data, "Box.values"));
+        private readonly SimulatedBox _box = new SimulatedBox(Path.Combine(Data, "Box.xml"), Path.Combine(Data, "Box.values"), ble: true);
 
         public BleLinkTests()
         {

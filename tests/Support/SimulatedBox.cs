@@ -1,7 +1,10 @@
 // Test support: starts the simulated control box (stubs/ControlBoxSim, a stand-in) behind socat
 // pseudo-terminal pairs, as stubs/sim.sh does: the program's end of each pair is linked at the given
-// path (e.g. /dev/ttyUSB7), the simulator opens the other end.
+// path (e.g. /dev/ttyUSB7), the simulator opens the other end. With ble, its BLE front-end listens on a
+// free port of 127.0.0.1 and the radio stand-in (stubs/BleRadio) is pointed at it.
 using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 
 // Tests that open serial devices must not run side by side: a port scan would talk to another
@@ -17,13 +20,22 @@ namespace Calvoro.Tests
         private readonly string _dir = Path.Combine(Path.GetTempPath(), "cbsim-" + Guid.NewGuid().ToString("N").Substring(0, 8));
         private Process _sim;
 
-        public SimulatedBox(string mapFile, string valuesFile, string lciLink = null, string ibLink = null)
+        public SimulatedBox(string mapFile, string valuesFile, string lciLink = null, string ibLink = null, bool ble = false)
         {
             Directory.CreateDirectory(_dir);
             string args = $"\"{Path.Combine(Root, "bin/sim/ControlBoxSim.exe")}\" --map \"{mapFile}\"";
             if (valuesFile != null) args += $" --values \"{valuesFile}\"";
             if (lciLink != null) args += " --lci " + StartPair(lciLink, "lci");
             if (ibLink != null) args += " --ib " + StartPair(ibLink, "ib");
+            if (ble)
+            {
+                var probe = new TcpListener(IPAddress.Loopback, 0);
+                probe.Start();
+                int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+                probe.Stop();
+                Environment.SetEnvironmentVariable("BLE_RADIO_ENDPOINT", "127.0.0.1:" + port);
+                args += " --ble " + port;
+            }
             var info = new ProcessStartInfo("mono", args)
             {
                 UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true

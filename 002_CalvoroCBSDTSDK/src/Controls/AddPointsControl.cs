@@ -1,4 +1,3 @@
-using Calvoro.CB.SDT.SDK.Helpers;
 
 namespace Calvoro.CB.SDT.SDK.Controls
 {

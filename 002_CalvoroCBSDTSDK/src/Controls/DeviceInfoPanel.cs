@@ -6,7 +6,6 @@ using System.IO;
 using System.Windows.Forms;
 using GlobalUI;
 using Calvoro.CB.SDT.Business;
-using Calvoro.CB.SDT.SDK.Tabbing;
 
 namespace Calvoro.CB.SDT.SDK.Controls
 {

@@ -94,7 +94,14 @@ namespace Calvoro.CB.SDT.SDK.Controls
                         s.Color = this._errorColor;
                         break;
                     case LedStatus.Active:
+                    case LedStatus.On:
                         s.Color = Color.Green;
+                        break;
+                    case LedStatus.Off:
+                        s.Color = Color.Gray;
+                        break;
+                    case LedStatus.Warning:
+                        s.Color = Color.Yellow;
                         break;
                 }
 

@@ -7,6 +7,9 @@ namespace Calvoro.CB.SDT.SDK.Controls
     {
         Normal,
         Error,
-        Active
+        Active,
+        On,
+        Off,
+        Warning
     }
 }

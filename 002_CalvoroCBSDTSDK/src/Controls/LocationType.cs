@@ -6,6 +6,7 @@ namespace Calvoro.CB.SDT.SDK.Controls
     public enum LocationType
     {
         Index,
-        Pixels
+        Pixels,
+        LedDistance
     }
 }

@@ -148,7 +148,7 @@ namespace Calvoro.CB.SDT.SDK.Controls
                     case SaveType.PDFEmail:
                         // The PDF is written next to the executing assembly, then mailed and
                         // deleted; if sending fails the file is left in place.
-                        string fullPDFPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\" + _fileName + ".pdf";
+                        string fullPDFPath = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), _fileName + ".pdf");
                         Action saveDataAction = () => FileHelper.CreatePDFReportFile(fullPDFPath, Title, reportData);
                         // The send below assumes the listener ran the action synchronously;
                         // otherwise the file may not exist yet.

@@ -817,7 +817,7 @@ namespace Calvoro.CB.SDT.SDK.Communication.Core
         public void SetPowerRequest(bool powerRequest)
         {
             // The power request is sent only over the wired link and ignored otherwise.
-            if (CommunicationType == GlobalCommunication.CommunicationTypeEnum.Wired)
+            if (CommunicationType == GlobalCommunication.CommunicationTypeEnum.Wired || CommunicationType == GlobalCommunication.CommunicationTypeEnum.Cable)
             {
                 Context.Instance.LCISetPowerRequest(powerRequest);
             }

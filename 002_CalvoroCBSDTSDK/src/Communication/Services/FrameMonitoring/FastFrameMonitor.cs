@@ -152,7 +152,7 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.FrameMonitoring
 
 								// Only OpenBus frame registers can be monitored, so any other
 								// register type aborts the rest of the request.
-								if (_xmlRegistersList.RegistersList[name] != XmlRegistersList.RegisterType.OpenBus_Frame)
+								if (_xmlRegistersList.RegistersList[name] != RegisterProtocol.Openbus)
 								{
 									throw new Exception($"FastFrameMonitor Error: {readRegisterByName} is not Openbus™ frame");
 								}

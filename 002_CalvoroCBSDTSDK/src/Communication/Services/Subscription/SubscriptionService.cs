@@ -318,7 +318,7 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.Subscription
             {
                 Trace.WriteLine($"SubscriptionService: add accumulator {type}, nad:{nad}, paramId:{id}");
                 SubscriptionAccumulator<U, D> newAccumulator = new SubscriptionAccumulator<U, D>(type,
-                    new string[] { $"NAD#{nad}.ParamId#{id}" }, DataType.UDSFrame, true, dataReady);
+                    new string[] { $"NAD#{nad}.ParamId#{id}" }, DataType.PCP, true, dataReady);
                 _subscriptionQueue.Enqueue(newAccumulator);
             }
         }
@@ -330,7 +330,7 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.Subscription
                 Trace.WriteLine($"SubscriptionService: add accumulator {type}, nid:{nid} nad:{nad}, paramId:{id}");
                 SDTLogger.Debug($"SubscriptionService: add accumulator {type}, nid:{nid} nad:{nad}, paramId:{id}");
                 SubscriptionAccumulator<U, D> newAccumulator = new SubscriptionAccumulator<U, D>(type,
-                    new string[] { $"NID#{nid}.NAD#{nad}.ParamId#{id}" }, DataType.NIDUDSFrame, true, dataReady);
+                    new string[] { $"NID#{nid}.NAD#{nad}.ParamId#{id}" }, DataType.NidNadParam, true, dataReady);
                 _subscriptionQueue.Enqueue(newAccumulator);
             }
         }
@@ -341,7 +341,7 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.Subscription
             {
                 SDTLogger.Debug($"SubscriptionService: add accumulator {type}");
                 SubscriptionAccumulator<U, D> newAccumulator = new SubscriptionAccumulator<U, D>(type,
-                    nidNadParams, DataType.NIDUDSFrame, true, dataReady);
+                    nidNadParams, DataType.NidNadParam, true, dataReady);
                 _subscriptionQueue.Enqueue(newAccumulator);
             }
         }

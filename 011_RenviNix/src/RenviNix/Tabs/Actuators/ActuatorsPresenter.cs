@@ -111,7 +111,7 @@ namespace RenviNix.Tabs.Actuators
             {
                 // If channels are already known, they are set up now. Otherwise setup waits for
                 // the detection event.
-                if (SDTGlobal.ActivatedChannels != ActiveChannels.None)
+                if (SDTGlobal.ActivatedChannels != ActiveChannels.NotActivated)
                     OnChannelsDetected();
                 else
                     SDTGlobal.ChannelsDetected += OnChannelsDetected;

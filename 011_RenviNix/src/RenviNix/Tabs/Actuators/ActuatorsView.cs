@@ -20,7 +20,7 @@ namespace RenviNix.Tabs.Actuators
         private const int ActuatorCount = 12;
         private Point _startActuatorPosition;
         static string _directoryPath = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
-        static string _imgPath = string.Format(@"{0}\Images\Actuators\", _directoryPath);
+        static string _imgPath = Path.Combine(_directoryPath, "Images", "Actuators") + Path.DirectorySeparatorChar;
         private System.Windows.Forms.Label _titleLabel;
         private System.Windows.Forms.Label _labelNote;
         private double?[] _prevChStatus;

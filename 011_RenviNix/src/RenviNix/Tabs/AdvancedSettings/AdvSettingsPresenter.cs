@@ -160,7 +160,7 @@ namespace RenviNix.Tabs.AdvancedSettings
 
 			// If the channels are already known, the view is set up now. Otherwise setup waits for
 			// the detection event.
-			if (SDTGlobal.ActivatedChannels != ActiveChannels.None)
+			if (SDTGlobal.ActivatedChannels != ActiveChannels.NotActivated)
 				OnChannelsDetected();
 			else
 				SDTGlobal.ChannelsDetected += OnChannelsDetected;
@@ -453,10 +453,12 @@ namespace RenviNix.Tabs.AdvancedSettings
 						if (command.Command != CommandId.None)
 						{
 							_controller.Pause();
+							_writer.Resume();
 							if (i > 4)
 								response = _writer.SendCommandToDevice(command.Command, commandNum, (uint)data, command.Name);
 							else
 								response = _writer.SendCommandToDevice(command.Command, (uint)data, 0, command.Name);
+							_writer.Pause();
 							_controller.Resume();
 						}
 						else

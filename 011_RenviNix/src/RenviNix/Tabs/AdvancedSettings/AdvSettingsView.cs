@@ -28,7 +28,7 @@ namespace RenviNix.Tabs.AdvancedSettings
         private ActuatorDataTable<MELVALINDataValueType> table;
         private DataTable<MELVALINDataValueType> statusTable;
         private bool[] activeChanels = new bool[MaxChannelsCount];
-        private static string _imgPath = $"{SDTGlobal.ViewDllDirectory}\\Images\\Actuators\\";
+        private static string _imgPath = Path.Combine(SDTGlobal.ViewDllDirectory, "Images", "Actuators") + Path.DirectorySeparatorChar;
         private RoundedButton getDataButton;
         private RoundedButton saveDataButton;
         private Label labelTableTitle;

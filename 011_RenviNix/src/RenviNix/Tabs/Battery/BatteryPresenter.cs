@@ -10,6 +10,7 @@ using Calvoro.CB.SDT.SDK.MVP;
 using Calvoro.CB.SDT.Utils;
 using System.Diagnostics;
 using System.Xml.Linq;
+using Trace = System.Diagnostics.Trace;
 
 namespace RenviNix.Tabs.Battery;
 

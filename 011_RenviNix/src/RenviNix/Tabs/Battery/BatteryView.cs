@@ -24,10 +24,10 @@ namespace RenviNix.Tabs.Battery
         /// </summary>
         const string report_file_name = "Battery_report.csv";
 
-        private InfoFramedPanel? chargingStateControl;
-        private InfoFramedPanel? healthControl;
-        private InfoFramedPanel? detailsControl;
-        private InfoFramedPanel? useControl;
+        private BlinkedInfoFramedPanel? chargingStateControl;
+        private BlinkedInfoFramedPanel? healthControl;
+        private BlinkedInfoFramedPanel? detailsControl;
+        private BlinkedInfoFramedPanel? useControl;
         private CustomPowerControl powerControl;
         private CustomBatteryControl batteryHealthControl;
         private BorderFlatComboBox batteryListComboBox;
@@ -41,7 +41,7 @@ namespace RenviNix.Tabs.Battery
         /// value.
         /// </summary>
         const int StartControlLocationY = 75;
-        private InfoFramedPanel? updatingControl;
+        private BlinkedInfoFramedPanel? updatingControl;
         private System.ComponentModel.IContainer? components = null;
         private RoundedButton _saveBtn;
         private System.Windows.Forms.SaveFileDialog? saveFileDialog;
@@ -66,7 +66,7 @@ namespace RenviNix.Tabs.Battery
             // first parsed in UpdateBatteryData.
             powerControl = new CustomPowerControl();
 
-            chargingStateControl = new InfoFramedPanel(400, 125, 2, "ACTUAL CHARGING STATE", 250);
+            chargingStateControl = new BlinkedInfoFramedPanel(400, 125, 2, "ACTUAL CHARGING STATE", 250);
             chargingStateControl.Location = new Point(35, 125);
             Controls.Add(chargingStateControl);
 
@@ -133,17 +133,17 @@ namespace RenviNix.Tabs.Battery
             {
                 // Eight rows, but only rows 4 to 7 are pre-filled. Row 3 gets "Battery health"
                 // when that value is read.
-                healthControl = new InfoFramedPanel(400, 125, 8, "BATTERY HEALTH", 300);
+                healthControl = new BlinkedInfoFramedPanel(400, 125, 8, "BATTERY HEALTH", 300);
                 healthControl.Location = new Point(chargingStateControl.Location.X + chargingStateControl.Width + GlobalUI.ControlConstants.GapBetweenControls, 125);
                 Controls.Add(healthControl);
 
-                useControl = new InfoFramedPanel(400, 100, 5, "BATTERY USE", 300);
+                useControl = new BlinkedInfoFramedPanel(400, 100, 5, "BATTERY USE", 300);
                 // With the health panel 125 high, Y = 75 + 125 + gap + 50, which is 250 plus the
                 // gap.
                 useControl.Location = new Point(chargingStateControl.Location.X + chargingStateControl.Width + GlobalUI.ControlConstants.GapBetweenControls, StartControlLocationY + healthControl.Height + GlobalUI.ControlConstants.GapBetweenControls + 50);
                 Controls.Add(useControl);
 
-                detailsControl = new InfoFramedPanel(400, 100, 4, "BATTERY DETAILS", 225);
+                detailsControl = new BlinkedInfoFramedPanel(400, 100, 4, "BATTERY DETAILS", 225);
                 detailsControl.Location = new Point(chargingStateControl.Location.X, StartControlLocationY + healthControl.Height + GlobalUI.ControlConstants.GapBetweenControls + 50);
                 Controls.Add(detailsControl);
 
@@ -182,7 +182,7 @@ namespace RenviNix.Tabs.Battery
         {
             SuspendLayout();
 
-            detailsControl = new InfoFramedPanel(400, 130, 6, "BATTERY DETAILS", 225);
+            detailsControl = new BlinkedInfoFramedPanel(400, 130, 6, "BATTERY DETAILS", 225);
             detailsControl.Location = new Point(chargingStateControl.Location.X, StartControlLocationY + chargingStateControl.Height + GlobalUI.ControlConstants.GapBetweenControls + 50);
             Controls.Add(detailsControl);
 
@@ -423,7 +423,7 @@ namespace RenviNix.Tabs.Battery
                 case SaveType.CSVEmail:
                     // The e-mail copy is written next to the executable.
                     string? appPath = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
-                    string tempFile = appPath + "\\" + report_file_name;
+                    string tempFile = System.IO.Path.Combine(appPath, report_file_name);
                     FileHelper.CreateCSVReportFile(tempFile, "Title", reportData);
                     // The temp file is deleted only when sending succeeds; otherwise it stays
                     // beside the executable.

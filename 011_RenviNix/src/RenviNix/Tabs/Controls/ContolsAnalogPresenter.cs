@@ -1,7 +1,6 @@
 using RenviNix.Helpers;
 using Calvoro.CB.SDT.SDK;
 using Calvoro.CB.SDT.SDK.Communication.Core;
-using Calvoro.CB.SDT.SDK.Communication.Infrastructures.Constants;
 using Calvoro.CB.SDT.SDK.Communication.Services.Subscription;
 using Calvoro.CB.SDT.SDK.Communication.Types;
 using Calvoro.CB.SDT.SDK.Controls;
@@ -31,7 +30,7 @@ namespace RenviNix.Tabs.Controls
         {
             View.UpdateReadData += new EventHandler<uint>(UpdateReadData);
             View.StopReadData += new EventHandler(StopReadData);
-            if (SDTGlobal.CommunicationType != CommunicationType.NONE)
+            if (SDTGlobal.CommunicationType != GlobalCommunication.CommunicationTypeEnum.NoCommunication)
             {
                 // Without a connection the scheduler stays null, so every method after this one
                 // checks it for null before use.
@@ -45,7 +44,7 @@ namespace RenviNix.Tabs.Controls
                 // The parameter list must be set, and the handler attached, before Start so that
                 // no early result is missed.
                 _controller.InitPj2Params(CommandParamsHelper.Pj2IdList);
-                ((SubscriptionSchedulerBase<MELVALINUpdateType, MELVALINDataValueType>)this._controller).RequestDataReady += new EventHandler<RequestDataReadyArgs<MELVALINUpdateType, MELVALINDataValueType>>(this._controller_RequestDataReady);
+                this._controller.RequestDataReady += new EventHandler<RequestDataReadyArgs<MELVALINUpdateType, MELVALINDataValueType>>(this._controller_RequestDataReady);
                 this._controller.Start();
                 // The scheduler is started and then paused at once, so nothing is polled until the
                 // tab is activated or a sub-tab is chosen.

@@ -1,7 +1,6 @@
 using RenviNix.Helpers;
 using Calvoro.CB.SDT.SDK;
 using Calvoro.CB.SDT.SDK.Communication.Core;
-using Calvoro.CB.SDT.SDK.Communication.Infrastructures.Constants;
 using Calvoro.CB.SDT.SDK.Communication.Services.FrameMonitoring;
 using Calvoro.CB.SDT.SDK.Communication.Services.Subscription;
 using Calvoro.CB.SDT.SDK.Communication.Types;
@@ -35,7 +34,7 @@ namespace RenviNix.Tabs.Controls
             // handler then detaches itself.
             SDTGlobal.InitViewFinished += new SDTGlobal.OnInitViewFinished(OnViewInitialized);
 
-            if (SDTGlobal.CommunicationType != CommunicationType.NONE)
+            if (SDTGlobal.CommunicationType != GlobalCommunication.CommunicationTypeEnum.NoCommunication)
             {
                 _controller = (PJ2SubscriptionScheduler<MELVALINUpdateType, MELVALINDataValueType>)serviceLocator.GetService<PJ2SubscriptionScheduler<MELVALINUpdateType, MELVALINDataValueType>>();
                 List<PJ2Request<MELVALINUpdateType>> list = new List<PJ2Request<MELVALINUpdateType>>() {
@@ -43,7 +42,7 @@ namespace RenviNix.Tabs.Controls
                      new PJ2Request<MELVALINUpdateType>(MELVALINUpdateType.PowerRequestLCI, RequestPriority.EachTime, false)
                };
                 _controller.InitPj2Params(CommandParamsHelper.Pj2IdList);
-                ((SubscriptionSchedulerBase<MELVALINUpdateType, MELVALINDataValueType>)this._controller).RequestDataReady += new EventHandler<RequestDataReadyArgs<MELVALINUpdateType, MELVALINDataValueType>>(this._controller_RequestDataReady);
+                this._controller.RequestDataReady += new EventHandler<RequestDataReadyArgs<MELVALINUpdateType, MELVALINDataValueType>>(this._controller_RequestDataReady);
                 this._controller.Start();
                 // The scheduler is started and paused, so the monitor serves the default sub-tab 0
                 // until sub-tab 2 is chosen.

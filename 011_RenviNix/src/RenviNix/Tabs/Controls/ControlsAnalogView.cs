@@ -42,7 +42,7 @@ namespace RenviNix.Tabs.Controls
             tabControl.AddTab("H Codes", openBusPanel1);
             // The IB tab and openBusPanel3 exist only when not connected through BleRaspberry, so
             // openBusPanel3 stays null otherwise. H Codes is always tab index 0.
-            if (SDTGlobal.CommunicationType != Calvoro.CB.SDT.Business.Services.ConnectionParameters.ConnectorType.BleRaspberry)
+            if (SDTGlobal.CommunicationType != GlobalCommunication.CommunicationTypeEnum.BleRaspberry)
             {
                 openBusPanel3 = new OpenBusPanelIB(true);
                 tabControl.AddTab("IB Codes", openBusPanel3);

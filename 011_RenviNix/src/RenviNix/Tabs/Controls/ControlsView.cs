@@ -51,7 +51,7 @@ public class ControlsView : SDTView
         tabControl.AddTab("ID3-ID7", openBusPanel2);
         // The IB Codes tab exists only when the link is not FDCAN. Otherwise openBusPanel3 stays
         // null, and ICode, BCode and PowerRequest updates for it are dropped.
-        if (SDTGlobal.CommunicationType != Calvoro.CB.SDT.SDK.CommunicationType.FDCAN)
+        if (SDTGlobal.CommunicationType != GlobalCommunication.CommunicationTypeEnum.FDCAN)
         {
             openBusPanel3 = new OpenBusPanelIB(true);
             tabControl.AddTab("IB Codes", openBusPanel3);

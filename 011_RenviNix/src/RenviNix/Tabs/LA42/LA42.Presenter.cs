@@ -97,7 +97,7 @@ namespace RenviNix.Tabs.LA42
             // The reader reports channels 5 to 12, and subtracting 5 gives the 0 to 7 index the
             // view's panel array uses. For example, channel 7 maps to index 2, shown as "LA42 on
             // ch7". This is the inverse of the i + 5 in AddRequest.
-            uint num = obj.Channel - 5;
+            uint num = (uint)(obj.Channel - 5);
             // One error counter is shared by all channels. A report is shown only after two errors
             // with no parsed value in between. It is shown on the panel of the channel that raised
             // the second error.

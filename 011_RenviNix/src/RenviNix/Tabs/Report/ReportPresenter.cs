@@ -190,7 +190,7 @@ namespace RenviNix.Tabs.Report
             // unsubscribes.
             if (SDTGlobal.FrameworkInterface == FrameworkInterfaceType.Old)
                 _activateChannelsByWork = true;
-            else if (SDTGlobal.ActivatedChannels != ActiveChannels.None)
+            else if (SDTGlobal.ActivatedChannels != ActiveChannels.NotActivated)
                 OnChannelsDetected();
             else
                 SDTGlobal.ChannelsDetected += OnChannelsDetected;

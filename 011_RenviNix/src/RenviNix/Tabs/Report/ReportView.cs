@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using RenviNix.Helpers;
-using RenviNix.Tabs.DataChart;
 using GlobalUI;
 using Calvoro.CB.SDT.SDK;
 using Calvoro.CB.SDT.SDK.Controls;

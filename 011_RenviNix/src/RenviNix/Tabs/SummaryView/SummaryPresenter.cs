@@ -1,7 +1,6 @@
 using System;
 using RenviNix.Helpers;
 using Calvoro.CB.SDT.SDK;
-using Calvoro.CB.SDT.SDK.Commands;
 using Calvoro.CB.SDT.SDK.Communication.Core;
 using Calvoro.CB.SDT.SDK.Communication.Services.CO.Commands;
 using Calvoro.CB.SDT.SDK.Communication.Services.FrameMonitoring;
@@ -102,7 +101,7 @@ namespace RenviNix.Tabs.SummaryView
             {
                 // When channels are already known they are handled now. Otherwise the handler
                 // waits for the detection event and then unsubscribes itself.
-                if (SDTGlobal.ActivatedChannels != ActiveChannels.None)
+                if (SDTGlobal.ActivatedChannels != ActiveChannels.NotActivated)
                     OnChannelsDetected();
                 else
                     SDTGlobal.ChannelsDetected += OnChannelsDetected;
@@ -132,7 +131,7 @@ namespace RenviNix.Tabs.SummaryView
             {
                 _controller.Pause();
                 _frameServiceInProcess = true;
-                _frameService.AddFramesRequest(MELVALINUpdateType.FrameData);
+                _frameService.AddFramesRequest(new[] { MELVALINUpdateType.FrameData });
                 _frameService.Resume();
             }
             else

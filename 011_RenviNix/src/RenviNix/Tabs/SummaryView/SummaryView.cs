@@ -18,7 +18,7 @@ namespace RenviNix.Tabs.SummaryView
         public event EventHandler<CustomEventArgsWith2Params<byte, bool>> ActuatorMonitorChanged;
 
         private static string _directoryPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-        private static string _imgPath = $"{_directoryPath}\\Images\\Actuators\\";
+        private static string _imgPath = Path.Combine(_directoryPath, "Images", "Actuators") + Path.DirectorySeparatorChar;
         public event EventHandler<CustomEventArgs<bool>> PreventPowerDownChanged;
         public event EventHandler<CustomEventArgs<bool>> PrimaryChanged;
         private Label _titleLabel;
@@ -237,7 +237,7 @@ namespace RenviNix.Tabs.SummaryView
             _preventPowerDownCheckbox.AutoSize = true;
             // Stays disabled until InitKeepAliveCheckBox supplies the device's current state.
             _preventPowerDownCheckbox.Enabled = false;
-            _preventPowerDownCheckbox.Visible = SDTGlobal.CommunicationType == CommunicationTypeEnum.CB;
+            _preventPowerDownCheckbox.Visible = SDTGlobal.CommunicationType == CommunicationTypeEnum.USB;
             Controls.Add(_preventPowerDownCheckbox);
 
             _powerControl = new PowerControl(PowerControlType.Unknown, 20, 40);

@@ -6,7 +6,6 @@ using System.Windows.Forms;
 using RenviNix.Helpers;
 using ICSharpCode.SharpZipLib.Zip;
 using Calvoro.CB.SDT.SDK;
-using Calvoro.CB.SDT.SDK.ComZilla.Enums;
 using Calvoro.CB.SDT.SDK.Communication.Core;
 using Calvoro.CB.SDT.SDK.Communication.Services.Subscription;
 using Calvoro.CB.SDT.SDK.Communication.Types;
@@ -192,7 +191,7 @@ namespace RenviNix.Tabs.TroubleShooting
 
             // If channels are already known, the view is filled now. Otherwise filling waits for
             // the ChannelsDetected event.
-            if (ActivatedChannels != ActiveChannels.None)
+            if (ActivatedChannels != ActiveChannels.NotActivated)
                 OnChannelsDetected();
             else 
                 ChannelsDetected += OnChannelsDetected;

@@ -7,7 +7,6 @@ using RenviNix.Helpers;
 using GlobalUI;
 using Calvoro.CB.SDT.SDK;
 using Calvoro.CB.SDT.SDK.Controls;
-using Calvoro.CB.SDT.SDK.GUI.Controls;
 using Calvoro.CB.SDT.SDK.MVP;
 
 namespace RenviNix.Tabs.TroubleShooting
@@ -20,7 +19,7 @@ namespace RenviNix.Tabs.TroubleShooting
         /// Icon file names in tableIcons are resolved relative to this folder under the view DLL
         /// directory.
         /// </summary>
-        private static string _imgPath = string.Format("{0}\\Images\\Actuators\\", SDTGlobal.ViewDllDirectory);
+        private static string _imgPath = Path.Combine(SDTGlobal.ViewDllDirectory, "Images", "Actuators") + Path.DirectorySeparatorChar;
         public const uint MaxChannelsCount = 12;
 
         private ActuatorDataTable<MELVALINDataValueType> actuatorTable = null;

@@ -325,7 +325,7 @@ namespace RenviNix.Tabs.WeAssist
                     // the same name used for saved files. The file is deleted, and the note shown,
                     // only when sending succeeds. If sending fails, the file stays on disk and the
                     // user gets no message.
-                    string filePath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + $"\\{report_file_name}";
+                    string filePath = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), report_file_name);
                     FileHelper.CreateCSVReportFileExtended(filePath, "Title", reportData);
                     if (EmailHelper.SendEmailReport(filePath, "OneConnect™ for Microsoft Windows Integral assist report"))
                     {

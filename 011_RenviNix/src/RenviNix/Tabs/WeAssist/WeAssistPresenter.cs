@@ -4,7 +4,6 @@ using Calvoro.CB.SDT.SDK.Communication.Services.BA21.Data;
 using Calvoro.CB.SDT.SDK.Communication.Services.FrameMonitoring;
 using Calvoro.CB.SDT.SDK.Communication.Services;
 using Calvoro.CB.SDT.SDK.Controls;
-using Calvoro.CB.SDT.SDK.Factory;
 using Calvoro.CB.SDT.SDK.Logging;
 using Calvoro.CB.SDT.SDK.MVP;
 using System;

@@ -776,16 +776,16 @@ namespace RenviNix.Tabs.WeAssist
                 // Other.
                 string enumStr = $"DistanceRegister{registerNum - DistanceRegisters[0]}";
 
-                if (Enum.TryParse(typeof(WeAssistDataType), enumStr, out var temp))
-                    return (WeAssistDataType)temp;
+                if (Enum.TryParse<WeAssistDataType>(enumStr, out var temp))
+                    return temp;
                 else
                     return WeAssistDataType.Other;
             }
             else if (AssistSpeedRegisters.Contains(registerNum))
             {
                 string enumStr = $"AssistSpeedRegister{registerNum - AssistSpeedRegisters[0]}";
-                if (Enum.TryParse(typeof(WeAssistDataType), enumStr, out var temp))
-                    return (WeAssistDataType)temp;
+                if (Enum.TryParse<WeAssistDataType>(enumStr, out var temp))
+                    return temp;
                 else
                     return WeAssistDataType.Other;
             }

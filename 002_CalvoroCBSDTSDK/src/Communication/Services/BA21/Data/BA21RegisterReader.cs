@@ -4,13 +4,11 @@ using System.Diagnostics;
 using System.Linq;
 using System.Threading;
 using GlobalCommunication;
-using Calvoro.CB.SDT.SDK.Business;
 using Calvoro.CB.SDT.SDK.Communication.Core;
 using Calvoro.CB.SDT.SDK.Communication.Services.CO.Commands;
-using Calvoro.CB.SDT.SDK.Communication.Services.LCI.Data;
-using Calvoro.CB.SDT.SDK.Communication.Services.LCI.Services;
 using Calvoro.CB.SDT.SDK.Logging;
 using Calvoro.CB.SDT.Utils;
+using Trace = System.Diagnostics.Trace;
 
 namespace Calvoro.CB.SDT.SDK.Communication.Services.BA21.Data
 {
@@ -267,6 +265,7 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.BA21.Data
                     // ResumeServiceForLCIRequets. Other transports resume only when paused.
                     if (SDTGlobal.CommunicationType == GlobalCommunication.CommunicationTypeEnum.LCI_Remote ||
                         SDTGlobal.CommunicationType == GlobalCommunication.CommunicationTypeEnum.LCIUSB ||
+                        SDTGlobal.CommunicationType == GlobalCommunication.CommunicationTypeEnum.Cable ||
                         SDTGlobal.CommunicationType == GlobalCommunication.CommunicationTypeEnum.RemoteAccess)
                     {
                         ResumeServiceForLCIRequets();
@@ -294,6 +293,7 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.BA21.Data
                 {
                     if (SDTGlobal.CommunicationType == GlobalCommunication.CommunicationTypeEnum.LCI_Remote ||
                         SDTGlobal.CommunicationType == GlobalCommunication.CommunicationTypeEnum.LCIUSB ||
+                        SDTGlobal.CommunicationType == GlobalCommunication.CommunicationTypeEnum.Cable ||
                         SDTGlobal.CommunicationType == GlobalCommunication.CommunicationTypeEnum.RemoteAccess)
                     {
                         ResumeServiceForLCIRequets();
@@ -372,6 +372,7 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.BA21.Data
 
                     if (SDTGlobal.CommunicationType == GlobalCommunication.CommunicationTypeEnum.LCI_Remote ||
                         SDTGlobal.CommunicationType == GlobalCommunication.CommunicationTypeEnum.LCIUSB ||
+                        SDTGlobal.CommunicationType == GlobalCommunication.CommunicationTypeEnum.Cable ||
                         SDTGlobal.CommunicationType == GlobalCommunication.CommunicationTypeEnum.RemoteAccess)
                     {
                         ResumeServiceForLCIRequets();
@@ -472,18 +473,17 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.BA21.Data
                                 }
                             }
 
-                        // The result is stored and the waiter released before the request flags
-                        // are cleared. A new request queued in between is then cleared without
-                        // ever being read.
+                        // The request flags are cleared before the waiter is released, so a new
+                        // request the waiter queues at once is read.
                         _resultData = outputValues.ToDictionary(entry => entry.Key, entry => entry.Value);
-
-                        _syncOperationWaitHandle.Set();
 
                         lock (_oneShotReadListLocker)
                         {
                             _oneShotReadList = null;
                             _oneShotReadRequested = false;
                         }
+
+                        _syncOperationWaitHandle.Set();
 
 
                         // No event is raised if the reader was paused or stopped during the batch.
@@ -557,10 +557,11 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.BA21.Data
             ulong readResultSingleValue = 0;
             ulong[] readResultSplitted = null;
 
-            // Transports not listed here, and Default with a NID/NAD request, perform no read. The
+            // Transports not listed here, and Default or OpenBus with a NID/NAD request, perform no read. The
             // result is then a zero value with no error.
             switch (SDTGlobal.CommunicationType)
             {
+                case CommunicationTypeEnum.OpenBus when !reg.NidNadRequest:
                 case CommunicationTypeEnum.Default when !reg.NidNadRequest:
                     {
                         // Read data via NUD - just Send old controlbox command
@@ -568,7 +569,7 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.BA21.Data
                         {
                             // On the new framework, PCP2 and size-2 PCP registers use the extended
                             // read. Everything else uses the old read with size 2.
-                            if (SDTGlobal.PCPVersion == PCPMode.PCP2 || (SDTGlobal.PCPVersion == PCPMode.PCP && reg.Size == 2))
+                            if (SDTGlobal.PCPVersion == PCPMode.PCP2 || (SDTGlobal.PCPVersion == PCPMode.Auto && reg.Size == 2))
                             {
                                 readResultSingleValue = ReadDataExtendedOpenBus(
                                 (ushort)(CONTROL_BOX_READ_COMMAND + _nud),
@@ -607,6 +608,7 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.BA21.Data
                     }
                 case CommunicationTypeEnum.LCI_Remote:
                 case CommunicationTypeEnum.LCIUSB:
+                case CommunicationTypeEnum.Cable:
                 case CommunicationTypeEnum.RemoteAccess:
                     {
                         if (reg.NidNadRequest)
@@ -725,7 +727,7 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.BA21.Data
                     // not as results of their own.
                     if (!result.Key.EndsWith("_part2") && !result.Key.EndsWith("_errorCode"))
                     {
-                        string[] paramFragments = result.Key.Split(".");
+                        string[] paramFragments = result.Key.Split('.');
 
                         uint nid = 0;
                         uint nad = 0;
@@ -734,7 +736,7 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.BA21.Data
                         {
                             if (fragment.Contains("#"))
                             {
-                                string[] nidNadIdFragments = fragment.Split("#");
+                                string[] nidNadIdFragments = fragment.Split('#');
                                 if (nidNadIdFragments[0].ToUpper().StartsWith("NID"))
                                 {
                                     nid = uint.Parse(nidNadIdFragments[1]);

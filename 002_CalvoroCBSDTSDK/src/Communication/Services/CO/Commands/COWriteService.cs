@@ -111,6 +111,7 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.CO.Commands
                     return SendCommandToDevice(command, arg1, arg2, false);
                 }
             case CommunicationTypeEnum.LightControlInterface:
+            case CommunicationTypeEnum.Cable:
             case CommunicationTypeEnum.LCi2:
             case CommunicationTypeEnum.LightControlInterface_Network:
                 {

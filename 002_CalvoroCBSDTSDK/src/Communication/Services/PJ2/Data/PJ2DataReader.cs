@@ -397,6 +397,7 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.PJ2.Data
             }
 
             case GlobalCommunication.CommunicationTypeEnum.LightControlInterface:
+            case GlobalCommunication.CommunicationTypeEnum.Cable:
             case GlobalCommunication.CommunicationTypeEnum.LCi2:
             case GlobalCommunication.CommunicationTypeEnum.LightControlInterface_Network:
             {

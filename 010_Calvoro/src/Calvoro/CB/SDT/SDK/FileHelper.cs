@@ -18,6 +18,7 @@ using System.Windows.Forms;
 using System.Xml;
 using System.Xml.Schema;
 using System.Xml.Linq;
+using Trace = System.Diagnostics.Trace;
 using Image = iText.Layout.Element.Image;
 using PageSize = iText.Kernel.Geom.PageSize;
 using Point = System.Drawing.Point;

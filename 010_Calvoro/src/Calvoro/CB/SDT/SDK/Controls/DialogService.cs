@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using GlobalUI;
-using GlobalUI.ApplicationColor;
 using Timer = System.Windows.Forms.Timer;
 
 namespace Calvoro.CB.SDT.SDK.Controls

@@ -38,7 +38,7 @@ namespace Calvoro.CB.SDT.SDK.Controls
             set => mouseHoverColor = value;
         }
         
-        public override string Text { get; set; }
+        public override string Text { get; set; } = string.Empty;
         public bool IndependSelection { get; set; }
         public Color SelectedColor { get; set; }
         public Color DisabledColor { get; set; } 

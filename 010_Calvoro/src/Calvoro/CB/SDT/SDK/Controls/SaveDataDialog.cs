@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Forms;
 using GlobalUI;
-using GlobalUI.NotifiedProperty;
 
 namespace Calvoro.CB.SDT.SDK.Controls
 {

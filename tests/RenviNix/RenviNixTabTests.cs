@@ -1,0 +1,245 @@
+extern alias renvinix;
+using System.Reflection;
+using GlobalCommunication;
+using LCICommunicationInterface;
+using renvinix::Calvoro.CB.SDT.SDK;
+
+namespace Calvoro.Tests
+{
+    /// <summary>One RenviNix page on the simulated box for all tab tests: validation and scans run once.</summary>
+    public sealed class RenviNixPageFixture : IDisposable
+    {
+        internal readonly RenviNixPage Page;
+        internal readonly bool Valid;
+
+        public RenviNixPageFixture()
+        {
+            RenviNixView.Load();
+            Page = new RenviNixPage();
+            try
+            {
+                Valid = Page.WaitForValidation();
+            }
+            catch
+            {
+                Page.Dispose();
+                throw;
+            }
+        }
+
+        public void Dispose() => Page.Dispose();
+    }
+
+    /// <summary>
+    /// Issue 10, jobs 1-11: the RenviNix page on the simulated MELVALIN box over the LCI cable, each tab's presenter and
+    /// the SDK services as the configuration joins them: what each tab reads from the box, and what it sends.
+    /// </summary>
+    public sealed class RenviNixTabTests : IClassFixture<RenviNixPageFixture>
+    {
+        private const string Tabs = "RenviNix.Tabs.";
+        private readonly RenviNixPage _page;
+        private readonly bool _valid;
+
+        public RenviNixTabTests(RenviNixPageFixture fixture)
+        {
+            _page = fixture.Page;
+            _valid = fixture.Valid;
+        }
+
+        /// <summary>Shows a tab and waits until its texts contain all the given parts.</summary>
+        private string[] ShowAndWaitFor(string tab, params string[] parts)
+        {
+            Control view = _page.ShowTab(Tabs + tab);
+            string[] texts = null;
+            HostApp.Pump(() => parts.All(p => (texts = RenviNixPage.Texts(view)).Any(t => t != null && t.Contains(p))), 30000);
+            return texts;
+        }
+
+        private static void AssertShows(string[] texts, params string[] parts)
+        {
+            foreach (string part in parts)
+                Assert.True(texts.Any(t => t != null && t.Contains(part)), $"\"{part}\" not shown in: {string.Join(" | ", texts.Where(t => !string.IsNullOrEmpty(t)))}");
+        }
+
+        [Fact]
+        public void Job1_BoxValidates_AndTheTabsItSupportsShow()
+        {
+            Assert.True(_valid, "the box was not accepted");
+            Assert.Equal((ulong)0x1A2B, SDTGlobal.DeviceId);
+            string[] tabs = _page.VisibleTabButtons;
+            foreach (string tab in new[] { "SummaryView.SummaryView", "Actuators.ActuatorsView", "Controls.ControlsView", "Controls.ControlsAnalogView",
+                "Report.ReportView", "AdvancedSettings.AdvSettingsView", "TroubleShooting.TroubleShootingView", "SystemControl.SystemControlView",
+                "Battery.BatteryView" })
+            {
+                Assert.Contains(Tabs + tab, tabs);
+            }
+            // Channel 5 answers with the LA42 software number, channel 7 with another one (a PJ2 box).
+            Assert.True(SDTGlobal.LA42Defined);
+            Assert.True(SDTGlobal.PJ2SecondDefined);
+            Assert.Contains(Tabs + "LA42.LA42View", tabs);
+            Assert.Contains(Tabs + "PJ2.Pj2View", tabs);
+            // The device scan finds the WeAssist device on NAD 13.
+            Assert.Equal(13u, SDTGlobal.ConnectedDevices["WeAssist"]);
+            Assert.Contains(Tabs + "WeAssist.WeAssist", tabs);
+        }
+
+        [Fact]
+        public void Job2_Summary_ShowsPowerBatteryAndEachActuator()
+        {
+            Assert.True(_valid);
+            string[] texts = ShowAndWaitFor("SummaryView.SummaryView", "80 %", "ACT 7", "80 mm");
+            // Mains and smart battery at 80 %; actuators 1, 2 and the external 5 and 7 with position and direction.
+            AssertShows(texts, "80 %", "On Mains", "ACT 1", "ACT 2", "80 mm", "ACT 5", "ACT 7", "IDLE");
+        }
+
+        [Fact]
+        public void Job3_Actuators_ShowStatistics_AndReplaceSendsTheCommand()
+        {
+            Assert.True(_valid);
+            Control view = _page.ShowTab(Tabs + "Actuators.ActuatorsView");
+            string[] texts = ShowAndWaitFor("Actuators.ActuatorsView", "2550", "1850", "11000");
+            // Work (in + out), acc. duration and activations of actuator 1; work of the external actuator 5.
+            AssertShows(texts, "ACTUATOR 1", "2550", "11000", "310", "ACTUATOR 5", "1850");
+
+            using (RenviNixPage.AnswerDialogs())
+            {
+                Invoke(_page.Presenter(view), "View_ReplaceButtonClicked", view, NewCustomEventArgs(1));
+            }
+            // ReplaceActuator (Commands.xml 0x0100) with the mask of actuator 1, written with its CRC.
+            Assert.Equal(0x0100UL, _page.Read("Commands.RequestCommand"));
+            Assert.Equal(1UL, _page.Read("Commands.RequestArgument1"));
+            Assert.Equal((ulong)CrcCalculator.CalculateExtendedCrc2(0x0100, 1, 0), _page.Read("Commands.RequestCRC"));
+        }
+
+        [Fact]
+        public void Job4_Controls_ShowFramesAndIbCodes()
+        {
+            Assert.True(_valid);
+            AssertShows(ShowAndWaitFor("Controls.ControlsView", "H31"), "H-Frame", "A-Frame", "H31", "Power request");
+            AssertShows(ShowAndWaitFor("Controls.ControlsAnalogView", "H7"), "H-Frame", "H7");
+        }
+
+        [Fact]
+        public void Job5_Report_ShowsServiceAndSystemData_AndSavesServiceNotes()
+        {
+            Assert.True(_valid);
+            Control view = _page.ShowTab(Tabs + "Report.ReportView");
+            string[] texts = ShowAndWaitFor("Report.ReportView", "123456 v1.4", "2550");
+            AssertShows(texts, "Control box software: 123456 v1.4", "Hardware identifier: 3", "2550");
+
+            uint code = 0x0B03;   // notes 3 (handset replaced) and 11 (actuator 1 replaced)
+            using (RenviNixPage.AnswerDialogs())
+            {
+                Invoke(_page.Presenter(view), "View_SaveServices", view, NewCustomListEventArgs(new List<string> { "3:Handset replaced", "11:Actuator 1 replaced" }));
+                HostApp.Pump(() => false, 4000);
+            }
+            // The ServiceCode1 command (Commands.xml 0x0102) with the packed note codes.
+            Assert.Equal(0x0102UL, _page.Read("Commands.RequestCommand"));
+            Assert.Equal((ulong)code, _page.Read("Commands.RequestArgument1"));
+        }
+
+        [Fact]
+        public void Job6_AdvancedSettings_SaveDataWritesTheChangedStatistic()
+        {
+            Assert.True(_valid);
+            Control view = _page.ShowTab(Tabs + "AdvancedSettings.AdvSettingsView");
+            ShowAndWaitFor("AdvancedSettings.AdvSettingsView", "1350", "1200");
+            TextBox workIn = RenviNixPage.All(view).OfType<TextBox>().Single(t => t.Name == "WorkInAct1");
+            workIn.Text = "1300";
+            using (RenviNixPage.AnswerDialogs())
+            {
+                Invoke(_page.Presenter(view), "SaveData");
+                HostApp.Pump(() => false, 4000);
+            }
+            // "Write CH1WorkIn" (Commands.xml 0x0200) with the new value.
+            Assert.Equal(0x0200UL, _page.Read("Commands.RequestCommand"));
+            Assert.Equal(1300UL, _page.Read("Commands.RequestArgument1"));
+        }
+
+        [Fact]
+        public void Job7_Troubleshooting_ShowsCounters_AndSavesAllRegistersZipped()
+        {
+            Assert.True(_valid);
+            Control view = _page.ShowTab(Tabs + "TroubleShooting.TroubleShootingView");
+            string[] texts = ShowAndWaitFor("TroubleShooting.TroubleShootingView", "Duty cycle guard", "2550");
+            AssertShows(texts, "Control box error", "Duty cycle guard", "2550");
+
+            string log = Path.Combine(RenviNixView.Folder, "registers.log");
+            string zip = Path.Combine(RenviNixView.Folder, "Troubleshooting_log.zip");
+            File.Delete(log);
+            File.Delete(zip);
+            try
+            {
+                using (RenviNixPage.AnswerDialogs())
+                {
+                    Invoke(_page.Presenter(view), "View_SaveButtonClick", view, EventArgs.Empty);
+                    HostApp.Pump(() => File.Exists(zip), 60000);
+                }
+                // The mail client is an outside program; without one the files stay beside the view DLL.
+                Assert.True(File.Exists(zip), "no Troubleshooting_log.zip");
+                string registers = File.ReadAllText(log);
+                Assert.Contains("Actuator1.WorkIn", registers);
+                Assert.Contains("Status.CBStatusFlags", registers);
+            }
+            finally
+            {
+                File.Delete(log);
+                File.Delete(zip);
+            }
+        }
+
+        [Fact]
+        public void Job9_Battery_ShowsChargeHealthAndDetails()
+        {
+            Assert.True(_valid);
+            string[] texts = ShowAndWaitFor("Battery.BatteryView", "21086 / 1.2", "97 %");
+            AssertShows(texts, "21086 / 1.2", "97 %", "12/2024");
+            Assert.Equal(ConnectedBatteryType.BA21, SDTGlobal.InteligentBatteryConnected);
+        }
+
+        [Fact]
+        public void Job10_LA42AndPj2_ShowTheirIdentification()
+        {
+            Assert.True(_valid);
+            AssertShows(ShowAndWaitFor("LA42.LA42View", "999536", "V2-3"), "999536", "V2-3", "12/2024", "123456-3");
+            AssertShows(ShowAndWaitFor("PJ2.Pj2View", "666428"), "666428", "12/2024", "123456-3");
+        }
+
+        [Fact]
+        public void Job11_WeAssist_ShowsStaticAndDynamicValues()
+        {
+            Assert.True(_valid);
+            string[] texts = ShowAndWaitFor("WeAssist.WeAssist", "3456", "1.500");
+            AssertShows(texts, "3456", "1.500");
+        }
+
+        [Fact]
+        public void Job8_SystemControl_SendsUpdatesAndStopsIbCodes()
+        {
+            Assert.True(_valid);
+            Control view = _page.ShowTab(Tabs + "SystemControl.SystemControlView");
+            object presenter = _page.Presenter(view);
+            ulong before = _page.Read("Actuator1.Position_mm_x10");
+            // I code 1 (actuator 1), B code 1 (out), as the Send button hands them over.
+            var parameter = new IBControlParameter(1, 1, 200, false, false);
+            Invoke(presenter, "View_SendSystemControl", view, NewCustomEventArgs(parameter));
+            HostApp.Pump(() => false, 1500);
+            ulong moved = _page.Read("Actuator1.Position_mm_x10");
+            Assert.True(moved > before, $"actuator 1 did not move out ({before} -> {moved})");
+            Invoke(presenter, "View_StopSystemControl", view, EventArgs.Empty);
+            HostApp.Pump(() => false, 1500);
+            ulong stopped = _page.Read("Actuator1.Position_mm_x10");
+            HostApp.Pump(() => false, 1000);
+            Assert.Equal(stopped, _page.Read("Actuator1.Position_mm_x10"));
+        }
+
+        private static object NewCustomEventArgs(IBControlParameter parameter) => new CustomEventArgs<IBControlParameter>(parameter);
+
+        private static object NewCustomEventArgs(int actuator) => new CustomEventArgs<int>(actuator);
+
+        private static object NewCustomListEventArgs(List<string> notes) => new CustomListEventArgs<string>(notes);
+
+        private static void Invoke(object target, string method, params object[] args) =>
+            target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Invoke(target, args);
+    }
+}
