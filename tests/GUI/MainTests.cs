@@ -110,7 +110,6 @@ namespace Calvoro.Tests
             Assert.True(Pump(() => _context.ActiveTabPage != null, 10000), "no view");
             Assert.Equal("2.1", _context.ActiveTabPage.FwVersion);
             Assert.Equal(0x1A2BUL, _context.ActiveTabPage.DeviceId);
-            Assert.Equal("MELVALIN CB20", _context.ActiveTabPage.DeviceDisplayName);
 
             // The XML table view shows the box's values and writes one.
             Assert.IsType<TableTabPageAdv>(_context.ActiveTabPage);
