@@ -11,6 +11,7 @@ namespace Calvoro.Tests
     {
         internal readonly RenviNixPage Page;
         internal readonly bool Valid;
+        private readonly IDisposable _answers;
 
         public RenviNixPageFixture()
         {
@@ -25,9 +26,15 @@ namespace Calvoro.Tests
                 Page.Dispose();
                 throw;
             }
+            // The tabs' confirmations and notes (some open after a timer) are answered as a user confirming.
+            _answers = RenviNixPage.AnswerDialogs();
         }
 
-        public void Dispose() => Page.Dispose();
+        public void Dispose()
+        {
+            _answers?.Dispose();
+            Page.Dispose();
+        }
     }
 
     /// <summary>
@@ -101,10 +108,8 @@ namespace Calvoro.Tests
             // Work (in + out), acc. duration and activations of actuator 1; work of the external actuator 5.
             AssertShows(texts, "ACTUATOR 1", "2550", "11000", "310", "ACTUATOR 5", "1850");
 
-            using (RenviNixPage.AnswerDialogs())
-            {
-                Invoke(_page.Presenter(view), "View_ReplaceButtonClicked", view, NewCustomEventArgs(1));
-            }
+            Invoke(_page.Presenter(view), "View_ReplaceButtonClicked", view, NewCustomEventArgs(1));
+            HostApp.Pump(() => false, 2000);
             // ReplaceActuator (Commands.xml 0x0100) with the mask of actuator 1, written with its CRC.
             Assert.Equal(0x0100UL, _page.Read("Commands.RequestCommand"));
             Assert.Equal(1UL, _page.Read("Commands.RequestArgument1"));
@@ -128,11 +133,8 @@ namespace Calvoro.Tests
             AssertShows(texts, "Control box software: 123456 v1.4", "Hardware identifier: 3", "2550");
 
             uint code = 0x0B03;   // notes 3 (handset replaced) and 11 (actuator 1 replaced)
-            using (RenviNixPage.AnswerDialogs())
-            {
-                Invoke(_page.Presenter(view), "View_SaveServices", view, NewCustomListEventArgs(new List<string> { "3:Handset replaced", "11:Actuator 1 replaced" }));
-                HostApp.Pump(() => false, 4000);
-            }
+            Invoke(_page.Presenter(view), "View_SaveServices", view, NewCustomListEventArgs(new List<string> { "3:Handset replaced", "11:Actuator 1 replaced" }));
+            HostApp.Pump(() => false, 4000);
             // The ServiceCode1 command (Commands.xml 0x0102) with the packed note codes.
             Assert.Equal(0x0102UL, _page.Read("Commands.RequestCommand"));
             Assert.Equal((ulong)code, _page.Read("Commands.RequestArgument1"));
@@ -146,11 +148,8 @@ namespace Calvoro.Tests
             ShowAndWaitFor("AdvancedSettings.AdvSettingsView", "1350", "1200");
             TextBox workIn = RenviNixPage.All(view).OfType<TextBox>().Single(t => t.Name == "WorkInAct1");
             workIn.Text = "1300";
-            using (RenviNixPage.AnswerDialogs())
-            {
-                Invoke(_page.Presenter(view), "SaveData");
-                HostApp.Pump(() => false, 4000);
-            }
+            Invoke(_page.Presenter(view), "SaveData");
+            HostApp.Pump(() => false, 4000);
             // "Write CH1WorkIn" (Commands.xml 0x0200) with the new value.
             Assert.Equal(0x0200UL, _page.Read("Commands.RequestCommand"));
             Assert.Equal(1300UL, _page.Read("Commands.RequestArgument1"));
@@ -170,11 +169,9 @@ namespace Calvoro.Tests
             File.Delete(zip);
             try
             {
-                using (RenviNixPage.AnswerDialogs())
-                {
-                    Invoke(_page.Presenter(view), "View_SaveButtonClick", view, EventArgs.Empty);
-                    HostApp.Pump(() => File.Exists(zip), 60000);
-                }
+                Invoke(_page.Presenter(view), "View_SaveButtonClick", view, EventArgs.Empty);
+                HostApp.Pump(() => File.Exists(zip), 60000);
+                HostApp.Pump(() => false, 2000);
                 // The mail client is an outside program; without one the files stay beside the view DLL.
                 Assert.True(File.Exists(zip), "no Troubleshooting_log.zip");
                 string registers = File.ReadAllText(log);
