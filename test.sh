@@ -17,9 +17,14 @@ find /dev -maxdepth 1 -name "ttyUSB*" -xtype l -delete 2>/dev/null || true
 pkgs=$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')
 export MONO_IOMAP=all
 status=0
-LD_PRELOAD="$PWD/bin/ttyshim.so" xvfb-run -a mono "$pkgs/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" tests/bin/Calvoro.Tests.dll \
-  -noshadow -xml tests/bin/results.xml "$@" || status=$?
-if [ -f tests/bin/results.xml ]; then
-  sed -n 's/.*<assembly [^>]*passed="\([0-9]*\)" failed="\([0-9]*\)".*/\1 passed, \2 failed/p' tests/bin/results.xml
-fi
+# The links and Context are static singletons, so each test class runs in a process of its own.
+classes=$(for f in $(grep -rl '\[Fact\]\|\[Theory\]' tests --include=*.cs); do
+  grep -oP '^\s*(public |internal )?(sealed )?class \K\w+(?=\s*(:|$))' "$f"; done | sort -u)
+rm -f tests/bin/results-*.xml
+for c in $classes; do
+  LD_PRELOAD="$PWD/bin/ttyshim.so" xvfb-run -a mono "$pkgs/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" tests/bin/Calvoro.Tests.dll \
+    -noshadow -nologo -class "Calvoro.Tests.$c" -xml "tests/bin/results-$c.xml" "$@" || status=1
+done
+cat tests/bin/results-*.xml 2>/dev/null | sed -n 's/.*<assembly [^>]*passed="\([0-9]*\)" failed="\([0-9]*\)".*/\1 \2/p' |
+  awk '{p+=$1; f+=$2} END {print p+0 " passed, " f+0 " failed"}'
 exit $status
