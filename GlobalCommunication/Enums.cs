@@ -76,7 +76,8 @@ namespace GlobalCommunication
     /// <summary>
     /// The kind of data a parameter name stands for. Views read it by name from XML. A register of
     /// the map is ExtendedOpenbus on the IB link (008) and Register on the others, UInt8 when
-    /// auto-detect reads an id register: one value.
+    /// auto-detect reads an id register, Integer32Bit when the SDK reads or writes one: one value.
+    /// The SDK's OpenBus frames (ULong64Bit) are Openbus.
     /// </summary>
     public enum DataType
     {
@@ -97,15 +98,15 @@ namespace GlobalCommunication
         NIDUDSFrame,
         UDSWith24b,
         UDSWith24bByNID,
-        Integer32Bit,
-        ULong64Bit,
         UINT8,
         Uint32,
         DatatypeUInt,
         DatatypeString,
         PARAMETER,
         Reserved,
-        Histogram
+        Histogram,
+        Integer32Bit = ExtendedOpenbus,
+        ULong64Bit = Openbus
     }
 
     /// <summary>

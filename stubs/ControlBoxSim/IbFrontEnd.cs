@@ -185,7 +185,7 @@ namespace ControlBoxSim
 
         private Register Frame(uint frame)
         {
-            return _store.All.FirstOrDefault(r => r.Nid == 0 && r.Protocol.Contains("Openbus") && !r.Protocol.Contains("Extended") && r.Address == frame);
+            return _store.All.FirstOrDefault(r => r.Nid == RegisterStore.OB_NID && r.Address == frame);
         }
 
         private void SendFrame(uint frame)

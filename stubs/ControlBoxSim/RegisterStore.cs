@@ -11,7 +11,7 @@ namespace ControlBoxSim
         public string Name;        // parameter name in the map (or "NID#n.NAD#d.ParamId#p" for extra entries)
         public string Namespace;   // dataMap namespace
         public string Protocol;    // dataMap protocol: "Openbus", "ExtendedOpenbus", "NID:34", ...
-        public uint Nid;           // 0x20 for Extended OpenBus, n for "NID:n", 0 for OpenBus frames
+        public uint Nid;           // 0x20 for Extended OpenBus, n for "NID:n", 31 for OpenBus, else 0
         public uint Device;        // device / NAD
         public uint Address;       // register / parameter id
         public uint Size;          // bytes (2 = 16 bit, 4 = 32 bit ...)
@@ -24,6 +24,7 @@ namespace ControlBoxSim
     /// </summary>
     public class RegisterStore
     {
+        public const uint OB_NID = 0x1F;
         public const uint EOB_NID = 0x20;
         private readonly List<Register> _registers = new List<Register>();
         private readonly object _lock = new object();
@@ -44,6 +45,7 @@ namespace ControlBoxSim
                 uint nid = 0;
                 if (map.protocol.Contains("Extended")) nid = EOB_NID;
                 else if (map.protocol.ToLower().Contains("nid:")) nid = uint.Parse(map.protocol.Replace(" ", "").Split(':')[1]);
+                else if (map.protocol == "Openbus") nid = OB_NID;
                 foreach (var p in map.param)
                 {
                     _registers.Add(new Register

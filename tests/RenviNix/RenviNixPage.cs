@@ -61,7 +61,7 @@ namespace Calvoro.Tests
     /// <summary>
     /// The RenviNix page as the program hosts it, on the simulated MELVALIN box: the simulator on the shipped register map
     /// and values (stubs/ControlBoxSim/MELVALIN.values) behind /dev/ttyUSB62, Context on the LCI cable (authorized locally
-    /// with the simulator's key 1, map loaded), the page created from the view DLL as ConfigurationDeviceView does, shown
+    /// with the simulator's key 1) or on the IB box, map loaded, the page created from the view DLL as ConfigurationDeviceView does, shown
     /// in a form, active in Context, then told that the vitals arrived, which starts its validation (device number, external
     /// channel and device scans, tab conditions). Dispose closes it and stops link and box.
     /// </summary>
@@ -79,11 +79,13 @@ namespace Calvoro.Tests
         private readonly Form _form;
         private bool _validated;
 
-        public RenviNixPage()
+        /// <param name="link">Cable (the LCI cable, authorized locally) or OpenBus (the IB box).</param>
+        public RenviNixPage(CommunicationTypeEnum link = CommunicationTypeEnum.Cable)
         {
             Assembly view = RenviNixView.Load();
             HostApp.Copy(AppData, _dir);
-            _box = new SimulatedBox(MapFile, ValuesFile, Link);
+            bool ib = link == CommunicationTypeEnum.OpenBus;
+            _box = new SimulatedBox(MapFile, ValuesFile, ib ? null : Link, ib ? Link : null);
             try
             {
                 Context.ApplicationPath = _dir;
@@ -92,15 +94,22 @@ namespace Calvoro.Tests
                 Context.Options = Options.LoadFromXmlDocument(Path.Combine(_dir, "Options.xml"));
                 Context.Options.FullPEMFileName.Value = Path.Combine(SimulatedBox.Root, "stubs/ControlBoxSim/keys/key1.pem");
                 Context.GetOptions();
-                Context.ChangeCommunicationType(CommunicationTypeEnum.Cable);
-                if (!WaitFor(ConnectionStatus.CommunicationOk) && LCIConnectionInterface.GetPortnameList().Count > 1)
+                Context.ChangeCommunicationType(link);
+                if (ib)
                 {
-                    // Another box on this machine: pick ours.
-                    Context.SelectPort(Link);
-                    Assert.True(WaitFor(ConnectionStatus.CommunicationOk));
+                    Assert.True(WaitFor(ConnectionStatus.Connected));
                 }
-                Context.AuthorizeLocal();
-                Assert.True(WaitFor(ConnectionStatus.CommutationRefreshAuthorization));
+                else
+                {
+                    if (!WaitFor(ConnectionStatus.CommunicationOk) && LCIConnectionInterface.GetPortnameList().Count > 1)
+                    {
+                        // Another box on this machine: pick ours.
+                        Context.SelectPort(Link);
+                        Assert.True(WaitFor(ConnectionStatus.CommunicationOk));
+                    }
+                    Context.AuthorizeLocal();
+                    Assert.True(WaitFor(ConnectionStatus.CommutationRefreshAuthorization));
+                }
                 Context.LoadConfiguration(MapFile);
 
                 // The page registers the configuration's bindings itself.
@@ -115,8 +124,8 @@ namespace Calvoro.Tests
                 Page.DeviceNumber = "0x1A";
                 Page.DeviceId = 0;
                 Page.FwVersion = "2.1";
-                Page.CommunicationType = CommunicationTypeEnum.Cable;
-                Page.IsLocalAuthorization = true;
+                Page.CommunicationType = link;
+                Page.IsLocalAuthorization = !ib;
                 Page.UserEmail = Context.UserEmail;
                 Page.Dock = DockStyle.Fill;
                 _form = new Form { Width = 1300, Height = 850, Text = "RenviNix test" };

@@ -108,12 +108,12 @@ namespace Calvoro.Tests
             // Work (in + out), acc. duration and activations of actuator 1; work of the external actuator 5.
             AssertShows(texts, "ACTUATOR 1", "2550", "11000", "310", "ACTUATOR 5", "1850");
 
-            Invoke(_page.Presenter(view), "View_ReplaceButtonClicked", view, NewCustomEventArgs(1));
+            // Replace actuator 2 (ReplaceActuator, Commands.xml 0x0100, mask 2): the box clears its counters and counts the replacement.
+            Invoke(_page.Presenter(view), "View_ReplaceButtonClicked", view, NewCustomEventArgs(2));
             HostApp.Pump(() => false, 2000);
-            // ReplaceActuator (Commands.xml 0x0100) with the mask of actuator 1, written with its CRC.
-            Assert.Equal(0x0100UL, _page.Read("Commands.RequestCommand"));
-            Assert.Equal(1UL, _page.Read("Commands.RequestArgument1"));
-            Assert.Equal((ulong)CrcCalculator.CalculateExtendedCrc2(0x0100, 1, 0), _page.Read("Commands.RequestCRC"));
+            Assert.Equal(0UL, _page.Read("Actuator2.WorkIn"));
+            Assert.Equal(0UL, _page.Read("Actuator2.ActivationsOut"));
+            Assert.Equal(1UL, _page.Read("Actuator2.Replacements"));
         }
 
         [Fact]
@@ -135,9 +135,8 @@ namespace Calvoro.Tests
             uint code = 0x0B03;   // notes 3 (handset replaced) and 11 (actuator 1 replaced)
             Invoke(_page.Presenter(view), "View_SaveServices", view, NewCustomListEventArgs(new List<string> { "3:Handset replaced", "11:Actuator 1 replaced" }));
             HostApp.Pump(() => false, 4000);
-            // The ServiceCode1 command (Commands.xml 0x0102) with the packed note codes.
-            Assert.Equal(0x0102UL, _page.Read("Commands.RequestCommand"));
-            Assert.Equal((ulong)code, _page.Read("Commands.RequestArgument1"));
+            // The ServiceCode1 command (Commands.xml 0x0102) stores the packed note codes on the box.
+            Assert.Equal((ulong)code, _page.Read("ServiceCode1"));
         }
 
         [Fact]
@@ -146,13 +145,14 @@ namespace Calvoro.Tests
             Assert.True(_valid);
             Control view = _page.ShowTab(Tabs + "AdvancedSettings.AdvSettingsView");
             ShowAndWaitFor("AdvancedSettings.AdvSettingsView", "1350", "1200");
-            TextBox workIn = RenviNixPage.All(view).OfType<TextBox>().Single(t => t.Name == "WorkInAct1");
+            TextBox workIn = RenviNixPage.All(view).OfType<TextBox>().Single(t => t.Name == "WorkInAct2");
+            string current = _page.Read("Actuator2.WorkIn").ToString();
+            Assert.True(HostApp.Pump(() => workIn.Text == current, 30000), "actuator 2 not read");
             workIn.Text = "1300";
             Invoke(_page.Presenter(view), "SaveData");
             HostApp.Pump(() => false, 4000);
-            // "Write CH1WorkIn" (Commands.xml 0x0200) with the new value.
-            Assert.Equal(0x0200UL, _page.Read("Commands.RequestCommand"));
-            Assert.Equal(1300UL, _page.Read("Commands.RequestArgument1"));
+            // "Write CH2WorkIn" (Commands.xml 0x0210) sets the statistic on the box.
+            Assert.Equal(1300UL, _page.Read("Actuator2.WorkIn"));
         }
 
         [Fact]
@@ -236,7 +236,35 @@ namespace Calvoro.Tests
 
         private static object NewCustomListEventArgs(List<string> notes) => new CustomListEventArgs<string>(notes);
 
-        private static void Invoke(object target, string method, params object[] args) =>
+        internal static void Invoke(object target, string method, params object[] args) =>
             target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Invoke(target, args);
+    }
+
+    /// <summary>
+    /// Issue 10 over the IB box (IB30): the SDK's command protocol writes its registers through the IB link and waits for
+    /// the box's answer. Advanced settings stops at the first command not answered Done, so both statistics reach the box
+    /// only when the first command's answer came back.
+    /// </summary>
+    public sealed class RenviNixIbTests
+    {
+        public RenviNixIbTests() => RenviNixView.Load();
+
+        [Fact]
+        public void AdvancedSettings_OverTheIbBox_EachCommandIsAnsweredDone()
+        {
+            using var page = new RenviNixPage(CommunicationTypeEnum.OpenBus);
+            using var answers = RenviNixPage.AnswerDialogs();
+            Assert.True(page.WaitForValidation(), "the box was not accepted");
+            Control view = page.ShowTab("RenviNix.Tabs.AdvancedSettings.AdvSettingsView");
+            TextBox[] boxes = RenviNixPage.All(view).OfType<TextBox>().ToArray();
+            TextBox workIn = boxes.Single(t => t.Name == "WorkInAct2"), workOut = boxes.Single(t => t.Name == "WorkOutAct2");
+            Assert.True(HostApp.Pump(() => workIn.Text == "800" && workOut.Text == "950", 30000), "actuator 2 not read");
+            workIn.Text = "810";
+            workOut.Text = "960";
+            RenviNixTabTests.Invoke(page.Presenter(view), "SaveData");
+            HostApp.Pump(() => false, 8000);
+            Assert.Equal(810UL, page.Read("Actuator2.WorkIn"));
+            Assert.Equal(960UL, page.Read("Actuator2.WorkOut"));
+        }
     }
 }
