@@ -145,14 +145,15 @@ namespace Calvoro.Tests
             Assert.True(_valid);
             Control view = _page.ShowTab(Tabs + "AdvancedSettings.AdvSettingsView");
             ShowAndWaitFor("AdvancedSettings.AdvSettingsView", "1350", "1200");
-            TextBox workIn = RenviNixPage.All(view).OfType<TextBox>().Single(t => t.Name == "WorkInAct2");
-            string current = _page.Read("Actuator2.WorkIn").ToString();
-            Assert.True(HostApp.Pump(() => workIn.Text == current, 30000), "actuator 2 not read");
-            workIn.Text = "1300";
+            TextBox[] boxes = RenviNixPage.All(view).OfType<TextBox>().ToArray();
+            // Work in and out change, their sum (shown by the other tabs) stays 2550.
+            boxes.Single(t => t.Name == "WorkInAct1").Text = "1300";
+            boxes.Single(t => t.Name == "WorkOutAct1").Text = "1250";
             Invoke(_page.Presenter(view), "SaveData");
-            HostApp.Pump(() => false, 4000);
-            // "Write CH2WorkIn" (Commands.xml 0x0210) sets the statistic on the box.
-            Assert.Equal(1300UL, _page.Read("Actuator2.WorkIn"));
+            HostApp.Pump(() => false, 5000);
+            // "Write CH1WorkIn" and "Write CH1WorkOut" (Commands.xml 0x0200, 0x0201) set the statistics on the box.
+            Assert.Equal(1300UL, _page.Read("Actuator1.WorkIn"));
+            Assert.Equal(1250UL, _page.Read("Actuator1.WorkOut"));
         }
 
         [Fact]
@@ -192,6 +193,10 @@ namespace Calvoro.Tests
             string[] texts = ShowAndWaitFor("Battery.BatteryView", "21086 / 1.2", "97 %");
             AssertShows(texts, "21086 / 1.2", "97 %", "12/2024");
             Assert.Equal(ConnectedBatteryType.BA21, SDTGlobal.InteligentBatteryConnected);
+            // The box reports batteries ID1 and ID2; choosing ID2 shows the battery on NUD 2.
+            Control view = (Control)_page.Views[Tabs + "Battery.BatteryView"];
+            RenviNixPage.All(view).Single(c => c.Name == "batteryCombobox").Text = "Battery ID2";
+            AssertShows(ShowAndWaitFor("Battery.BatteryView", "21086 / 3.4", "88 %"), "21086 / 3.4", "88 %");
         }
 
         [Fact]
