@@ -222,19 +222,19 @@ namespace Calvoro.Tests
 
         public static IEnumerable<Control> All(Control control) => control.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
 
-        /// <summary>One register of the box, read through Context as the program reads it.</summary>
-        public ulong Read(string name)
+        /// <summary>One register of the box (or, with DataType.Openbus, a frame: "Global." + name), read through Context as the program reads it.</summary>
+        public ulong Read(string name, DataType type = DataType.Register)
         {
             var values = new BlockingCollection<Dictionary<string, ulong>>();
             Context.OnDataReady handler = values.Add;
             Context.DataReady += handler;
             try
             {
-                string id = "MELVALIN." + name;
+                string id = (type == DataType.Openbus ? "Global." : "MELVALIN.") + name;
                 // The page's own services subscribe too, and a subscription replaces the one before: ask again until answered.
                 for (int attempt = 0; attempt < 10; attempt++)
                 {
-                    Assert.Equal(ParameterResult.Ok, Context.StartSubscribtion(SubscribtionMode.OneShot, DataType.Register, new[] { id }));
+                    Assert.Equal(ParameterResult.Ok, Context.StartSubscribtion(SubscribtionMode.OneShot, type, new[] { id }));
                     ulong value = 0;
                     bool found = false;
                     // Pumps this (the page's) thread while waiting: the page's own handlers run on it.

@@ -1,8 +1,10 @@
 extern alias renvinix;
 using System.Reflection;
+using Calvoro.CB.SDT.Business;
 using GlobalCommunication;
 using LCICommunicationInterface;
 using renvinix::Calvoro.CB.SDT.SDK;
+using renvinix::Calvoro.CB.SDT.SDK.Controls;
 
 namespace Calvoro.Tests
 {
@@ -140,6 +142,37 @@ namespace Calvoro.Tests
         }
 
         [Fact]
+        public void Job5_Report_SavesToAFile_WithTheBatteryData()
+        {
+            Assert.True(_valid);
+            Control view = _page.ShowTab(Tabs + "Report.ReportView");
+            ShowAndWaitFor("Report.ReportView", "123456 v1.4", "2550");
+            object tabs = view.GetType().GetField("tabControl", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(view);
+            // Save report is enabled once the system table is built for the active channels (the button's Enabled also
+            // reads the form's, which Mono leaves false after a modal dialog).
+            FieldInfo needTable = view.GetType().GetField("needInitSystemDataPanel", BindingFlags.Instance | BindingFlags.NonPublic);
+            Assert.True(HostApp.Pump(() => !(bool)needTable.GetValue(view), 30000), "Save report stays disabled");
+            var data = (List<ReportData>)tabs.GetType().GetMethod("GetDataList", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(tabs, null);
+            string file = Path.Combine(Path.GetTempPath(), "cbreport-" + Guid.NewGuid().ToString("N") + ".csv");
+            try
+            {
+                // What Save report hands on for a CSV file once the user picked it; the presenter reads the battery first.
+                Action save = () => FileHelper.CreateCSVReportFile(file, "Report", data);
+                Invoke(tabs, "OnSaveReport", data, save);
+                Assert.True(HostApp.Pump(() => File.Exists(file), 30000), "no report file");
+                HostApp.Pump(() => false, 500);
+                string text = File.ReadAllText(file);
+                Assert.Contains("Control box software number; 123456", text);
+                Assert.Contains("Actuator 1: Work; 2550", text);
+                Assert.Contains("Battery: SW number; 21086", text);
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        [Fact]
         public void Job6_AdvancedSettings_SaveDataWritesTheChangedStatistic()
         {
             Assert.True(_valid);
@@ -197,6 +230,8 @@ namespace Calvoro.Tests
             Control view = (Control)_page.Views[Tabs + "Battery.BatteryView"];
             RenviNixPage.All(view).Single(c => c.Name == "batteryCombobox").Text = "Battery ID2";
             AssertShows(ShowAndWaitFor("Battery.BatteryView", "21086 / 3.4", "88 %"), "21086 / 3.4", "88 %");
+            // The Report button shows only for a @calvoro.com user; behind that check, the report is of the battery shown.
+            Assert.Contains("Battery health; 88 %", SaveReportAsCsv(view));
         }
 
         [Fact]
@@ -213,6 +248,31 @@ namespace Calvoro.Tests
             Assert.True(_valid);
             string[] texts = ShowAndWaitFor("WeAssist.WeAssist", "3456", "1.500");
             AssertShows(texts, "3456", "1.500");
+
+            // The report reads ReportInput.json's registers.
+            Assert.Contains("AC SW no.", SaveReportAsCsv((Control)_page.Views[Tabs + "WeAssist.WeAssist"]));
+        }
+
+        /// <summary>
+        /// A tab's report button, once its save and file dialogs chose a CSV file: the report is read while the progress
+        /// dialog shows, then written. Returns the file's text.
+        /// </summary>
+        private static string SaveReportAsCsv(Control view)
+        {
+            string file = Path.Combine(Path.GetTempPath(), "cbreport-" + Guid.NewGuid().ToString("N") + ".csv");
+            try
+            {
+                view.GetType().GetField("_saveType", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(view, SaveType.CSVFile);
+                ((SaveFileDialog)view.GetType().GetField("saveFileDialog", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(view)).FileName = file;
+                Invoke(view, "RaiseReadReportEvent");
+                Assert.True(HostApp.Pump(() => File.Exists(file), 30000), "no report file");
+                HostApp.Pump(() => false, 500);
+                return File.ReadAllText(file);
+            }
+            finally
+            {
+                File.Delete(file);
+            }
         }
 
         [Fact]
@@ -248,7 +308,8 @@ namespace Calvoro.Tests
     /// <summary>
     /// Issue 10 over the IB box (IB30): the SDK's command protocol writes its registers through the IB link and waits for
     /// the box's answer. Advanced settings stops at the first command not answered Done, so both statistics reach the box
-    /// only when the first command's answer came back.
+    /// only when the first command's answer came back. "Prevent power down" (shown on the IB box only) sets and clears the
+    /// keep-alive bit of Frame.DATA.
     /// </summary>
     public sealed class RenviNixIbTests
     {
@@ -270,6 +331,28 @@ namespace Calvoro.Tests
             HostApp.Pump(() => false, 8000);
             Assert.Equal(810UL, page.Read("Actuator2.WorkIn"));
             Assert.Equal(960UL, page.Read("Actuator2.WorkOut"));
+        }
+
+        [Fact]
+        public void Summary_PreventPowerDown_SetsAndClearsTheKeepAliveBit()
+        {
+            // Vitals come in again while the page validates (the side menu reads them for the page shown, on the UI
+            // thread); they resume polling, so the frame read of this first visit is not answered. Leaving the tab drops
+            // that read.
+            SDTGlobal.OnChannelsDetected vitalsAgain = () => Application.OpenForms[0].BeginInvoke((Action)Context.VitalsReceived);
+            SDTGlobal.ChannelsDetected += vitalsAgain;
+            using var page = new RenviNixPage(CommunicationTypeEnum.OpenBus);
+            Assert.True(page.WaitForValidation(), "the box was not accepted");
+            SDTGlobal.ChannelsDetected -= vitalsAgain;
+            page.ShowTab("RenviNix.Tabs.Actuators.ActuatorsView");
+            Control view = page.ShowTab("RenviNix.Tabs.SummaryView.SummaryView");
+            CheckBox preventPowerDown = RenviNixPage.All(view).OfType<CheckBox>().Single(c => c.Text == "Prevent power down");
+            // The frame read on showing the tab again enables the box; a clear bit is set right away.
+            Assert.True(HostApp.Pump(() => preventPowerDown.Enabled, 15000), "the frame was not read");
+            Assert.True(preventPowerDown.Checked);
+            Assert.Equal(0x1000UL, page.Read("Frame.DATA", DataType.Openbus) & 0x1000);
+            preventPowerDown.Checked = false;
+            Assert.Equal(0UL, page.Read("Frame.DATA", DataType.Openbus) & 0x1000);
         }
     }
 }

@@ -150,6 +150,8 @@ namespace RenviNix.Tabs.SummaryView
         {
             SDTLogger.Debug("SummaryPresenter: OnDeactivated");
             _frameService.Pause();
+            // A frame read still pending is dropped with the pause, so the next activation asks again.
+            _frameServiceInProcess = false;
             // CancelRequest drops the request in flight so no reply arrives after the tab is left.
             _controller.Pause();
             _controller.CancelRequest();
