@@ -1,6 +1,5 @@
 extern alias renvinix;
 using System.Reflection;
-using Calvoro.CB.SDT.Business;
 using GlobalCommunication;
 using LCICommunicationInterface;
 using renvinix::Calvoro.CB.SDT.SDK;
@@ -336,14 +335,10 @@ namespace Calvoro.Tests
         [Fact]
         public void Summary_PreventPowerDown_SetsAndClearsTheKeepAliveBit()
         {
-            // Vitals come in again while the page validates (the side menu reads them for the page shown, on the UI
-            // thread); they resume polling, so the frame read of this first visit is not answered. Leaving the tab drops
-            // that read.
-            SDTGlobal.OnChannelsDetected vitalsAgain = () => Application.OpenForms[0].BeginInvoke((Action)Context.VitalsReceived);
-            SDTGlobal.ChannelsDetected += vitalsAgain;
+            // The Summary tab shows first and asks for the frame before the box is validated; polling resumes once it is,
+            // so that read is not answered. Leaving the tab drops it.
             using var page = new RenviNixPage(CommunicationTypeEnum.OpenBus);
             Assert.True(page.WaitForValidation(), "the box was not accepted");
-            SDTGlobal.ChannelsDetected -= vitalsAgain;
             page.ShowTab("RenviNix.Tabs.Actuators.ActuatorsView");
             Control view = page.ShowTab("RenviNix.Tabs.SummaryView.SummaryView");
             CheckBox preventPowerDown = RenviNixPage.All(view).OfType<CheckBox>().Single(c => c.Text == "Prevent power down");
