@@ -1,15 +1,11 @@
 extern alias renvinix;
 using System.Collections;
 using System.Collections.Concurrent;
-using System.Diagnostics;
 using System.Reflection;
 using Calvoro.CB.SDT.Business;
-using Calvoro.CB.SDT.GUI.BaseTabPage;
 using GlobalCommunication;
-using LCICommunicationInterface;
 using renvinix::Calvoro.CB.SDT.SDK;
 using renvinix::Calvoro.CB.SDT.SDK.Communication.Types;
-using renvinix::Calvoro.CB.SDT.SDK.Controls;
 using renvinix::RenviNix;
 
 namespace Calvoro.Tests
@@ -59,82 +55,28 @@ namespace Calvoro.Tests
     }
 
     /// <summary>
-    /// The RenviNix page as the program hosts it, on the simulated MELVALIN box: the simulator on the shipped register map
-    /// and values (stubs/ControlBoxSim/MELVALIN.values) behind /dev/ttyUSB62, Context on the LCI cable (authorized locally
-    /// with the simulator's key 1) or on the IB box, map loaded, the page created from the view DLL as ConfigurationDeviceView does, shown
-    /// in a form, active in Context, then told that the vitals arrived, which starts its validation (device number, external
-    /// channel and device scans, tab conditions). Dispose closes it and stops link and box.
+    /// The RenviNix page as the program hosts it (ViewPageHost), on the simulated MELVALIN box: the simulator on the shipped
+    /// register map and values (stubs/ControlBoxSim/MELVALIN.values) behind /dev/ttyUSB62, on the LCI cable or the IB box.
+    /// Its validation runs device number, external channel and device scans and the tab conditions.
     /// </summary>
-    internal sealed class RenviNixPage : IDisposable
+    internal sealed class RenviNixPage : ViewPageHost
     {
         public const string Link = "/dev/ttyUSB62";
-        public static readonly string AppData = Path.Combine(SimulatedBox.Root, "005_CalvoroCBSDTGUI/AppData");
         public static readonly string MapFile = Path.Combine(AppData, "Devices/MELVALIN/MELVALIN.xml");
         public static readonly string ValuesFile = Path.Combine(SimulatedBox.Root, "stubs/ControlBoxSim/MELVALIN.values");
-        public readonly Context Context = Context.Instance;
-        public readonly BaseTabPage Page;
-        private readonly BlockingCollection<ConnectionStatus> _states = new BlockingCollection<ConnectionStatus>();
-        private readonly string _dir = Path.Combine(Path.GetTempPath(), "cbrenvinix-" + Guid.NewGuid().ToString("N").Substring(0, 8));
-        private readonly SimulatedBox _box;
-        private readonly Form _form;
-        private bool _validated;
 
         /// <param name="link">Cable (the LCI cable, authorized locally) or OpenBus (the IB box).</param>
         public RenviNixPage(CommunicationTypeEnum link = CommunicationTypeEnum.Cable)
         {
             Assembly view = RenviNixView.Load();
-            HostApp.Copy(AppData, _dir);
             bool ib = link == CommunicationTypeEnum.OpenBus;
-            _box = new SimulatedBox(MapFile, ValuesFile, ib ? null : Link, ib ? Link : null);
             try
             {
-                Context.ApplicationPath = _dir;
-                Context.ConnectionStateChanged += OnState;
-                Context.StatusMsgChanged += OnStatusMsg;
-                Context.Options = Options.LoadFromXmlDocument(Path.Combine(_dir, "Options.xml"));
-                Context.Options.FullPEMFileName.Value = Path.Combine(SimulatedBox.Root, "stubs/ControlBoxSim/keys/key1.pem");
-                Context.GetOptions();
-                Context.ChangeCommunicationType(link);
-                if (ib)
-                {
-                    Assert.True(WaitFor(ConnectionStatus.Connected));
-                }
-                else
-                {
-                    if (!WaitFor(ConnectionStatus.CommunicationOk) && LCIConnectionInterface.GetPortnameList().Count > 1)
-                    {
-                        // Another box on this machine: pick ours.
-                        Context.SelectPort(Link);
-                        Assert.True(WaitFor(ConnectionStatus.CommunicationOk));
-                    }
-                    Context.AuthorizeLocal();
-                    Assert.True(WaitFor(ConnectionStatus.CommutationRefreshAuthorization));
-                }
-                Context.LoadConfiguration(MapFile);
-
+                Connect(new SimulatedBox(MapFile, ValuesFile, ib ? null : Link, ib ? Link : null), MapFile, link, Link);
                 // The page registers the configuration's bindings itself.
                 RenviNixView.ClearRegistries();
                 SDTGlobal.InitViewFinished += OnInitViewFinished;
-                Page = (BaseTabPage)Activator.CreateInstance(view.GetTypes().First(t => t.BaseType == typeof(BaseTabPage)));
-                Page.DeviceName = "MELVALIN";
-                Page.ViewName = "RenviNix";
-                Page.DevicePath = Path.Combine(AppData, "Devices");
-                // What the side-menu item hands the device's views once its vitals arrived.
-                Page.ExternalChannelDefined = new bool[8];
-                Page.DeviceNumber = "0x1A";
-                Page.DeviceId = 0;
-                Page.FwVersion = "2.1";
-                Page.CommunicationType = link;
-                Page.IsLocalAuthorization = !ib;
-                Page.UserEmail = Context.UserEmail;
-                Page.Dock = DockStyle.Fill;
-                _form = new Form { Width = 1300, Height = 850, Text = "RenviNix test" };
-                _form.Controls.Add(Page);
-                _form.Show();
-                HostApp.Pump(() => Page.IsHandleCreated);
-                Context.ActiveTabPage = Page;
-                Page.ActiveView = true;
-                Page.VitalsReceived();
+                Host(view, "MELVALIN", "RenviNix", "0x1A", 0, "2.1", new Size(1300, 850));
             }
             catch
             {
@@ -143,38 +85,8 @@ namespace Calvoro.Tests
             }
         }
 
-        /// <summary>Waits for the page's validation to end; true when the device was found valid.</summary>
-        public bool WaitForValidation()
-        {
-            // A validation that does not end leaves its progress dialog open, and that dialog's loop holds the pump.
-            var watchdog = new System.Windows.Forms.Timer { Interval = 100000 };
-            watchdog.Tick += (s, e) =>
-            {
-                watchdog.Dispose();
-                foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f != _form).ToArray()) form.Close();
-            };
-            watchdog.Start();
-            Assert.True(HostApp.Pump(() => _validated, 90000), "validation did not end");
-            watchdog.Dispose();
-            HostApp.Pump(() => false, 500);
-            return (bool)Page.GetType().GetField("_isDeviceValid", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Page);
-        }
-
-        /// <summary>The page's tab views by class name (the Tabs.xml className).</summary>
-        public IDictionary Views => (IDictionary)Page.GetType().GetField("_tabControls", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Page);
-
-        private ButtonBar Bar => All(Page).OfType<ButtonBar>().Single();
-
-        /// <summary>Class names of the tab buttons shown in the button bar, in order.</summary>
-        public string[] VisibleTabButtons => Bar.Controls.OfType<PictureBox>().Where(b => b.Visible).Select(b => b.Name).ToArray();
-
-        /// <summary>Clicks the tab's button, as a user does, and returns its view.</summary>
-        public Control ShowTab(string className)
-        {
-            Bar.SelectButton(className);
-            HostApp.Pump(() => false, 200);
-            return (Control)Views[className];
-        }
+        /// <summary>Waits for the page's validation (with its scans) to end; true when the device was found valid.</summary>
+        public bool WaitForValidation() => WaitForValidation(90000);
 
         /// <summary>The presenter the MVP manager created for a view.</summary>
         public object Presenter(Control view)
@@ -220,8 +132,6 @@ namespace Calvoro.Tests
         /// <summary>Texts of all labels and text boxes of a control, for finding what a tab shows.</summary>
         public static string[] Texts(Control control) => All(control).Where(c => c is Label || c is TextBox).Select(c => c.Text).ToArray();
 
-        public static IEnumerable<Control> All(Control control) => control.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
-
         /// <summary>One register of the box (or, with DataType.Openbus, a frame: "Global." + name), read through Context as the program reads it.</summary>
         public ulong Read(string name, DataType type = DataType.Register)
         {
@@ -256,42 +166,14 @@ namespace Calvoro.Tests
             }
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
             SDTGlobal.InitViewFinished -= OnInitViewFinished;
             // A validation still running ends after the page is gone: its events must find no presenter of this page.
             foreach (string name in new[] { "InitViewFinished", "ChannelsDetected" })
                 typeof(SDTGlobal).GetField(name, BindingFlags.Static | BindingFlags.NonPublic)?.SetValue(null, null);
-            if (Page != null)
-            {
-                Page.ActiveView = false;
-            }
-            Context.ActiveTabPage = null;
-            _form?.Close();
-            _form?.Dispose();
-            Context.StopCommunication();
-            Context.ConnectionStateChanged -= OnState;
-            Context.StatusMsgChanged -= OnStatusMsg;
-            Context.CommunicationType = CommunicationTypeEnum.OpenBus;
-            _box.Dispose();
+            base.Dispose();
             RenviNixView.ClearRegistries();
-            try { Directory.Delete(_dir, true); } catch (IOException) { }
         }
-
-        private bool WaitFor(ConnectionStatus status, int milliseconds = 15000)
-        {
-            var watch = Stopwatch.StartNew();
-            while (_states.TryTake(out var s, Math.Max(0, milliseconds - (int)watch.ElapsedMilliseconds)))
-            {
-                if (s == status) return true;
-            }
-            return false;
-        }
-
-        private void OnInitViewFinished() => _validated = true;
-
-        private void OnState() => _states.Add(Context.ConnectionInfo.Status);
-
-        private void OnStatusMsg() { }
     }
 }
