@@ -54,7 +54,10 @@ namespace RenviNix.Helpers
             new RegisterDescription(ChargingState, "Charging state", 2, false)
         };
 
-        private static readonly RegisterDescription[] BA21Registers =
+        /// <summary>
+        /// Charge state and identification, read from every known model ahead of the model's own registers.
+        /// </summary>
+        private static readonly RegisterDescription[] ModelCommonRegisters =
         {
             new RegisterDescription(StateOfChargePercent, "State of charge", 2, false),
             new RegisterDescription(ChargingState, "Charging state", 2, false),
@@ -63,7 +66,11 @@ namespace RenviNix.Helpers
             new RegisterDescription(RevisionMajor, "SW version major", 4, false),
             new RegisterDescription(RevisionMinor, "SW version minor", 4, false),
             new RegisterDescription(EndProductionWeekYear, "Production week / year", 4, false),
-            new RegisterDescription(EndPoAndSerialNum, "PO number and series number", 8, false),
+            new RegisterDescription(EndPoAndSerialNum, "PO number and series number", 8, false)
+        };
+
+        private static readonly RegisterDescription[] BA21Registers = ModelCommonRegisters.Concat(new[]
+        {
             new RegisterDescription(BatteryHealth, "Battery health", 2, false),
             new RegisterDescription(ActualTemperature, "Actual temp. in battery box", 2, true),
             new RegisterDescription(ActualPackCurrent, "Actual pack current", 2, true),
@@ -72,21 +79,13 @@ namespace RenviNix.Helpers
             new RegisterDescription(NumberOfDischargeOvercurrent, "Number of discharge overcurrent", 2, false),
             new RegisterDescription(NumberOfUnderTemperature, "Number of undertemperature", 2, false),
             new RegisterDescription(NumberOfOverTemperature, "Number of overtemperature", 2, false)
-        };
+        }).ToArray();
 
-        private static readonly RegisterDescription[] BA19Registers =
+        private static readonly RegisterDescription[] BA19Registers = ModelCommonRegisters.Concat(new[]
         {
-            new RegisterDescription(StateOfChargePercent, "State of charge", 2, false),
-            new RegisterDescription(ChargingState, "Charging state", 2, false),
-            new RegisterDescription(DesignedCapacity, "Battery capacity, designed", 2, false),
-            new RegisterDescription(SoftwareNumber, "SW number", 4, false),
-            new RegisterDescription(RevisionMajor, "SW version major", 4, false),
-            new RegisterDescription(RevisionMinor, "SW version minor", 4, false),
-            new RegisterDescription(EndProductionWeekYear, "Production week / year", 4, false),
-            new RegisterDescription(EndPoAndSerialNum, "PO number and series number", 8, false),
             new RegisterDescription(PackVoltage, "Battery pack voltage", 2, false),
             new RegisterDescription(ActualPackCurrent, "Charging current", 2, true)
-        };
+        }).ToArray();
 
         private static readonly string[] ChargingStates = { "Idle", "Charging", "Discharging", "Fully charged" };
 
