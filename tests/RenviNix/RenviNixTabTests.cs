@@ -307,8 +307,7 @@ namespace Calvoro.Tests
     /// <summary>
     /// Issue 10 over the IB box (IB30): the SDK's command protocol writes its registers through the IB link and waits for
     /// the box's answer. Advanced settings stops at the first command not answered Done, so both statistics reach the box
-    /// only when the first command's answer came back. "Prevent power down" (shown on the IB box only) sets and clears the
-    /// keep-alive bit of Frame.DATA.
+    /// only when the first command's answer came back.
     /// </summary>
     public sealed class RenviNixIbTests
     {
@@ -331,6 +330,16 @@ namespace Calvoro.Tests
             Assert.Equal(810UL, page.Read("Actuator2.WorkIn"));
             Assert.Equal(960UL, page.Read("Actuator2.WorkOut"));
         }
+    }
+
+    /// <summary>
+    /// Issue 10, job 2 over the IB box (IB30): "Prevent power down" (shown on the IB box only) sets and clears the
+    /// keep-alive bit of Frame.DATA. A class of its own: a second page in the same process meets the first one's services
+    /// on the static IB link.
+    /// </summary>
+    public sealed class RenviNixIbSummaryTests
+    {
+        public RenviNixIbSummaryTests() => RenviNixView.Load();
 
         [Fact]
         public void Summary_PreventPowerDown_SetsAndClearsTheKeepAliveBit()
