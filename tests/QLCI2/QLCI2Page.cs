@@ -18,21 +18,8 @@ namespace Calvoro.Tests
     internal static class QLCI2View
     {
         public static readonly string Folder = Path.Combine(SimulatedBox.Root, "bin/app/Devices/QLCI2/Views/QLCI2SDKView");
-        private static readonly object Lock = new object();
-        private static Assembly _assembly;
 
-        public static Assembly Load()
-        {
-            lock (Lock)
-            {
-                if (_assembly == null)
-                {
-                    _assembly = Assembly.LoadFrom(Path.Combine(Folder, "QLCI2SDKView.dll"));
-                    AppDomain.CurrentDomain.AssemblyResolve += (s, e) => new AssemblyName(e.Name).Name == "QLCI2SDKView" ? _assembly : null;
-                }
-                return _assembly;
-            }
-        }
+        public static Assembly Load() => ViewPageHost.LoadView(Folder, "QLCI2SDKView");
 
         /// <summary>Registers the configuration's bindings and conversions, as SDTBaseTabPage does at start.</summary>
         public static void RegisterConfiguration()

@@ -18,21 +18,8 @@ namespace Calvoro.Tests
     internal static class RenviNixView
     {
         public static readonly string Folder = Path.Combine(SimulatedBox.Root, "bin/app/Devices/MELVALIN/Views/RenviNix");
-        private static readonly object Lock = new object();
-        private static Assembly _assembly;
 
-        public static Assembly Load()
-        {
-            lock (Lock)
-            {
-                if (_assembly == null)
-                {
-                    _assembly = Assembly.LoadFrom(Path.Combine(Folder, "RenviNix.dll"));
-                    AppDomain.CurrentDomain.AssemblyResolve += (s, e) => new AssemblyName(e.Name).Name == "RenviNix" ? _assembly : null;
-                }
-                return _assembly;
-            }
-        }
+        public static Assembly Load() => ViewPageHost.LoadView(Folder, "RenviNix");
 
         /// <summary>Registers the configuration's bindings and conversions, as SDTBaseTabPage does at start.</summary>
         public static void RegisterConfiguration()

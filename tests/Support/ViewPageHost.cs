@@ -19,6 +19,7 @@ namespace Calvoro.Tests
     internal abstract class ViewPageHost : IDisposable
     {
         public static readonly string AppData = Path.Combine(SimulatedBox.Root, "005_CalvoroCBSDTGUI/AppData");
+        private static readonly Dictionary<string, Assembly> LoadedViews = new Dictionary<string, Assembly>();
         public readonly Context Context = Context.Instance;
         private readonly BlockingCollection<ConnectionStatus> _states = new BlockingCollection<ConnectionStatus>();
         private readonly string _dir = Path.Combine(Path.GetTempPath(), "cbview-" + Guid.NewGuid().ToString("N").Substring(0, 8));
@@ -28,6 +29,23 @@ namespace Calvoro.Tests
         private CommunicationTypeEnum _link;
 
         public BaseTabPage Page { get; private set; }
+
+        /// <summary>
+        /// Loads a view DLL once from its view folder, where its page finds its Tabs.xml: the test project references it
+        /// without a copy, so the runtime is handed this file when it resolves the name.
+        /// </summary>
+        public static Assembly LoadView(string folder, string name)
+        {
+            lock (LoadedViews)
+            {
+                if (!LoadedViews.TryGetValue(name, out Assembly assembly))
+                {
+                    assembly = LoadedViews[name] = Assembly.LoadFrom(Path.Combine(folder, name + ".dll"));
+                    AppDomain.CurrentDomain.AssemblyResolve += (s, e) => new AssemblyName(e.Name).Name == name ? assembly : null;
+                }
+                return assembly;
+            }
+        }
 
         /// <summary>Connects Context to the started box over the link (port: its serial line) and loads the device's map.</summary>
         protected void Connect(SimulatedBox box, string mapFile, CommunicationTypeEnum link, string port)
