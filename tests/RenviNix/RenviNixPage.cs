@@ -85,35 +85,39 @@ namespace Calvoro.Tests
 
         /// <summary>
         /// Until disposed, answers the tabs' dialogs as a user confirming: SDK dialogs get Yes (a question) or OK, message
-        /// boxes are closed. Progress dialogs close themselves.
+        /// boxes are closed. Progress dialogs close themselves. Each dialog is answered on the thread that shows it: the
+        /// battery report's message box runs on the reader's thread while the window's thread waits for that reader.
         /// </summary>
         public static IDisposable AnswerDialogs()
         {
-            var timer = new System.Windows.Forms.Timer { Interval = 200 };
-            timer.Tick += (s, e) =>
+            return new System.Threading.Timer(_ =>
             {
-                foreach (Form form in Application.OpenForms.Cast<Form>().ToArray())
+                Form[] forms;
+                try
+                {
+                    forms = Application.OpenForms.Cast<Form>().ToArray();
+                }
+                catch (InvalidOperationException)
+                {
+                    return;   // the list changed meanwhile: next tick
+                }
+                foreach (Form form in forms)
                 {
                     string type = form.GetType().Name;
-                    if (type == "BaseDialog")
-                        form.DialogResult = DialogResult.Yes;
-                    else if (type == "SaveDataDialog")
-                        form.DialogResult = DialogResult.OK;
-                    else if (type == "MessageBoxForm")
-                        form.Close();
+                    Action answer = type == "BaseDialog" ? () => form.DialogResult = DialogResult.Yes
+                        : type == "SaveDataDialog" ? () => form.DialogResult = DialogResult.OK
+                        : type == "MessageBoxForm" ? form.Close
+                        : (Action)null;
+                    try
+                    {
+                        if (answer != null && form.IsHandleCreated) form.BeginInvoke(answer);
+                    }
+                    catch (InvalidOperationException)
+                    {
+                        // closed meanwhile
+                    }
                 }
-            };
-            timer.Start();
-            return new Disposer(timer.Dispose);
-        }
-
-        private sealed class Disposer : IDisposable
-        {
-            private readonly Action _action;
-
-            public Disposer(Action action) => _action = action;
-
-            public void Dispose() => _action();
+            }, null, 200, 200);
         }
 
         /// <summary>Texts of all labels and text boxes of a control, for finding what a tab shows.</summary>
