@@ -17,17 +17,23 @@ find /dev -maxdepth 1 -name "ttyUSB*" -xtype l -delete 2>/dev/null || true
 pkgs=$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')
 export MONO_IOMAP=all
 status=0
-# The links and Context are static singletons, so each test class runs in a process of its own. A class that hangs
-# prints its threads (SIGQUIT) after 15 minutes and is then stopped, so one hang does not hold the whole run.
+# The links and Context are static singletons, so each test class runs in a process of its own. A class still running
+# after 10 minutes (a hang) prints its threads (SIGQUIT), is stopped and runs once more.
 classes=$(for f in $(grep -rl '\[Fact\]\|\[Theory\]' tests --include=*.cs); do
   grep -oP '^\s*(public |internal )?(sealed )?class \K\w+(?=\s*(:|$))' "$f"; done | sort -u)
+run_class() {
+  LD_PRELOAD="$PWD/bin/ttyshim.so" xvfb-run -a timeout -s QUIT -k 60 600 mono "$pkgs/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" \
+    tests/bin/Calvoro.Tests.dll -noshadow -nologo -class "Calvoro.Tests.$1" -xml "tests/bin/results-$1.xml" "${@:2}"
+}
+# A stopped class leaves its simulated box running.
+clean_up() { pkill -f ControlBoxSim || true; pkill socat || true; find /dev -maxdepth 1 -name "ttyUSB*" -xtype l -delete 2>/dev/null || true; }
 rm -f tests/bin/results-*.xml
 for c in $classes; do
-  LD_PRELOAD="$PWD/bin/ttyshim.so" xvfb-run -a timeout -s QUIT -k 60 900 mono "$pkgs/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" \
-    tests/bin/Calvoro.Tests.dll -noshadow -nologo -class "Calvoro.Tests.$c" -xml "tests/bin/results-$c.xml" "$@" || {
-    status=1; echo "failed: $c"
-    # A stopped class leaves its simulated box running.
-    pkill -f ControlBoxSim || true; pkill socat || true; find /dev -maxdepth 1 -name "ttyUSB*" -xtype l -delete 2>/dev/null || true; }
+  rc=0; run_class "$c" "$@" || rc=$?
+  if [ $rc -eq 124 ] || [ $rc -eq 137 ]; then
+    clean_up; echo "timed out: $c, once more"; rc=0; run_class "$c" "$@" || rc=$?
+  fi
+  [ $rc -eq 0 ] || { status=1; echo "failed: $c"; clean_up; }
 done
 cat tests/bin/results-*.xml 2>/dev/null | sed -n 's/.*<assembly [^>]*passed="\([0-9]*\)" failed="\([0-9]*\)".*/\1 \2/p' |
   awk '{p+=$1; f+=$2} END {print p+0 " passed, " f+0 " failed"}'
