@@ -110,7 +110,8 @@ namespace Calvoro.Tests
                         : (Action)null;
                     try
                     {
-                        if (answer != null && form.IsHandleCreated) form.BeginInvoke(answer);
+                        // Ticks repeat while a dialog's thread is busy: an answer that arrives after its dialog closed does nothing.
+                        if (answer != null && form.IsHandleCreated) form.BeginInvoke((Action)(() => { if (form.Visible) answer(); }));
                     }
                     catch (InvalidOperationException)
                     {
