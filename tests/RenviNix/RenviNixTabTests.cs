@@ -1,5 +1,6 @@
 extern alias renvinix;
 using System.Reflection;
+using System.Threading;
 using GlobalCommunication;
 using LCICommunicationInterface;
 using renvinix::Calvoro.CB.SDT.SDK;
@@ -54,16 +55,18 @@ namespace Calvoro.Tests
             _valid = fixture.Valid;
         }
 
+        private string[] ShowAndWaitFor(string tab, params string[] parts) => ShowAndWaitFor(_page, tab, parts);
+
         /// <summary>Shows a tab and waits until its texts contain all the given parts.</summary>
-        private string[] ShowAndWaitFor(string tab, params string[] parts)
+        internal static string[] ShowAndWaitFor(RenviNixPage page, string tab, params string[] parts)
         {
-            Control view = _page.ShowTab(Tabs + tab);
+            Control view = page.ShowTab(Tabs + tab);
             string[] texts = null;
             HostApp.Pump(() => parts.All(p => (texts = RenviNixPage.Texts(view)).Any(t => t != null && t.Contains(p))), 30000);
             return texts;
         }
 
-        private static void AssertShows(string[] texts, params string[] parts)
+        internal static void AssertShows(string[] texts, params string[] parts)
         {
             foreach (string part in parts)
                 Assert.True(texts.Any(t => t != null && t.Contains(part)), $"\"{part}\" not shown in: {string.Join(" | ", texts.Where(t => !string.IsNullOrEmpty(t)))}");
@@ -241,22 +244,11 @@ namespace Calvoro.Tests
             AssertShows(ShowAndWaitFor("PJ2.Pj2View", "666428"), "666428", "12/2024", "123456-3");
         }
 
-        [Fact]
-        public void Job11_WeAssist_ShowsStaticAndDynamicValues()
-        {
-            Assert.True(_valid);
-            string[] texts = ShowAndWaitFor("WeAssist.WeAssist", "3456", "1.500");
-            AssertShows(texts, "3456", "1.500");
-
-            // The report reads ReportInput.json's registers.
-            Assert.Contains("AC SW no.", SaveReportAsCsv((Control)_page.Views[Tabs + "WeAssist.WeAssist"]));
-        }
-
         /// <summary>
         /// A tab's report button, once its save and file dialogs chose a CSV file: the report is read while the progress
         /// dialog shows, then written. Returns the file's text.
         /// </summary>
-        private static string SaveReportAsCsv(Control view)
+        internal static string SaveReportAsCsv(Control view)
         {
             string file = Path.Combine(Path.GetTempPath(), "cbreport-" + Guid.NewGuid().ToString("N") + ".csv");
             try
@@ -300,8 +292,40 @@ namespace Calvoro.Tests
 
         private static object NewCustomListEventArgs(List<string> notes) => new CustomListEventArgs<string>(notes);
 
-        internal static void Invoke(object target, string method, params object[] args) =>
+        /// <summary>
+        /// A user's action on the page, on the window's thread with the WinForms synchronization context that the program's
+        /// window thread has (xunit gives each test its own), so that a BackgroundWorker's completion (Replace actuator,
+        /// Save data) closes its progress dialog on the window's thread, as in the program.
+        /// </summary>
+        internal static void Invoke(object target, string method, params object[] args)
+        {
+            SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
             target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Invoke(target, args);
+        }
+    }
+
+    /// <summary>
+    /// Issue 10, job 11 on a page of its own. Under Mono the WeAssist report's progress dialog, hidden once the report is
+    /// written, returns Cancel; its cancel path joins the reader while the reader waits for the window's thread to show
+    /// the report's note, the join gives up after 10 s and the reader goes on in two threads. On the shared page, a later
+    /// battery read of the Report tab was then still running when the page closed.
+    /// </summary>
+    public sealed class RenviNixWeAssistTests : IClassFixture<RenviNixPageFixture>
+    {
+        private readonly RenviNixPageFixture _fixture;
+
+        public RenviNixWeAssistTests(RenviNixPageFixture fixture) => _fixture = fixture;
+
+        [Fact]
+        public void Job11_WeAssist_ShowsStaticAndDynamicValues()
+        {
+            Assert.True(_fixture.Valid);
+            string[] texts = RenviNixTabTests.ShowAndWaitFor(_fixture.Page, "WeAssist.WeAssist", "3456", "1.500");
+            RenviNixTabTests.AssertShows(texts, "3456", "1.500");
+
+            // The report reads ReportInput.json's registers.
+            Assert.Contains("AC SW no.", RenviNixTabTests.SaveReportAsCsv((Control)_fixture.Page.Views["RenviNix.Tabs.WeAssist.WeAssist"]));
+        }
     }
 
     /// <summary>
