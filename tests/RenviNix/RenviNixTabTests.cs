@@ -40,7 +40,7 @@ namespace Calvoro.Tests
     }
 
     /// <summary>
-    /// Issue 10, jobs 1-11: the RenviNix page on the simulated MELVALIN box over the LCI cable, each tab's presenter and
+    /// Issue 10, jobs 1-10: the RenviNix page on the simulated MELVALIN box over the LCI cable, each tab's presenter and
     /// the SDK services as the configuration joins them: what each tab reads from the box, and what it sends.
     /// </summary>
     public sealed class RenviNixTabTests : IClassFixture<RenviNixPageFixture>
