@@ -59,12 +59,19 @@ namespace LCICommunicationInterface
         internal virtual bool IsOpen => _port != null && _port.IsOpen;
 
         /// <summary>
+        /// The open port. Disconnect may close it from another thread while a request (the refresh
+        /// timer's) is under way; a closed port throws InvalidOperationException, as SerialPort does.
+        /// </summary>
+        private SerialPort Port => _port ?? throw new InvalidOperationException("The LCI port is closed.");
+
+        /// <summary>
         /// Drops whatever is still waiting (a late answer to an earlier request), then writes.
         /// </summary>
         internal virtual void Write(byte[] data)
         {
-            _port.DiscardInBuffer();
-            _port.Write(data, 0, data.Length);
+            SerialPort port = Port;
+            port.DiscardInBuffer();
+            port.Write(data, 0, data.Length);
         }
 
         /// <summary>
@@ -72,10 +79,11 @@ namespace LCICommunicationInterface
         /// </summary>
         internal virtual int ReadByte(int timeoutMs)
         {
-            _port.ReadTimeout = Math.Max(1, timeoutMs);
+            SerialPort port = Port;
+            port.ReadTimeout = Math.Max(1, timeoutMs);
             try
             {
-                return _port.ReadByte();
+                return port.ReadByte();
             }
             catch (TimeoutException)
             {
