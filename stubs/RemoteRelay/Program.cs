@@ -40,6 +40,7 @@ namespace RemoteRelay
             }
             var store = new RegisterStore();
             store.Load(map, values);
+            ScaleSimulation.Start(store, map, values);
             new Simulation(store).Start();
             var server = new RelayServer(store, port);
             server.Start();
