@@ -123,10 +123,10 @@ namespace Calvoro.CB.SDT.GUI
 
         /// <summary>
         /// An LCI link (cable, BLE) that is up is authorized as the options say; remote access,
-        /// once it reaches the cloud, only through OneConnect. Once authorized, the configuration
-        /// is set again: the menu is rebuilt, loads the register maps into this link and reads the
-        /// vitals. OpenBus needs neither, as Context itself raises ConfigurationChanged when it
-        /// connects.
+        /// once it reaches the cloud, only through OneConnect. Once authorized (remote access: logged
+        /// in), the configuration is set again: the menu is rebuilt, loads the register maps into
+        /// this link and reads the vitals. OpenBus needs neither, as Context itself raises
+        /// ConfigurationChanged when it connects.
         /// </summary>
         private async void OnConnectionStateChanged(ConnectionStatus? status)
         {
@@ -144,7 +144,7 @@ namespace Calvoro.CB.SDT.GUI
 
                 case ConnectionStatus.CommutationRefreshAuthorization:
                 case ConnectionStatus.WaitingForAccesLevel2:
-                case ConnectionStatus.ConnectedRemoteAccess:
+                case ConnectionStatus.Logged_In:
                     if (_context.Configuration != null)
                     {
                         _context.Configuration = _context.Configuration;

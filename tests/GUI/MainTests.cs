@@ -193,6 +193,33 @@ namespace Calvoro.Tests
             Assert.Equal(CommunicationTypeEnum.Cable, (CommunicationTypeEnum)Enum.Parse(typeof(CommunicationTypeEnum), saved.CommunicationType.Value));
         }
 
+        /// <summary>Issue 21: switched to remote access after the configuration was loaded on the cable.</summary>
+        [Fact]
+        public void RemoteAccess_LoggedIn_SetsTheConfigurationAgain_AndReadsThroughTheRelay()
+        {
+            using (var relay = new RemoteRelayFixture(Path.Combine(App, "Devices/MELVALIN/MELVALIN.xml"), Path.Combine(SimulatedBox.Root, "stubs/ControlBoxSim/MELVALIN.values")))
+            {
+                Start();
+                bool signInRefused = false;
+                CloseWhenShown("OneConnect sign-in", () => signInRefused = true);
+                Item("tsmiRemoteAccess").PerformClick();
+                Assert.True(Pump(() => signInRefused, 30000), "no sign-in");
+
+                // The id token a sign-in would hand over, then the access code and connect of "Remote access code...".
+                Task authorized = _context.AuthorizeOneConnect(relay.ValidToken);
+                Assert.True(Pump(() => authorized.IsCompleted, 30000), "not authorized");
+                Task<RemoteAccessInfo> code = _context.GenerateRemoteAccessCode();
+                Assert.True(Pump(() => code.IsCompleted, 30000) && code.Result != null, "no access code");
+                _context.ConnectToRemoteDevice();
+                Assert.True(Pump(() => Status == ConnectionStatus.Logged_In, 30000), $"state {Status}");
+
+                // The menu is rebuilt on the remote link: the vitals and the view's registers come through the relay.
+                Assert.True(Pump(() => Info(Item(_main, "MELVALIN")).Contains("Firmware 2.1"), 30000), "no vitals");
+                Find<Button>(Item(_main, "MELVALIN")).Single().PerformClick();
+                Assert.True(Pump(() => Cell("MELVALIN.AppSoftwareNumber")?.Text == "123456", 30000), "no values in the view");
+            }
+        }
+
         private ConnectionStatus? Status => _context.ConnectionInfo?.Status;
 
         /// <summary>Shows the window, which starts the program (Load).</summary>

@@ -13,10 +13,14 @@ namespace Calvoro.Tests
         private static readonly string RelayExe = Path.Combine(SimulatedBox.Root, "bin/sim/RemoteRelay.exe");
         private Process _relay;
 
-        public RemoteRelayFixture()
+        public RemoteRelayFixture() : this(MapFile, Path.Combine(SimulatedBox.Root, "tests/RemoteAccess/RemoteAccessValues.txt"))
         {
-            string values = Path.Combine(SimulatedBox.Root, "tests/RemoteAccess/RemoteAccessValues.txt");
-            var info = new ProcessStartInfo("mono", $"\"{RelayExe}\" --port 0 --map \"{MapFile}\" --values \"{values}\"")
+        }
+
+        /// <summary>A relay answering from another register map (internal: a class fixture has one public constructor).</summary>
+        internal RemoteRelayFixture(string map, string values)
+        {
+            var info = new ProcessStartInfo("mono", $"\"{RelayExe}\" --port 0 --map \"{map}\" --values \"{values}\"")
             {
                 UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true
             };
