@@ -3,6 +3,7 @@ using Calvoro.CBIB.Public.Data;
 using GlobalCommunication;
 using PribeVel;
 using PribeVel.Connection;
+using ProgramStatus = Calvoro.CBIB.Public.CalvoroProgInterface.ProgramStatus;
 
 namespace Calvoro.Tests
 {
@@ -14,9 +15,11 @@ namespace Calvoro.Tests
         public const string Link = "/dev/ttyUSB8";
         public static readonly string Map = Path.Combine(SimulatedBox.Root, "tests/PribeVel/Data/IbBox.xml");
         private readonly List<object> _events = new List<object>();
+        private readonly CalvoroProgInterface.ProgrammingStatusChanged _programStatus;
 
         protected IbLinkTest()
         {
+            _programStatus = status => Add(status);
             CalvoroAsyncConnectionInterface.ConnectionStateChanged += Add;
             CalvoroAsyncConnectionInterface.OpenbusStateChanged += Add;
             CalvoroAsyncConnectionInterface.StatusMsgChanged += Add;
@@ -24,6 +27,7 @@ namespace Calvoro.Tests
             CalvoroAsyncDataInterface.DataReady += Add;
             CalvoroAsyncDataInterface.DataLoadProgress += Add;
             CalvoroProgInterface.ProgrammingProgressEvent += Add;
+            CalvoroProgInterface.ProgrammingStatusEvent += _programStatus;
         }
 
         public void Dispose()
@@ -37,6 +41,7 @@ namespace Calvoro.Tests
             CalvoroAsyncDataInterface.DataReady -= Add;
             CalvoroAsyncDataInterface.DataLoadProgress -= Add;
             CalvoroProgInterface.ProgrammingProgressEvent -= Add;
+            CalvoroProgInterface.ProgrammingStatusEvent -= _programStatus;
         }
 
         /// <summary>
@@ -192,10 +197,14 @@ namespace Calvoro.Tests
             Assert.True(CalvoroProgInterface.ProgramFile(TargetTypes.ControlBox, image, true));
             Wait<int>(progress => progress == 100);
             Wait<string>(m => m == "status: Programmming Succeded");
+            Assert.Equal(ProgramStatus.ProgrammingStarted, Wait<ProgramStatus>(s => true));
+            Assert.Equal(ProgramStatus.ProgrammingOK, Wait<ProgramStatus>(s => true));
             CalvoroProgInterface.ProgramFile(TargetTypes.ControlBox, image + ".missing", true);
             Wait<string>(m => m == "status: An error occured during programming");
+            Assert.Equal(ProgramStatus.ProgrammingFailed, Wait<ProgramStatus>(s => true));
             CalvoroProgInterface.ProgramFile(TargetTypes.ControlBox, big, true);
             Wait<string>(m => m == "status: Failed to set Target in programming mode");
+            Assert.Equal(ProgramStatus.ProgrammingFailed, Wait<ProgramStatus>(s => true));
             File.Delete(image);
             File.Delete(big);
         }

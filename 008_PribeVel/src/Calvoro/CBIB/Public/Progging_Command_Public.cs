@@ -198,24 +198,30 @@ namespace Calvoro.CBIB.Public
             {
                 case ProgrammingResponse.PROG_MODE_OK:
                     msg = "Programming mode entered";
+                    _progStatusQueue.Push(ProgramStatus.ProgrammingStarted);
                     break;
                 case ProgrammingResponse.PROG_MODE_FAILED:
                     msg = "Failed to set Target in programming mode";
+                    _progStatusQueue.Push(ProgramStatus.ProgrammingFailed);
                     break;
                 case ProgrammingResponse.PROG_TIMEOUT:
                     msg = "Timeout on response from target has timed out";
+                    _progStatusQueue.Push(ProgramStatus.ProgrammingFailed);
                     break;
                 case ProgrammingResponse.PROG_OK:
                     msg = "Programmming Succeded";
+                    _progStatusQueue.Push(ProgramStatus.ProgrammingOK);
                     break;
                 case ProgrammingResponse.PROG_FAILED:
                     msg = "An error occured during programming";
+                    _progStatusQueue.Push(ProgramStatus.ProgrammingFailed);
                     break;
                 case ProgrammingResponse.PROG_STOPPING:
                     msg = "Stopping programming, the device might be corrupted";
                     break;
                 case ProgrammingResponse.PROG_STOPPED:
                     msg = "Programming succesfully stopped";
+                    _progStatusQueue.Push(ProgramStatus.ProgrammingFailed);
                     break;
                 case ProgrammingResponse.PROG_PROGRESS:
                     break;
