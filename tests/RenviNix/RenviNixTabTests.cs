@@ -42,6 +42,7 @@ namespace Calvoro.Tests
     /// <summary>
     /// Issue 10, jobs 1-10: the RenviNix page on the simulated MELVALIN box over the LCI cable, each tab's presenter and
     /// the SDK services as the configuration joins them: what each tab reads from the box, and what it sends.
+    /// Issue 20: Controls analog's power request over the cable, the statistics table's actuator columns under Mono.
     /// </summary>
     public sealed class RenviNixTabTests : IClassFixture<RenviNixPageFixture>
     {
@@ -189,6 +190,18 @@ namespace Calvoro.Tests
             // "Write CH1WorkIn" and "Write CH1WorkOut" (Commands.xml 0x0200, 0x0201) set the statistics on the box.
             Assert.Equal(1300UL, _page.Read("Actuator1.WorkIn"));
             Assert.Equal(1250UL, _page.Read("Actuator1.WorkOut"));
+        }
+
+        [Fact]
+        public void Job6_AdvancedSettings_ActuatorColumnsHoldEveryRow()
+        {
+            Assert.True(_valid);
+            Control view = _page.ShowTab(Tabs + "AdvancedSettings.AdvSettingsView");
+            ShowAndWaitFor("AdvancedSettings.AdvSettingsView", "1350");
+            // The actuator columns are a scrolled panel spanning the table's rows: as Mono lays it out, it shows every row.
+            Control panel = RenviNixPage.All(view).OfType<TextBox>().Single(t => t.Name == "WorkInAct1").Parent;
+            foreach (TextBox box in panel.Controls.OfType<TextBox>())
+                Assert.True(panel.ClientRectangle.Contains(box.Bounds), $"{box.Name} at {box.Bounds} outside the actuator panel {panel.ClientRectangle}");
         }
 
         [Fact]

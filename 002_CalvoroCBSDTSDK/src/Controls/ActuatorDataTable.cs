@@ -558,6 +558,9 @@ namespace Calvoro.CB.SDT.SDK.Controls
             panel.AutoScroll = true;
             panel.Size = new Size(width, height);
             panel.MaximumSize = new Size(width, height);
+            // Mono keeps the bounds each layout gives the panel as its size: the layouts before its row span is set would
+            // leave it the height of row 0.
+            panel.MinimumSize = new Size(width, height);
 
             return panel;
         }
