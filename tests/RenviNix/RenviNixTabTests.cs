@@ -130,6 +130,27 @@ namespace Calvoro.Tests
         }
 
         [Fact]
+        public void Job4_ControlsAnalog_ShowsThePowerRequestOverTheCable()
+        {
+            Assert.True(_valid);
+            Control view = _page.ShowTab(Tabs + "Controls.ControlsAnalogView");
+            object panel = view.GetType().GetField("openBusPanel1", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(view);
+            var led = (LedControl)panel.GetType().GetField("powerRequestLed", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(panel);
+            // The tab reads Frame.HB and PowerRequestBLE as registers, in turn: the power request that the page sends (as
+            // Summary does) shows, and goes off again.
+            Invoke(_page.Page, "SetPowerRequest", true);
+            try
+            {
+                Assert.True(HostApp.Pump(() => led.Status == LedStatus.On, 15000), "the power request is not shown");
+            }
+            finally
+            {
+                Invoke(_page.Page, "SetPowerRequest", false);
+            }
+            Assert.True(HostApp.Pump(() => led.Status == LedStatus.Normal, 15000), "the power request stays shown");
+        }
+
+        [Fact]
         public void Job5_Report_ShowsServiceAndSystemData_AndSavesServiceNotes()
         {
             Assert.True(_valid);
