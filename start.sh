@@ -8,10 +8,10 @@
 set -euo pipefail
 root="$(cd "$(dirname "$0")" && pwd)"
 
-# True while a Calvoro.CB.SDT.GUI.exe of this display runs.
+# True while a Calvoro.CB.SDT.GUI.exe of this display runs, or the launcher that waits to start it again.
 gui_running() {
   local p
-  for p in $(pgrep -f 'Calvoro\.CB\.SDT\.GUI\.exe' || true); do
+  for p in $(pgrep -f 'Calvoro\.CB\.SDT\.(GUI|AppLauncher)\.exe' || true); do
     tr '\0' '\n' <"/proc/$p/environ" 2>/dev/null | grep -qx "DISPLAY=$DISPLAY" && return 0
   done
   return 1
