@@ -17,8 +17,9 @@ namespace LCICommunicationInterface
 {
     /// <summary>
     /// The UDS services of the box over an LCI link (frames: LCIProtocol). One request is on the
-    /// line at a time. The work is done on the calling thread and the tasks come back completed,
-    /// so callers that wait with .Result cannot deadlock.
+    /// line at a time, also across the services a link gets one after another. The work is done on
+    /// the calling thread and the tasks come back completed, so callers that wait with .Result
+    /// cannot deadlock.
     /// </summary>
     public class LCIService
     {
@@ -37,7 +38,7 @@ namespace LCICommunicationInterface
         private readonly byte _nad;
         private readonly int _timeout;
         private readonly int _retries;
-        private readonly object _lineLock = new object();
+        private readonly object _lineLock;
         private readonly object _sysControlLock = new object();
         private Timer _sysControlTimer;
         private IBControlParameter _sysControlParams;
@@ -50,6 +51,9 @@ namespace LCICommunicationInterface
         public LCIService(LCICabelService cabelService, int nid, int nad, int timeout, int retries)
         {
             _cabelService = cabelService;
+            // The link's lock, not one of this service: a link gets a new service for each connection,
+            // and a request of the service before may still wait for its answer on the link.
+            _lineLock = cabelService;
             _nid = (byte)nid;
             _nad = (byte)nad;
             _timeout = timeout > 0 ? timeout : DefaultTimeout;
