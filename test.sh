@@ -19,8 +19,9 @@ export MONO_IOMAP=all
 status=0
 # The links and Context are static singletons, so each test class runs in a process of its own. A class still running
 # after 10 minutes (a hang) prints its threads (SIGQUIT), is stopped and runs once more.
+# Only classes that hold tests: the class declared last before each [Fact] or [Theory] (not fixtures or helpers).
 classes=$(for f in $(grep -rl '\[Fact\]\|\[Theory\]' tests --include=*.cs); do
-  grep -oP '^\s*(public |internal )?(sealed )?class \K\w+(?=\s*(:|$))' "$f"; done | sort -u)
+  grep -oP '^\s*(public |internal )?(sealed )?class \K\w+(?=\s*(:|$))|\[(Fact|Theory)\b' "$f" | awk '/^\[/ {print c; next} {c=$0}'; done | sort -u)
 run_class() {
   LD_PRELOAD="$PWD/bin/ttyshim.so" xvfb-run -a timeout -s QUIT -k 60 600 mono "$pkgs/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" \
     tests/bin/Calvoro.Tests.dll -noshadow -nologo -class "Calvoro.Tests.$1" -xml "tests/bin/results-$1.xml" "${@:2}"
