@@ -82,7 +82,9 @@ namespace ControlBoxSim
                         string text = line.ToString();
                         if (!text.EndsWith(ConnectionFactory.LineEnd)) continue;
                         line.Clear();
-                        Answer(text.Substring(0, text.Length - ConnectionFactory.LineEnd.Length).Trim());
+                        // A line starts at its first '<'; noise before it (e.g. another link's port probe) is dropped.
+                        int open = text.IndexOf('<');
+                        if (open >= 0) Answer(text.Substring(open, text.Length - ConnectionFactory.LineEnd.Length - open).Trim());
                     }
                 }
             }
