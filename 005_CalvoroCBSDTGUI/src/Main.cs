@@ -123,10 +123,10 @@ namespace Calvoro.CB.SDT.GUI
 
         /// <summary>
         /// An LCI link (cable, BLE) that is up is authorized as the options say; remote access,
-        /// once it reaches the cloud, only through OneConnect. Once authorized (remote access: logged
-        /// in), the configuration is set again: the menu is rebuilt, loads the register maps into
-        /// this link and reads the vitals. OpenBus needs neither, as Context itself raises
-        /// ConfigurationChanged when it connects.
+        /// once it reaches the cloud, only through OneConnect. Once authorized (OpenBus: connected;
+        /// remote access: logged in), the configuration is set again: its views are made anew (a menu
+        /// rebuild disposes the view shown, also the one Context raises when OpenBus connects), the
+        /// menu is rebuilt, loads the register maps into this link and reads the vitals.
         /// </summary>
         private async void OnConnectionStateChanged(ConnectionStatus? status)
         {
@@ -142,6 +142,7 @@ namespace Calvoro.CB.SDT.GUI
                     await SignInOneConnect();
                     break;
 
+                case ConnectionStatus.Connected:
                 case ConnectionStatus.CommutationRefreshAuthorization:
                 case ConnectionStatus.WaitingForAccesLevel2:
                 case ConnectionStatus.Logged_In:

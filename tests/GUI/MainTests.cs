@@ -16,6 +16,7 @@ namespace Calvoro.Tests
     public sealed class MainTests : IDisposable
     {
         private const string Link = "/dev/ttyUSB67";
+        private const string IbLink = "/dev/ttyUSB68";
         private static readonly string AppData = Path.Combine(SimulatedBox.Root, "005_CalvoroCBSDTGUI/AppData");
         private static readonly string Key = Path.Combine(SimulatedBox.Root, "stubs/ControlBoxSim/keys/key1.pem");
         private static readonly string App = Application.StartupPath;
@@ -52,6 +53,9 @@ namespace Calvoro.Tests
             _context.ActiveTabPage = null;
             _context.WorkOffline = false;
             _context.StopCommunication();
+            // The IB box's Connected left by a test would meet the next test's first link state: leaving
+            // Connected raises ConfigurationChanged, which the menus of closed windows still hear.
+            if (_context.ConnectionInfo != null) _context.ConnectionInfo.Status = ConnectionStatus.Disconnected;
             _context.CommunicationType = CommunicationTypeEnum.OpenBus;
             _context.Options = new Options();
             _box?.Dispose();
@@ -81,21 +85,8 @@ namespace Calvoro.Tests
             Assert.Equal("MELVALIN", _context.Configuration.Name);
             Assert.NotNull(Item(_main, "MELVALIN"));
 
-            // The link comes up and is authorized with the key of the options. With other boxes on
-            // this machine (or a scan of a previous test still running), ours is picked as the Port
-            // menu does.
-            var picked = System.Diagnostics.Stopwatch.StartNew();
-            Assert.True(Pump(() =>
-            {
-                if (_context.ConnectionInfo != before && _context.ConnectionInfo.Port != Link && picked.ElapsedMilliseconds > 3000
-                    && (Status == ConnectionStatus.MultipleDevicesFound || Status == ConnectionStatus.CommutationRefreshAuthorization)
-                    && _context.GetPortnameList().ContainsKey(Link))
-                {
-                    _context.SelectPort(Link);
-                    picked.Restart();
-                }
-                return Status == ConnectionStatus.CommutationRefreshAuthorization && _context.ConnectionInfo.Port == Link;
-            }, 60000), $"state {Status} on {_context.ConnectionInfo?.Port}; ports {string.Join(", ", _context.GetPortnameList().Keys)}");
+            // The link comes up and is authorized with the key of the options.
+            Connected(before, Link, ConnectionStatus.CommutationRefreshAuthorization, ConnectionStatus.MultipleDevicesFound);
             Assert.Contains("CommutationRefreshAuthorization", Find<StatusStrip>(_main).Single().Items[0].Text);
 
             // Vitals: the item shows the box's info with a green LED.
@@ -220,7 +211,68 @@ namespace Calvoro.Tests
             }
         }
 
+        /// <summary>
+        /// Issue 18: the communication type changed from the cable to the IB box while the program runs, as the
+        /// Communication menu does. Both devices of the shipped configuration read their vitals over the IB box,
+        /// and the view shown before the change reads again.
+        /// </summary>
+        [Fact]
+        public void ChangeCableToIB30_BothDevicesReadTheirVitals_AndTheViewReads()
+        {
+            _box = new SimulatedBox(Path.Combine(App, "Devices/MELVALIN/MELVALIN.xml"),
+                Path.Combine(SimulatedBox.Root, "stubs/ControlBoxSim/MELVALIN.values"), Link, IbLink);
+            ConnectionInfo before = _context.ConnectionInfo;
+            Start();
+            Connected(before, Link, ConnectionStatus.CommutationRefreshAuthorization, ConnectionStatus.MultipleDevicesFound);
+            ShowRegisters(new List<MenuItem>());
+
+            List<MenuItem> cableItems = Find<MenuItem>(_main);
+            before = _context.ConnectionInfo;
+            Item("tsmiOpenBus").PerformClick();
+            Assert.Equal(CommunicationTypeEnum.OpenBus, _context.CommunicationType);
+            Connected(before, IbLink, ConnectionStatus.Connected, ConnectionStatus.MultipleDevices);
+
+            Assert.True(Pump(() => Validated("MELVALIN", "Firmware 2.1", cableItems) && Validated("QLCI2", "Device no. 0x2C3D", cableItems), 60000),
+                $"vitals: {Info(Item(_main, "MELVALIN"))} / {Info(Item(_main, "QLCI2"))}");
+            ShowRegisters(cableItems);
+        }
+
         private ConnectionStatus? Status => _context.ConnectionInfo?.Status;
+
+        /// <summary>
+        /// Waits until the link is up on our box's port. With other boxes on this machine (or a scan of a
+        /// previous test still running), ours is picked as the Port menu does.
+        /// </summary>
+        private void Connected(ConnectionInfo before, string port, ConnectionStatus up, ConnectionStatus several)
+        {
+            var picked = System.Diagnostics.Stopwatch.StartNew();
+            Assert.True(Pump(() =>
+            {
+                if (_context.ConnectionInfo != before && _context.ConnectionInfo.Port != port && picked.ElapsedMilliseconds > 3000
+                    && (Status == several || Status == up) && _context.GetPortnameList().ContainsKey(port))
+                {
+                    _context.SelectPort(port);
+                    picked.Restart();
+                }
+                return Status == up && _context.ConnectionInfo.Port == port;
+            }, 60000), $"state {Status} on {_context.ConnectionInfo?.Port}; ports {string.Join(", ", _context.GetPortnameList().Keys)}");
+        }
+
+        /// <summary>A side-menu item built since the old ones, with its vitals read: its info and a green LED.</summary>
+        private bool Validated(string device, string info, List<MenuItem> old)
+        {
+            MenuItem item = Item(_main, device);
+            return item != null && !old.Contains(item) && Info(item).Contains(info) && Find<CustomControls.LED>(item).Single().LEDColor == Color.Green;
+        }
+
+        /// <summary>Once MELVALIN (an item not among old) has its vitals, a click shows its Registers view, which reads the box.</summary>
+        private void ShowRegisters(List<MenuItem> old)
+        {
+            Assert.True(Pump(() => Validated("MELVALIN", "Firmware 2.1", old), 30000), "no vitals");
+            Find<Button>(Item(_main, "MELVALIN")).Single().PerformClick();
+            Assert.True(Pump(() => _context.ActiveTabPage is TableTabPageAdv page && !page.IsDisposed && Cell("MELVALIN.FwVersionMajor")?.Text == "2", 30000),
+                "no values in the view");
+        }
 
         /// <summary>Shows the window, which starts the program (Load).</summary>
         private void Start(params string[] args)

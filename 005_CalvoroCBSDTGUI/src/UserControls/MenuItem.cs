@@ -655,7 +655,9 @@ namespace Calvoro.CB.SDT.GUI.UserControls
 
             Context.DataReady += dataReady;
 
-            var subscribeParam = Context.StartSubscribtionNonInvasive(SubscribtionMode.Active, vitalsProtocol, parameters.ToArray());
+            // One reading per subscription: on the IB link a one-shot subscription ends with its
+            // data, so the next item's vitals are no longer blocked (the other links read in Replay).
+            var subscribeParam = Context.StartSubscribtionNonInvasive(SubscribtionMode.OneShot, vitalsProtocol, parameters.ToArray());
             SDTLoggerBase.Debug(string.Format("StartSubscribtionNonInvasive result={0}", subscribeParam));
 
             foreach (var param in parameters)
