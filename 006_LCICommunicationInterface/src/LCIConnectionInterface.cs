@@ -475,9 +475,9 @@ namespace LCICommunicationInterface
         }
 
         /// <summary>
-        /// When the file is already loaded, or no instance exists, a fresh retriever or writer is
-        /// created for that file alone, which replaces any earlier one. Otherwise the file is
-        /// appended and the current service is rebound.
+        /// When no instance exists, a retriever or writer is created for the file. A file not loaded
+        /// yet is appended and the current service is rebound; a file loaded already (two devices of
+        /// one name, e.g. auto-detect's AutoScan devices) changes nothing, so the other maps stay.
         /// </summary>
         public static void LoadConfiguration(string file)
         {
@@ -486,7 +486,7 @@ namespace LCICommunicationInterface
                 _dataRetriever.AddConfiguration(file);
                 _dataRetriever.SetCommunicationService(_communicationService);
             }
-            else
+            else if (_dataRetriever == null)
             {
                 _dataRetriever = new LCIDataRetriever(file, _communicationService);
             }
@@ -496,7 +496,7 @@ namespace LCICommunicationInterface
                 _dataWriter.AddConfiguration(file);
                 _dataWriter.SetCommunicationService(_communicationService);
             }
-            else
+            else if (_dataWriter == null)
             {
                 _dataWriter = new LCIDataWriter(file, _communicationService);
             }

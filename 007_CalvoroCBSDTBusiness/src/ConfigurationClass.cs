@@ -186,7 +186,9 @@ namespace Calvoro.CB.SDT.Business
         /// <summary>
         /// Unlike Add, a device named "AutoScan" is always appended, even when one exists already.
         /// An existing device only gains views whose names are new. Devices are sorted by
-        /// DisplayName, and each added device reinitializes the configuration and marks it dirty.
+        /// DisplayName, and each added device reinitializes the configuration with new views, as Edit
+        /// does (marking it dirty rebuilds the side menu, which tears down the views shown), and
+        /// marks it dirty.
         /// </summary>
         public static void AddAutoScanResult(Configuration configuration, IEnumerable<ConfigurationDevice> addedDevices, string devicePath)
         {
@@ -240,7 +242,7 @@ namespace Calvoro.CB.SDT.Business
                     viewList.Sort((v1, v2) => string.Compare(v1.Name, v2.Name));
                     cD.Views = viewList.ToArray();
                 }
-                configuration.Initialize(false, devicePath, true);
+                configuration.Initialize(true, devicePath, true);
                 configuration.IsDirty = true;
             }
         }

@@ -237,6 +237,30 @@ namespace Calvoro.Tests
             ShowRegisters(cableItems);
         }
 
+        /// <summary>
+        /// Issue 19: auto-detect on the cable with the shipped configuration and options, as the Communication menu
+        /// turns it on. The range scan adds the unknown boxes that answer (device#1, device#2); the configured
+        /// devices read their vitals again and the view shown before reads again.
+        /// </summary>
+        [Fact]
+        public void AutoDetectOnTheCable_AddsTheFoundBoxes_TheConfiguredDevicesKeepReading()
+        {
+            _box = new SimulatedBox(Path.Combine(App, "Devices/MELVALIN/MELVALIN.xml"),
+                Path.Combine(SimulatedBox.Root, "stubs/ControlBoxSim/MELVALIN.values"), Link);
+            ConnectionInfo before = _context.ConnectionInfo;
+            Start();
+            Connected(before, Link, ConnectionStatus.CommutationRefreshAuthorization, ConnectionStatus.MultipleDevicesFound);
+            ShowRegisters(new List<MenuItem>());
+
+            List<MenuItem> configuredItems = Find<MenuItem>(_main);
+            Item("tsmiAutoDetect").PerformClick();
+            Assert.True(_context.AutoDetect);
+            Assert.True(Pump(() => Item(_main, "device#1") != null && Item(_main, "device#2") != null
+                && Validated("MELVALIN", "Firmware 2.1", configuredItems) && Validated("QLCI2", "Device no. 0x2C3D", configuredItems), 60000),
+                $"items: {string.Join(", ", Find<MenuItem>(_main).Select(i => Find<Button>(i).Single().Text))}; vitals: {Info(Item(_main, "MELVALIN"))} / {Info(Item(_main, "QLCI2"))}");
+            ShowRegisters(configuredItems);
+        }
+
         private ConnectionStatus? Status => _context.ConnectionInfo?.Status;
 
         /// <summary>
