@@ -477,7 +477,8 @@ namespace LCICommunicationInterface
         /// <summary>
         /// When no instance exists, a retriever or writer is created for the file. A file not loaded
         /// yet is appended and the current service is rebound; a file loaded already (two devices of
-        /// one name, e.g. auto-detect's AutoScan devices) changes nothing, so the other maps stay.
+        /// one name, e.g. auto-detect's AutoScan devices) keeps the other maps, and the writer is
+        /// rebound (Connect repoints only the retriever; StopHandler clears only the retriever's files).
         /// </summary>
         public static void LoadConfiguration(string file)
         {
@@ -499,6 +500,10 @@ namespace LCICommunicationInterface
             else if (_dataWriter == null)
             {
                 _dataWriter = new LCIDataWriter(file, _communicationService);
+            }
+            else
+            {
+                _dataWriter.SetCommunicationService(_communicationService);
             }
         }
 
