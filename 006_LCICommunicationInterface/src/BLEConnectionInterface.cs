@@ -553,8 +553,9 @@ namespace LCICommunicationInterface
         }
 
         /// <summary>
-        /// As on the cable: a file not loaded yet is added to the retriever and the writer; a file
-        /// loaded already, or a missing instance, gives a fresh one for that file alone.
+        /// As on the cable: a file not loaded yet is added to the retriever and the writer; a missing
+        /// instance is made for the file; a file loaded already (two devices of one name, e.g.
+        /// auto-detect's AutoScan devices) keeps the other maps.
         /// </summary>
         public static void LoadConfiguration(string file)
         {
@@ -563,7 +564,7 @@ namespace LCICommunicationInterface
                 _dataRetriever.AddConfiguration(file);
                 _dataRetriever.SetCommunicationService(_communicationService);
             }
-            else
+            else if (_dataRetriever == null)
             {
                 _dataRetriever = new LCIDataRetriever(file, _communicationService) { CommunicationLost = ErrorCommunication };
             }
@@ -573,7 +574,7 @@ namespace LCICommunicationInterface
                 _dataWriter.AddConfiguration(file);
                 _dataWriter.SetCommunicationService(_communicationService);
             }
-            else
+            else if (_dataWriter == null)
             {
                 _dataWriter = new LCIDataWriter(file, _communicationService);
             }
