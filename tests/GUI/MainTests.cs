@@ -1,5 +1,6 @@
 using System.Collections.Concurrent;
 using System.Drawing;
+using System.Reflection;
 using Calvoro.CB.SDT.Business;
 using Calvoro.CB.SDT.GUI;
 using Calvoro.CB.SDT.GUI.BaseTabPage;
@@ -10,14 +11,16 @@ namespace Calvoro.Tests
 {
     /// <summary>
     /// The program's start and the jobs of its menu (issue 9): Main on a copy of the shipped run-time
-    /// data (005_CalvoroCBSDTGUI/AppData) in Application.StartupPath, where the program reads it,
-    /// started on the LCI cable. The box is the simulated MELVALIN box on a pty linked as /dev/ttyUSB67.
+    /// data (005_CalvoroCBSDTGUI/AppData; the device folders as built in bin/app, with their view DLLs)
+    /// in Application.StartupPath, where the program reads it, started on the LCI cable. The box is
+    /// the simulated MELVALIN box (with the QLCI2 scale) on a pty linked as /dev/ttyUSB67.
     /// </summary>
     public sealed class MainTests : IDisposable
     {
         private const string Link = "/dev/ttyUSB67";
         private const string IbLink = "/dev/ttyUSB68";
         private static readonly string AppData = Path.Combine(SimulatedBox.Root, "005_CalvoroCBSDTGUI/AppData");
+        private static readonly string Values = Values;
         private static readonly string Key = Path.Combine(SimulatedBox.Root, "stubs/ControlBoxSim/keys/key1.pem");
         private static readonly string App = Application.StartupPath;
         private readonly string _tmp = Path.Combine(Path.GetTempPath(), "cbgui-" + Guid.NewGuid().ToString("N").Substring(0, 8));
@@ -33,7 +36,7 @@ namespace Calvoro.Tests
             _copied.Add(Path.Combine(App, "Options.xml"));
             HostApp.Copy(Path.Combine(AppData, "Configurations"), Path.Combine(App, "Configurations"));
             _copied.Add(Path.Combine(App, "Configurations"));
-            foreach (string device in Directory.GetDirectories(Path.Combine(AppData, "Devices")))
+            foreach (string device in Directory.GetDirectories(Path.Combine(SimulatedBox.Root, "bin/app/Devices")))
             {
                 HostApp.Copy(device, Path.Combine(App, "Devices", Path.GetFileName(device)));
                 _copied.Add(Path.Combine(App, "Devices", Path.GetFileName(device)));
@@ -75,8 +78,7 @@ namespace Calvoro.Tests
         [Fact]
         public void Start_OnTheCable_ShowsTheBox_ItsValues_AndAuthorizesLocally()
         {
-            _box = new SimulatedBox(Path.Combine(App, "Devices/MELVALIN/MELVALIN.xml"),
-                Path.Combine(SimulatedBox.Root, "stubs/ControlBoxSim/MELVALIN.values"), Link);
+            _box = new SimulatedBox(Path.Combine(App, "Devices/MELVALIN/MELVALIN.xml"), Values, Link);
             ConnectionInfo before = _context.ConnectionInfo;
             Start();
 
@@ -188,7 +190,7 @@ namespace Calvoro.Tests
         [Fact]
         public void RemoteAccess_LoggedIn_SetsTheConfigurationAgain_AndReadsThroughTheRelay()
         {
-            using (var relay = new RemoteRelayFixture(Path.Combine(App, "Devices/MELVALIN/MELVALIN.xml"), Path.Combine(SimulatedBox.Root, "stubs/ControlBoxSim/MELVALIN.values")))
+            using (var relay = new RemoteRelayFixture(Path.Combine(App, "Devices/MELVALIN/MELVALIN.xml"), Values))
             {
                 Start();
                 bool signInRefused = false;
@@ -220,7 +222,7 @@ namespace Calvoro.Tests
         public void ChangeCableToIB30_BothDevicesReadTheirVitals_AndTheViewReads()
         {
             _box = new SimulatedBox(Path.Combine(App, "Devices/MELVALIN/MELVALIN.xml"),
-                Path.Combine(SimulatedBox.Root, "stubs/ControlBoxSim/MELVALIN.values"), Link, IbLink);
+                Values, Link, IbLink);
             ConnectionInfo before = _context.ConnectionInfo;
             Start();
             Connected(before, Link, ConnectionStatus.CommutationRefreshAuthorization, ConnectionStatus.MultipleDevicesFound);
@@ -246,7 +248,7 @@ namespace Calvoro.Tests
         public void AutoDetectOnTheCable_AddsTheFoundBoxes_TheConfiguredDevicesKeepReading()
         {
             _box = new SimulatedBox(Path.Combine(App, "Devices/MELVALIN/MELVALIN.xml"),
-                Path.Combine(SimulatedBox.Root, "stubs/ControlBoxSim/MELVALIN.values"), Link);
+                Values, Link);
             ConnectionInfo before = _context.ConnectionInfo;
             Start();
             Connected(before, Link, ConnectionStatus.CommutationRefreshAuthorization, ConnectionStatus.MultipleDevicesFound);
@@ -259,6 +261,28 @@ namespace Calvoro.Tests
                 && Validated("MELVALIN", "Firmware 2.1", configuredItems) && Validated("QLCI2", "Device no. 0x2C3D", configuredItems), 60000),
                 $"items: {string.Join(", ", Find<MenuItem>(_main).Select(i => Find<Button>(i).Single().Text))}; vitals: {Info(Item(_main, "MELVALIN"))} / {Info(Item(_main, "QLCI2"))}");
             ShowRegisters(configuredItems);
+        }
+
+        /// <summary>
+        /// Issue 23: a configuration of the QLCI2 scale alone, opened as File > Open configuration does:
+        /// its one item is selected and its page's external-device step ends, closing its progress
+        /// dialog (the vitals read again for the page shown start no second step).
+        /// </summary>
+        [Fact]
+        public void OpenConfiguration_ScaleAlone_ItsPageEndsTheDeviceStep()
+        {
+            _box = new SimulatedBox(Path.Combine(App, "Devices/MELVALIN/MELVALIN.xml"), Values, Link);
+            ConnectionInfo before = _context.ConnectionInfo;
+            Start();
+            Connected(before, Link, ConnectionStatus.CommutationRefreshAuthorization, ConnectionStatus.MultipleDevicesFound);
+            string scale = Path.Combine(_tmp, "Scale.xml");
+            File.WriteAllText(scale, "<Configuration Name=\"Scale\" SupportOpenbus=\"true\" SupportLCI=\"true\"><Devices>"
+                + "<Device Name=\"QLCI2\"><Views><View Name=\"QLCI2SDKView\" /></Views></Device></Devices></Configuration>");
+
+            _main.OpenConfiguration(scale);
+            Assert.True(HostApp.PumpPastDialogs(() => _context.ActiveTabPage?.ViewName == "QLCI2SDKView"
+                && (bool)_context.ActiveTabPage.GetType().GetField("_isDeviceValid", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(_context.ActiveTabPage)
+                && !Application.OpenForms.Cast<Form>().Any(f => f.GetType().Name == "ProgressDialog"), 30000, _main), "the device step did not end");
         }
 
         private ConnectionStatus? Status => _context.ConnectionInfo?.Status;

@@ -55,6 +55,27 @@ namespace Calvoro.Tests
             return true;
         }
 
+        /// <summary>
+        /// Pump while the program may show a modal dialog on this thread, whose loop then holds the pump: a dialog still
+        /// open 10 s past the time (one that nothing closes) is closed then, with every form but keep and any that opens
+        /// later on, and that counts as not done.
+        /// </summary>
+        public static bool PumpPastDialogs(Func<bool> done, int milliseconds, Form keep)
+        {
+            bool held = false;
+            var watchdog = new System.Windows.Forms.Timer { Interval = milliseconds + 10000 };
+            watchdog.Tick += (s, e) =>
+            {
+                watchdog.Interval = 1000;
+                held = true;
+                foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f != keep).ToArray()) form.Close();
+            };
+            watchdog.Start();
+            bool result = Pump(done, milliseconds);
+            watchdog.Dispose();
+            return result && !held;
+        }
+
         /// <summary>Closes the first open form with this caption (a message box) once it shows up.</summary>
         public static void CloseWhenShown(string caption)
         {

@@ -110,15 +110,7 @@ namespace Calvoro.Tests
         public bool WaitForValidation(int milliseconds)
         {
             // A validation that does not end leaves its progress dialog open, and that dialog's loop holds the pump.
-            var watchdog = new System.Windows.Forms.Timer { Interval = milliseconds + 10000 };
-            watchdog.Tick += (s, e) =>
-            {
-                watchdog.Dispose();
-                foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f != _form).ToArray()) form.Close();
-            };
-            watchdog.Start();
-            Assert.True(HostApp.Pump(() => _validated, milliseconds), "validation did not end");
-            watchdog.Dispose();
+            Assert.True(HostApp.PumpPastDialogs(() => _validated, milliseconds, _form), "validation did not end");
             // The progress dialog closes through the window's queue.
             HostApp.Pump(() => false, 500);
             return (bool)Page.GetType().GetField("_isDeviceValid", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Page);

@@ -74,12 +74,14 @@ namespace Calvoro.CB.SDT.SDK.Communication.Core
             Initialize();
 
             // Validation starts only once the page has loaded and vitals have arrived, and only
-            // while the device is not yet marked valid. It runs on a pool thread because it talks
-            // to the device and can block; all UI work inside it goes through BeginInvoke or
-            // Invoke.
-            if(_tabPanelLoaded && !_isDeviceValid)
+            // while the device is not yet marked valid and no validation runs (its locator, made
+            // here, is cleared when it ends): vitals read again meanwhile start no second one. It
+            // runs on a pool thread because it talks to the device and can block; all UI work
+            // inside it goes through BeginInvoke or Invoke.
+            if(_tabPanelLoaded && !_isDeviceValid && _directServiceLocator == null)
             {
                 SDTLogger.Debug("VitalsReceived: validate device");                
+                _directServiceLocator = new DirectAccessServiceLocator(this, _xmlRegistersList);
                 ThreadPool.QueueUserWorkItem(o =>
                 {
                     ValidateDeviceAndExecuteViewIsVisibleConditions();
