@@ -1,6 +1,7 @@
 using System.Collections.Concurrent;
 using System.Drawing;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using Calvoro.CB.SDT.Business;
 using Calvoro.CB.SDT.GUI;
 using Calvoro.CB.SDT.GUI.BaseTabPage;
@@ -261,6 +262,40 @@ namespace Calvoro.Tests
                 && Validated("MELVALIN", "Firmware 2.1", configuredItems) && Validated("QLCI2", "Device no. 0x2C3D", configuredItems), 60000),
                 $"items: {string.Join(", ", Find<MenuItem>(_main).Select(i => Find<Button>(i).Single().Text))}; vitals: {Info(Item(_main, "MELVALIN"))} / {Info(Item(_main, "QLCI2"))}");
             ShowRegisters(configuredItems);
+        }
+
+        /// <summary>
+        /// Issue 17: the RenviNix page, shown after the scale's page as the side menu shows them (the
+        /// box's Registers, the scale, the box again, its RenviNix tab), reads WeAssist and names the
+        /// box beside its tabs. The scale's page, now hidden, keeps its services off the link.
+        /// </summary>
+        [Fact]
+        public void SideMenu_BoxScaleBox_RenviNixReadsWeAssist_AndNamesTheBox()
+        {
+            _box = new SimulatedBox(Path.Combine(App, "Devices/MELVALIN/MELVALIN.xml"), Values, Link);
+            ConnectionInfo before = _context.ConnectionInfo;
+            Start();
+            Authorized(before);
+            Assert.True(Pump(() => Info(Item(_main, "MELVALIN")).Contains("Firmware 2.1") && Info(Item(_main, "QLCI2")).Contains("0x2C3D"), 30000), "no vitals");
+
+            Find<Button>(Item(_main, "MELVALIN")).Single().PerformClick();
+            Find<Button>(Item(_main, "QLCI2")).Single().PerformClick();
+            Assert.True(Pump(() => Find<Label>(_context.ActiveTabPage).Any(l => Regex.IsMatch(l.Text ?? "", @"^\d+\.\d{3}$")), 60000), "no weights");
+            Find<Button>(Item(_main, "MELVALIN")).Single().PerformClick();
+            TabControl tabs = Find<TabControl>(_main).Single();
+            tabs.SelectedTab = tabs.TabPages["RenviNix"];
+            BaseTabPage page = _context.ActiveTabPage;
+            Assert.Equal("RenviNix", page.ViewName);
+
+            const string weAssist = "RenviNix.Tabs.WeAssist.WeAssist";
+            // Its button shows once the page has validated the box and found the castor.
+            Assert.True(Pump(() => Find<PictureBox>(page).Any(b => b.Name == weAssist && b.Visible), 90000), "no WeAssist button");
+            Control view = ViewPageHost.ShowTab(page, weAssist);
+            // The castor's software number, its speed and the distance at 6+ km/h, none of them N/A.
+            string[] values = { "3456", "1.500 km/h", "1400" }, texts = null;
+            Pump(() => values.All(v => (texts = Find<Label>(view).Select(l => l.Text).ToArray()).Contains(v)), 40000);
+            Assert.True(values.All(texts.Contains) && !texts.Contains("N/A"), string.Join(" | ", texts.Where(t => !string.IsNullOrEmpty(t))));
+            Assert.Equal("MELVALIN CB20", Find<Label>(page).Single(l => l.Name == "deviceLabel").Text);
         }
 
         /// <summary>

@@ -117,20 +117,26 @@ namespace Calvoro.Tests
         }
 
         /// <summary>The page's tab views by class name (the Tabs.xml className).</summary>
-        public IDictionary Views => (IDictionary)Page.GetType().GetField("_tabControls", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Page);
+        public IDictionary Views => TabViews(Page);
 
-        /// <summary>The SDK's button bar of the page (a type of the view DLL's own SDK).</summary>
-        private Control Bar => All(Page).Single(c => c.GetType().Name == "ButtonBar");
+        private static IDictionary TabViews(Control page) => (IDictionary)page.GetType().GetField("_tabControls", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(page);
 
         /// <summary>Class names of the tab buttons shown in the button bar, in order.</summary>
-        public string[] VisibleTabButtons => Bar.Controls.OfType<PictureBox>().Where(b => b.Visible).Select(b => b.Name).ToArray();
+        public string[] VisibleTabButtons => Bar(Page).Controls.OfType<PictureBox>().Where(b => b.Visible).Select(b => b.Name).ToArray();
 
         /// <summary>Clicks the tab's button, as a user does, and returns its view.</summary>
-        public Control ShowTab(string className)
+        public Control ShowTab(string className) => ShowTab(Page, className);
+
+        /// <summary>The SDK's button bar of a view DLL's page (a type of the view DLL's own SDK).</summary>
+        private static Control Bar(Control page) => All(page).Single(c => c.GetType().Name == "ButtonBar");
+
+        /// <summary>Clicks the tab's button of a view DLL's page, as a user does, and returns its view.</summary>
+        public static Control ShowTab(Control page, string className)
         {
-            Bar.GetType().GetMethod("SelectButton").Invoke(Bar, new object[] { className });
+            Control bar = Bar(page);
+            bar.GetType().GetMethod("SelectButton").Invoke(bar, new object[] { className });
             HostApp.Pump(() => false, 200);
-            return (Control)Views[className];
+            return (Control)TabViews(page)[className];
         }
 
         public static IEnumerable<Control> All(Control control) => control.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));

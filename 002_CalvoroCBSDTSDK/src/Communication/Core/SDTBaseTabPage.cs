@@ -90,6 +90,16 @@ namespace Calvoro.CB.SDT.SDK.Communication.Core
         }
 
         /// <summary>
+        /// Context hands data only to the page shown, so a page the window hides keeps its services
+        /// off the link (they would take the one subscription from the page shown) until shown again
+        /// </summary>
+        protected override void ViewStateChanged(bool active)
+        {
+            if (active) DataAccessor.Controller.GetInstance().ResumeDeviceAccess();
+            else DataAccessor.Controller.GetInstance().SuspendDeviceAccess();
+        }
+
+        /// <summary>
         /// Activity of active view should stop
         /// </summary>
         protected override void StopServices()

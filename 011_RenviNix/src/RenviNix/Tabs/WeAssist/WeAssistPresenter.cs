@@ -62,8 +62,6 @@ namespace RenviNix.Tabs.WeAssist
 
             View.ReadReportClick += View_ReadReportClick;
             View.CancelReadReportClick += View_CancelReadReportClick;
-
-            SDTGlobal.DeviceDisplayName = "";
         }
 
         public override void OnActivated()
