@@ -275,7 +275,7 @@ namespace Calvoro.Tests
             _box = new SimulatedBox(Path.Combine(App, "Devices/MELVALIN/MELVALIN.xml"), Values, Link);
             ConnectionInfo before = _context.ConnectionInfo;
             Start();
-            Authorized(before);
+            Connected(before, Link, ConnectionStatus.CommutationRefreshAuthorization, ConnectionStatus.MultipleDevicesFound);
             Assert.True(Pump(() => Info(Item(_main, "MELVALIN")).Contains("Firmware 2.1") && Info(Item(_main, "QLCI2")).Contains("0x2C3D"), 30000), "no vitals");
 
             Find<Button>(Item(_main, "MELVALIN")).Single().PerformClick();
