@@ -21,7 +21,7 @@ namespace Calvoro.Tests
         private const string Link = "/dev/ttyUSB67";
         private const string IbLink = "/dev/ttyUSB68";
         private static readonly string AppData = Path.Combine(SimulatedBox.Root, "005_CalvoroCBSDTGUI/AppData");
-        private static readonly string Values = Values;
+        private static readonly string Values = Path.Combine(SimulatedBox.Root, "stubs/ControlBoxSim/MELVALIN.values");
         private static readonly string Key = Path.Combine(SimulatedBox.Root, "stubs/ControlBoxSim/keys/key1.pem");
         private static readonly string App = Application.StartupPath;
         private readonly string _tmp = Path.Combine(Path.GetTempPath(), "cbgui-" + Guid.NewGuid().ToString("N").Substring(0, 8));
