@@ -672,6 +672,10 @@ namespace Calvoro.CB.SDT.Business
             }
             set
             {
+                if (_configuration != null && _configuration != value)
+                {
+                    _configuration.Dispose();
+                }
                 _configuration = value;
 
                 if (_configuration != null)
@@ -690,8 +694,7 @@ namespace Calvoro.CB.SDT.Business
 
                 // Initialize reads DevicePath, so ApplicationPath must be set before a
                 // configuration is assigned. Assigning null only logs and returns, without raising
-                // ConfigurationChanged. Replacing a configuration leaves the old one undisposed
-                // here.
+                // ConfigurationChanged. A replaced configuration is disposed with its views first.
                 _configuration.Initialize(true, DevicePath, true);
 
                 if (ConfigurationChanged != null)

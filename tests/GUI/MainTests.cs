@@ -299,9 +299,10 @@ namespace Calvoro.Tests
         }
 
         /// <summary>
-        /// Issue 23: a configuration of the QLCI2 scale alone, opened as File > Open configuration does:
-        /// its one item is selected and its page's external-device step ends, closing its progress
-        /// dialog (the vitals read again for the page shown start no second step).
+        /// Issue 23: a configuration of the QLCI2 scale alone, opened as File > Open configuration does
+        /// after the scale and the box were shown: its one item is selected and its page's external-device
+        /// step ends, closing its progress dialog (the vitals read again for the page shown start no second
+        /// step), and the page reads the weights (the replaced configuration's scale page is disposed).
         /// </summary>
         [Fact]
         public void OpenConfiguration_ScaleAlone_ItsPageEndsTheDeviceStep()
@@ -310,6 +311,11 @@ namespace Calvoro.Tests
             ConnectionInfo before = _context.ConnectionInfo;
             Start();
             Connected(before, Link, ConnectionStatus.CommutationRefreshAuthorization, ConnectionStatus.MultipleDevicesFound);
+            // The user has looked at the scale and the box of the loaded configuration first.
+            Assert.True(Pump(() => Info(Item(_main, "QLCI2")).Contains("0x2C3D"), 30000), "no vitals");
+            Find<Button>(Item(_main, "QLCI2")).Single().PerformClick();
+            Assert.True(Pump(() => Find<Label>(_context.ActiveTabPage).Any(l => Regex.IsMatch(l.Text ?? "", @"^\d+\.\d{3}$")), 60000), "no weights");
+            Find<Button>(Item(_main, "MELVALIN")).Single().PerformClick();
             string scale = Path.Combine(_tmp, "Scale.xml");
             File.WriteAllText(scale, "<Configuration Name=\"Scale\" SupportOpenbus=\"true\" SupportLCI=\"true\"><Devices>"
                 + "<Device Name=\"QLCI2\"><Views><View Name=\"QLCI2SDKView\" /></Views></Device></Devices></Configuration>");
@@ -318,6 +324,8 @@ namespace Calvoro.Tests
             Assert.True(HostApp.PumpPastDialogs(() => _context.ActiveTabPage?.ViewName == "QLCI2SDKView"
                 && (bool)_context.ActiveTabPage.GetType().GetField("_isDeviceValid", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(_context.ActiveTabPage)
                 && !Application.OpenForms.Cast<Form>().Any(f => f.GetType().Name == "ProgressDialog"), 30000, _main), "the device step did not end");
+            BaseTabPage page = _context.ActiveTabPage;
+            Assert.True(Pump(() => Find<Label>(page).Any(l => Regex.IsMatch(l.Text ?? "", @"^\d+\.\d{3}$")), 30000), "no weights");
         }
 
         private ConnectionStatus? Status => _context.ConnectionInfo?.Status;
