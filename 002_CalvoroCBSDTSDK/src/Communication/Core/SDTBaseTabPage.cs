@@ -170,7 +170,7 @@ namespace Calvoro.CB.SDT.SDK.Communication.Core
             // Called from both Load and VitalsReceived, whichever comes last does the work: it
             // needs the vitals flag set and the registers list created in Load, and the null check
             // on _servicesManager keeps views and panels from being built twice.
-            if (_vitalsReady && _servicesManager == null)
+            if (_vitalsReady && _xmlRegistersList != null && _servicesManager == null)
             {
                 // The services manager is assigned before the IsDisposed check, so after an early
                 // return the guard above still blocks any later attempt to build the views.
