@@ -222,15 +222,11 @@ namespace Calvoro.Tests
         [Fact]
         public void ChangeCableToIB30_BothDevicesReadTheirVitals_AndTheViewReads()
         {
-            _box = new SimulatedBox(Path.Combine(App, "Devices/MELVALIN/MELVALIN.xml"),
-                Values, Link, IbLink);
-            ConnectionInfo before = _context.ConnectionInfo;
-            Start();
-            Connected(before, Link, ConnectionStatus.CommutationRefreshAuthorization, ConnectionStatus.MultipleDevicesFound);
+            StartOnTheCable(IbLink);
             ShowRegisters(new List<MenuItem>());
 
             List<MenuItem> cableItems = Find<MenuItem>(_main);
-            before = _context.ConnectionInfo;
+            ConnectionInfo before = _context.ConnectionInfo;
             Item("tsmiOpenBus").PerformClick();
             Assert.Equal(CommunicationTypeEnum.OpenBus, _context.CommunicationType);
             Connected(before, IbLink, ConnectionStatus.Connected, ConnectionStatus.MultipleDevices);
@@ -248,11 +244,7 @@ namespace Calvoro.Tests
         [Fact]
         public void AutoDetectOnTheCable_AddsTheFoundBoxes_TheConfiguredDevicesKeepReading()
         {
-            _box = new SimulatedBox(Path.Combine(App, "Devices/MELVALIN/MELVALIN.xml"),
-                Values, Link);
-            ConnectionInfo before = _context.ConnectionInfo;
-            Start();
-            Connected(before, Link, ConnectionStatus.CommutationRefreshAuthorization, ConnectionStatus.MultipleDevicesFound);
+            StartOnTheCable();
             ShowRegisters(new List<MenuItem>());
 
             List<MenuItem> configuredItems = Find<MenuItem>(_main);
@@ -272,15 +264,12 @@ namespace Calvoro.Tests
         [Fact]
         public void SideMenu_BoxScaleBox_RenviNixReadsWeAssist_AndNamesTheBox()
         {
-            _box = new SimulatedBox(Path.Combine(App, "Devices/MELVALIN/MELVALIN.xml"), Values, Link);
-            ConnectionInfo before = _context.ConnectionInfo;
-            Start();
-            Connected(before, Link, ConnectionStatus.CommutationRefreshAuthorization, ConnectionStatus.MultipleDevicesFound);
+            StartOnTheCable();
             Assert.True(Pump(() => Info(Item(_main, "MELVALIN")).Contains("Firmware 2.1") && Info(Item(_main, "QLCI2")).Contains("0x2C3D"), 30000), "no vitals");
 
             Find<Button>(Item(_main, "MELVALIN")).Single().PerformClick();
             Find<Button>(Item(_main, "QLCI2")).Single().PerformClick();
-            Assert.True(Pump(() => Find<Label>(_context.ActiveTabPage).Any(l => Regex.IsMatch(l.Text ?? "", @"^\d+\.\d{3}$")), 60000), "no weights");
+            Assert.True(Pump(() => Weighs(_context.ActiveTabPage), 60000), "no weights");
             Find<Button>(Item(_main, "MELVALIN")).Single().PerformClick();
             TabControl tabs = Find<TabControl>(_main).Single();
             tabs.SelectedTab = tabs.TabPages["RenviNix"];
@@ -307,14 +296,11 @@ namespace Calvoro.Tests
         [Fact]
         public void OpenConfiguration_ScaleAlone_ItsPageEndsTheDeviceStep()
         {
-            _box = new SimulatedBox(Path.Combine(App, "Devices/MELVALIN/MELVALIN.xml"), Values, Link);
-            ConnectionInfo before = _context.ConnectionInfo;
-            Start();
-            Connected(before, Link, ConnectionStatus.CommutationRefreshAuthorization, ConnectionStatus.MultipleDevicesFound);
+            StartOnTheCable();
             // The user has looked at the scale and the box of the loaded configuration first.
             Assert.True(Pump(() => Info(Item(_main, "QLCI2")).Contains("0x2C3D"), 30000), "no vitals");
             Find<Button>(Item(_main, "QLCI2")).Single().PerformClick();
-            Assert.True(Pump(() => Find<Label>(_context.ActiveTabPage).Any(l => Regex.IsMatch(l.Text ?? "", @"^\d+\.\d{3}$")), 60000), "no weights");
+            Assert.True(Pump(() => Weighs(_context.ActiveTabPage), 60000), "no weights");
             Find<Button>(Item(_main, "MELVALIN")).Single().PerformClick();
             string scale = Path.Combine(_tmp, "Scale.xml");
             File.WriteAllText(scale, "<Configuration Name=\"Scale\" SupportOpenbus=\"true\" SupportLCI=\"true\"><Devices>"
@@ -325,10 +311,22 @@ namespace Calvoro.Tests
                 && (bool)_context.ActiveTabPage.GetType().GetField("_isDeviceValid", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(_context.ActiveTabPage)
                 && !Application.OpenForms.Cast<Form>().Any(f => f.GetType().Name == "ProgressDialog"), 30000, _main), "the device step did not end");
             BaseTabPage page = _context.ActiveTabPage;
-            Assert.True(Pump(() => Find<Label>(page).Any(l => Regex.IsMatch(l.Text ?? "", @"^\d+\.\d{3}$")), 30000), "no weights");
+            Assert.True(Pump(() => Weighs(page), 30000), "no weights");
         }
 
         private ConnectionStatus? Status => _context.ConnectionInfo?.Status;
+
+        /// <summary>Starts the program on the cable to the simulated box (with its IB box on ibLink) and waits until the link is authorized.</summary>
+        private void StartOnTheCable(string ibLink = null)
+        {
+            _box = new SimulatedBox(Path.Combine(App, "Devices/MELVALIN/MELVALIN.xml"), Values, Link, ibLink);
+            ConnectionInfo before = _context.ConnectionInfo;
+            Start();
+            Connected(before, Link, ConnectionStatus.CommutationRefreshAuthorization, ConnectionStatus.MultipleDevicesFound);
+        }
+
+        /// <summary>A scale page that shows a weight (kg with three decimals).</summary>
+        private static bool Weighs(Control page) => Find<Label>(page).Any(l => Regex.IsMatch(l.Text ?? "", @"^\d+\.\d{3}$"));
 
         /// <summary>
         /// Waits until the link is up on our box's port. With other boxes on this machine (or a scan of a
