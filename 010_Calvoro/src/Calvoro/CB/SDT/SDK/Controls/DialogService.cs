@@ -110,7 +110,7 @@ namespace Calvoro.CB.SDT.SDK.Controls
             else
             {
                 _progressDialog.DialogResult = DialogResult.Abort;
-                _progressDialog.Dispose();
+                _progressDialog.Close();
                 // Cleared so the error dialog does not carry the completion text.
                 _completeMsg = null;
                 ShowCustomDialog(string.Format("{0} Error. Check Control Box and try one more time", _operationName),
@@ -124,8 +124,9 @@ namespace Calvoro.CB.SDT.SDK.Controls
             _closeProgressTimer.Stop();
             _closeProgressTimer.Tick -= closeProgressTimer_Tick;
             _closeProgressTimer.Dispose();
+            // Closed, not disposed: under Mono a modal dialog disposed inside its own loop never ends ShowDialog.
             _progressDialog.DialogResult = DialogResult.OK;
-            _progressDialog.Dispose();
+            _progressDialog.Close();
             if (_showResultDialog)
                 ShowCustomDialog(string.Format("{0} Complete", _operationName), 200, 130);
         }
