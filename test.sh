@@ -18,7 +18,7 @@ pkgs=$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')
 export MONO_IOMAP=all
 status=0
 # The links and Context are static singletons, so each test class runs in a process of its own. A class still running
-# after 10 minutes (a hang) prints its threads (SIGQUIT), is stopped and runs once more.
+# after 10 minutes (a hang) prints its threads (SIGQUIT), is stopped and fails.
 # Only classes that hold tests: the class declared last before each [Fact] or [Theory] (not fixtures or helpers).
 classes=$(for f in $(grep -rl '\[Fact\]\|\[Theory\]' tests --include=*.cs); do
   grep -oP '^\s*(public |internal )?(sealed )?class \K\w+(?=\s*(:|$))|\[(Fact|Theory)\b' "$f" | awk '/^\[/ {print c; next} {c=$0}'; done | sort -u)
@@ -32,7 +32,7 @@ rm -f tests/bin/results-*.xml
 for c in $classes; do
   rc=0; run_class "$c" "$@" || rc=$?
   if [ $rc -eq 124 ] || [ $rc -eq 137 ]; then
-    clean_up; echo "timed out: $c, once more"; rc=0; run_class "$c" "$@" || rc=$?
+    echo "timed out: $c"
   fi
   [ $rc -eq 0 ] || { status=1; echo "failed: $c"; clean_up; }
 done
