@@ -217,8 +217,8 @@ namespace Calvoro.Tests
         public void Job6_AdvancedSettings_ActuatorColumnsHoldEveryRow()
         {
             Assert.True(_valid);
-            Control view = _page.ShowTab(Tabs + "AdvancedSettings.AdvSettingsView");
             ShowAndWaitFor("AdvancedSettings.AdvSettingsView", "1350");
+            Control view = (Control)_page.Views[Tabs + "AdvancedSettings.AdvSettingsView"];
             // The actuator columns are a scrolled panel spanning the table's rows: as Mono lays it out, it shows every row.
             Control panel = RenviNixPage.All(view).OfType<TextBox>().Single(t => t.Name == "WorkInAct1").Parent;
             foreach (TextBox box in panel.Controls.OfType<TextBox>())
