@@ -25,6 +25,26 @@ namespace ControlBoxSim
         private uint _challengeKey;
         private byte _challengeSub;
         private bool _authorized;
+        private static volatile string _held;
+        private static readonly ManualResetEventSlim Released = new ManualResetEventSlim(true);
+
+        /// <summary>
+        /// For tests, from standard input: "hold NAME" keeps back the answers to reads of that register (and so all
+        /// answers after it), each announced as "holding NAME" on standard output, until "release": the box answers late.
+        /// </summary>
+        public static void Control(string command)
+        {
+            if (command.StartsWith("hold "))
+            {
+                Released.Reset();
+                _held = command.Substring(5).Trim();
+            }
+            else if (command == "release")
+            {
+                _held = null;
+                Released.Set();
+            }
+        }
 
         public LciFrontEnd(RegisterStore store, Simulation simulation, string device)
         {
@@ -120,6 +140,11 @@ namespace ControlBoxSim
             if (reg == null)
             {
                 return null;
+            }
+            if (reg.Name == _held)
+            {
+                Console.WriteLine("holding " + reg.Name);
+                Released.Wait();
             }
             ulong value = _store.Get(reg);
             return data.Concat(Enumerable.Range(0, (int)reg.Size).Select(i => (byte)(value >> (8 * ((int)reg.Size - 1 - i))))).ToArray();

@@ -6,7 +6,8 @@ namespace ControlBoxSim
     {
         /// <summary>
         /// ControlBoxSim --map &lt;register map xml&gt; [--values &lt;file&gt;] [--lci &lt;serial device&gt;] [--ib &lt;serial device&gt;]
-        /// Runs until its standard input closes or it is killed.
+        /// Runs until its standard input closes or it is killed. Standard input takes "hold &lt;register name&gt;" and
+        /// "release" (LciFrontEnd.Control).
         /// </summary>
         public static int Main(string[] args)
         {
@@ -35,7 +36,8 @@ namespace ControlBoxSim
             BleFrontEnd.Start(args, store, simulation);
             simulation.Start();
             Console.WriteLine("ControlBoxSim running");
-            while (Console.In.ReadLine() != null) { }
+            string command;
+            while ((command = Console.In.ReadLine()) != null) LciFrontEnd.Control(command);
             Thread.Sleep(Timeout.Infinite);
             return 0;
         }

@@ -131,7 +131,8 @@ namespace Calvoro.Tests
             var saved = SDTGlobal.CommunicationType;
             try
             {
-                SDTGlobal.CommunicationType = CommunicationTypeEnum.BLE;
+                // Remote access has no write (Context.LCIWriteData).
+                SDTGlobal.CommunicationType = CommunicationTypeEnum.RemoteAccess;
                 Assert.Equal(SendCommandResponse.Usupported, writer.SendCommandToDevice(0x0100, 1, 0, "ReplaceActuator"));
             }
             finally

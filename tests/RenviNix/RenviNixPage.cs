@@ -52,14 +52,14 @@ namespace Calvoro.Tests
         public static readonly string MapFile = Path.Combine(AppData, "Devices/MELVALIN/MELVALIN.xml");
         public static readonly string ValuesFile = Path.Combine(SimulatedBox.Root, "stubs/ControlBoxSim/MELVALIN.values");
 
-        /// <param name="link">Cable (the LCI cable, authorized locally) or OpenBus (the IB box).</param>
+        /// <param name="link">Cable or BLE (authorized locally), or OpenBus (the IB box).</param>
         public RenviNixPage(CommunicationTypeEnum link = CommunicationTypeEnum.Cable)
         {
             Assembly view = RenviNixView.Load();
-            bool ib = link == CommunicationTypeEnum.OpenBus;
+            bool ib = link == CommunicationTypeEnum.OpenBus, ble = link == CommunicationTypeEnum.BLE;
             try
             {
-                Connect(new SimulatedBox(MapFile, ValuesFile, ib ? null : Link, ib ? Link : null), MapFile, link, Link);
+                Connect(new SimulatedBox(MapFile, ValuesFile, ib || ble ? null : Link, ib ? Link : null, ble), MapFile, link, Link);
                 // The page registers the configuration's bindings itself.
                 RenviNixView.ClearRegistries();
                 SDTGlobal.InitViewFinished += OnInitViewFinished;

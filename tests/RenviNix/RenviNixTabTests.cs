@@ -9,16 +9,18 @@ using renvinix::Calvoro.CB.SDT.SDK.Controls;
 namespace Calvoro.Tests
 {
     /// <summary>One RenviNix page on the simulated box for all tab tests: validation and scans run once.</summary>
-    public sealed class RenviNixPageFixture : IDisposable
+    public class RenviNixPageFixture : IDisposable
     {
         internal readonly RenviNixPage Page;
         internal readonly bool Valid;
         private readonly IDisposable _answers;
 
-        public RenviNixPageFixture()
+        public RenviNixPageFixture() : this(CommunicationTypeEnum.Cable) { }
+
+        protected RenviNixPageFixture(CommunicationTypeEnum link)
         {
             RenviNixView.Load();
-            Page = new RenviNixPage();
+            Page = new RenviNixPage(link);
             try
             {
                 Valid = Page.WaitForValidation();
@@ -359,6 +361,86 @@ namespace Calvoro.Tests
 
             // The report reads ReportInput.json's registers.
             Assert.Contains("AC SW no.", RenviNixTabTests.SaveReportAsCsv((Control)_fixture.Page.Views["RenviNix.Tabs.WeAssist.WeAssist"]));
+        }
+    }
+
+    /// <summary>
+    /// Issue 28 on a page of its own (WeAssist not shown before): the user leaves Battery while its pass waits for the
+    /// box status (the box keeps the answer back); the paused subscription service lets the request go, and the battery
+    /// presenter leaves the shared reader to WeAssist, which reads its own registers.
+    /// </summary>
+    public sealed class RenviNixBatteryLeftTests : IClassFixture<RenviNixPageFixture>
+    {
+        private readonly RenviNixPageFixture _fixture;
+
+        public RenviNixBatteryLeftTests(RenviNixPageFixture fixture) => _fixture = fixture;
+
+        [Fact]
+        public void Battery_LeftWhileItsStatusRequestWaits_WeAssistReadsItsOwnRegisters()
+        {
+            Assert.True(_fixture.Valid);
+            RenviNixPage page = _fixture.Page;
+            RenviNixTabTests.ShowAndWaitFor(page, "Battery.BatteryView", "97 %");
+            ManualResetEventSlim held = page.Box.Hold("Status.CBStatusFlags");
+            Assert.True(HostApp.Pump(() => held.IsSet, 30000), "the battery's pass asked no status");
+            try
+            {
+                page.ShowTab("RenviNix.Tabs.WeAssist.WeAssist");
+                HostApp.Pump(() => false, 300);
+            }
+            finally
+            {
+                page.Box.Release();
+            }
+            RenviNixTabTests.AssertShows(RenviNixTabTests.ShowAndWaitFor(page, "WeAssist.WeAssist", "3456", "1.500"), "3456", "1.500");
+            // The late status answer does not hand the reader back to the battery: AC SW no. stays the WeAssist's.
+            HostApp.Pump(() => false, 3000);
+            string[] texts = RenviNixPage.Texts((Control)page.Views["RenviNix.Tabs.WeAssist.WeAssist"]);
+            RenviNixTabTests.AssertShows(texts, "3456");
+            Assert.DoesNotContain(texts, t => t != null && t.Contains("21086"));
+        }
+    }
+
+    /// <summary>The RenviNix page over Bluetooth LE (the simulated box's radio).</summary>
+    public sealed class RenviNixBlePageFixture : RenviNixPageFixture
+    {
+        public RenviNixBlePageFixture() : base(CommunicationTypeEnum.BLE) { }
+    }
+
+    /// <summary>
+    /// Issue 27: over Bluetooth LE the SDK's readers and writer take the LCI path, as over the cable: the same box gives
+    /// the same tabs (LA42 and WeAssist found by the scans), the Port Junction Box reads without flooding the window, and
+    /// Advanced settings writes.
+    /// </summary>
+    public sealed class RenviNixBleTests : IClassFixture<RenviNixBlePageFixture>
+    {
+        private readonly RenviNixBlePageFixture _fixture;
+
+        public RenviNixBleTests(RenviNixBlePageFixture fixture) => _fixture = fixture;
+
+        [Fact]
+        public void OverBle_ScansFindTheBoxes_PortJunctionBoxAndWeAssistRead()
+        {
+            Assert.True(_fixture.Valid, "the box was not accepted");
+            Assert.Equal(new[] { true, false, true, false, false, false, false, false }, SDTGlobal.ExternalChannelDefined);
+            Assert.Contains("RenviNix.Tabs.LA42.LA42View", _fixture.Page.VisibleTabButtons);
+            Assert.Contains("RenviNix.Tabs.WeAssist.WeAssist", _fixture.Page.VisibleTabButtons);
+            RenviNixTabTests.AssertShows(RenviNixTabTests.ShowAndWaitFor(_fixture.Page, "PJ2.Pj2View", "666428", "123456-3"), "666428", "123456-3");
+            // The window still answers: the next tab reads its values.
+            RenviNixTabTests.AssertShows(RenviNixTabTests.ShowAndWaitFor(_fixture.Page, "WeAssist.WeAssist", "3456", "1.500"), "3456", "1.500");
+        }
+
+        [Fact]
+        public void OverBle_AdvancedSettings_SaveDataWritesTheChangedStatistic()
+        {
+            Assert.True(_fixture.Valid, "the box was not accepted");
+            RenviNixPage page = _fixture.Page;
+            Control view = page.ShowTab("RenviNix.Tabs.AdvancedSettings.AdvSettingsView");
+            RenviNixTabTests.ShowAndWaitFor(page, "AdvancedSettings.AdvSettingsView", "1350");
+            RenviNixPage.All(view).OfType<TextBox>().Single(t => t.Name == "WorkInAct1").Text = "1400";
+            RenviNixTabTests.Invoke(page.Presenter(view), "SaveData");
+            HostApp.Pump(() => false, 5000);
+            Assert.Equal(1400UL, page.Read("Actuator1.WorkIn"));
         }
     }
 

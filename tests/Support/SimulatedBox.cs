@@ -19,6 +19,7 @@ namespace Calvoro.Tests
         private readonly List<Process> _socats = new List<Process>();
         private readonly string _dir = Path.Combine(Path.GetTempPath(), "cbsim-" + Guid.NewGuid().ToString("N").Substring(0, 8));
         private Process _sim;
+        private readonly ManualResetEventSlim _holding = new ManualResetEventSlim();
 
         public SimulatedBox(string mapFile, string valuesFile, string lciLink = null, string ibLink = null, bool ble = false)
         {
@@ -44,7 +45,11 @@ namespace Calvoro.Tests
             if (File.Exists(shim)) info.EnvironmentVariables["LD_PRELOAD"] = shim;
             var ready = new ManualResetEventSlim();
             _sim = new Process { StartInfo = info };
-            _sim.OutputDataReceived += (s, e) => { if (e.Data != null && e.Data.Contains("running")) ready.Set(); };
+            _sim.OutputDataReceived += (s, e) =>
+            {
+                if (e.Data != null && e.Data.Contains("running")) ready.Set();
+                if (e.Data != null && e.Data.StartsWith("holding")) _holding.Set();
+            };
             _sim.Start();
             _sim.BeginOutputReadLine();
             if (!ready.Wait(30000))
@@ -53,6 +58,17 @@ namespace Calvoro.Tests
                 throw new InvalidOperationException("ControlBoxSim did not start");
             }
         }
+
+        /// <summary>Over the LCI cable, keeps back the answers to reads of a register (and the answers after them) until
+        /// Release; the handle is set once such a read came.</summary>
+        public ManualResetEventSlim Hold(string register)
+        {
+            _holding.Reset();
+            _sim.StandardInput.WriteLine("hold " + register);
+            return _holding;
+        }
+
+        public void Release() => _sim.StandardInput.WriteLine("release");
 
         /// <summary>Kills the simulator; the serial links stay, so the program sees a box that no longer answers.</summary>
         public void Stop()

@@ -10,8 +10,8 @@ using LCICommunicationInterface;
 namespace Calvoro.Tests
 {
     /// <summary>
-    /// A device's view page as the program hosts it, on the simulated box: Context on the LCI cable (authorized locally
-    /// with the simulator's key 1) or on the IB box, the device's map loaded, the page created from the view DLL as
+    /// A device's view page as the program hosts it, on the simulated box: Context on the LCI cable or BLE (authorized
+    /// locally with the simulator's key 1) or on the IB box, the device's map loaded, the page created from the view DLL as
     /// ConfigurationDeviceView does, shown in a form, active in Context, then told that the vitals arrived, which starts
     /// its validation. Dispose closes it and stops link and box. Each view DLL carries its own SDK (an extern alias), so a
     /// subclass hands its SDTGlobal.InitViewFinished to OnInitViewFinished and clears its registries.
@@ -27,8 +27,12 @@ namespace Calvoro.Tests
         private Form _form;
         private bool _validated;
         private CommunicationTypeEnum _link;
+        /// <summary>The simulated box's BLE radio address (MELVALIN-2041, the near one).</summary>
+        public const ulong BleBox = 0xC0FFEE002041;
 
         public BaseTabPage Page { get; private set; }
+
+        public SimulatedBox Box => _box;
 
         /// <summary>
         /// Loads a view DLL once from its view folder, where its page finds its Tabs.xml: the test project references it
@@ -59,6 +63,9 @@ namespace Calvoro.Tests
             Context.Options = Options.LoadFromXmlDocument(Path.Combine(_dir, "Options.xml"));
             Context.Options.FullPEMFileName.Value = Path.Combine(SimulatedBox.Root, "stubs/ControlBoxSim/keys/key1.pem");
             Context.GetOptions();
+            var found = new BlockingCollection<ulong>();
+            Context.OnBLEDeviceEvent onFound = d => found.Add(d.DeviceId);
+            Context.BLEDeviceFound += onFound;
             Context.ChangeCommunicationType(link);
             if (link == CommunicationTypeEnum.OpenBus)
             {
@@ -66,7 +73,15 @@ namespace Calvoro.Tests
             }
             else
             {
-                if (!WaitFor(ConnectionStatus.CommunicationOk) && LCIConnectionInterface.GetPortnameList().Count > 1)
+                if (link == CommunicationTypeEnum.BLE)
+                {
+                    // As a user connects it in the BLE device list, once the scan found it.
+                    while (found.TryTake(out ulong id, 15000) && id != BleBox) { }
+                    Context.BLEDeviceFound -= onFound;
+                    Context.ConnectBLEDevice(BleBox).Wait();
+                    Assert.True(WaitFor(ConnectionStatus.CommunicationOk));
+                }
+                else if (!WaitFor(ConnectionStatus.CommunicationOk) && LCIConnectionInterface.GetPortnameList().Count > 1)
                 {
                     // Another box on this machine: pick ours.
                     Context.SelectPort(port);

@@ -139,6 +139,9 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.Subscription
         {
             SDTLogger.Debug($"Subscription service PAUSED");
             _pauseAwait.Reset();
+            // A synchronous request still waiting is let go with null, as the readers let go their one-shot requests:
+            // data that comes while paused is dropped, and its page may have been left. Each request resets the handle.
+            try { _syncOperationWaitHandle.Set(); } catch (ObjectDisposedException) { }
         }
 
         protected override void OnResumed()
@@ -186,9 +189,10 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.Subscription
             string[] arr = (string[])BindingsRegistry<U>.GetInstance().GetBinding(type);
             if (arr == null) { return null; }
             // _syncOperationLock lets only one synchronous request wait on the shared wait handle
-            // at a time. The caller blocks with no timeout until the callback fires.
+            // at a time. The caller blocks with no timeout until the callback fires or the service pauses.
             lock (_syncOperationLock)
             {
+                _syncOperationWaitHandle.Reset();
                 // The request is queued before Start, so the worker finds it on its first pass.
                 RequestRegistersAsync(type, arr, RequestPriority.Single, SDTSubscriptionMode.OneShot, (t, values) =>
                 {
@@ -211,6 +215,7 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.Subscription
             if (arr == null) { return null; }
             lock (_syncOperationLock)
             {
+                _syncOperationWaitHandle.Reset();
                 RequestRegistersAsync(type, arr, RequestPriority.Single, (t, values) =>
                 {
                     res = DataConverter.Convert<U, D>(t, values);
@@ -233,6 +238,7 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.Subscription
             Calvoro.CB.SDT.SDK.Communication.Types.RequestDataReadyArgs<U, D> res = null;
             lock (_syncOperationLock)
             {
+                _syncOperationWaitHandle.Reset();
                 // The binding is passed without a null check. RequestFramesAsync converts the
                 // names to register or frame IDs with _registersList.
                 RequestFramesAsync(type, (string[])BindingsRegistry<U>.GetInstance().GetBinding(type), (t, values) =>

@@ -69,6 +69,8 @@ public class BatteryPresenter : Presenter<BatteryView>, IDisposable
         ConnectedBatteryType[] oldBatteryStates = new ConnectedBatteryType[4];
         Array.Copy(_batteryStates, oldBatteryStates, 4);
         var request = _subscriptionService.RequestRegisters(MELVALINUpdateType.CBStatus, SDTSubscriptionMode.OneShot);
+        // Left while waiting (the request was let go): the reader now serves the page shown.
+        if (!this.IsActive) return;
         if (request != null && request.UintValues.ContainsKey(MELVALINDataValueType.CBStatus))
         {
             var value = request.UintValues[MELVALINDataValueType.CBStatus];

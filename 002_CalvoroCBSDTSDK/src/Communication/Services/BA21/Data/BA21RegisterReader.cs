@@ -266,6 +266,7 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.BA21.Data
                     if (SDTGlobal.CommunicationType == GlobalCommunication.CommunicationTypeEnum.LCI_Remote ||
                         SDTGlobal.CommunicationType == GlobalCommunication.CommunicationTypeEnum.LCIUSB ||
                         SDTGlobal.CommunicationType == GlobalCommunication.CommunicationTypeEnum.Cable ||
+                        SDTGlobal.CommunicationType == GlobalCommunication.CommunicationTypeEnum.BLE ||
                         SDTGlobal.CommunicationType == GlobalCommunication.CommunicationTypeEnum.RemoteAccess)
                     {
                         ResumeServiceForLCIRequets();
@@ -294,6 +295,7 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.BA21.Data
                     if (SDTGlobal.CommunicationType == GlobalCommunication.CommunicationTypeEnum.LCI_Remote ||
                         SDTGlobal.CommunicationType == GlobalCommunication.CommunicationTypeEnum.LCIUSB ||
                         SDTGlobal.CommunicationType == GlobalCommunication.CommunicationTypeEnum.Cable ||
+                        SDTGlobal.CommunicationType == GlobalCommunication.CommunicationTypeEnum.BLE ||
                         SDTGlobal.CommunicationType == GlobalCommunication.CommunicationTypeEnum.RemoteAccess)
                     {
                         ResumeServiceForLCIRequets();
@@ -373,6 +375,7 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.BA21.Data
                     if (SDTGlobal.CommunicationType == GlobalCommunication.CommunicationTypeEnum.LCI_Remote ||
                         SDTGlobal.CommunicationType == GlobalCommunication.CommunicationTypeEnum.LCIUSB ||
                         SDTGlobal.CommunicationType == GlobalCommunication.CommunicationTypeEnum.Cable ||
+                        SDTGlobal.CommunicationType == GlobalCommunication.CommunicationTypeEnum.BLE ||
                         SDTGlobal.CommunicationType == GlobalCommunication.CommunicationTypeEnum.RemoteAccess)
                     {
                         ResumeServiceForLCIRequets();
@@ -609,6 +612,7 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.BA21.Data
                 case CommunicationTypeEnum.LCI_Remote:
                 case CommunicationTypeEnum.LCIUSB:
                 case CommunicationTypeEnum.Cable:
+                case CommunicationTypeEnum.BLE:
                 case CommunicationTypeEnum.RemoteAccess:
                     {
                         if (reg.NidNadRequest)

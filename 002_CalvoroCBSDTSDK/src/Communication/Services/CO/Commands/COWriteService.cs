@@ -112,6 +112,7 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.CO.Commands
                 }
             case CommunicationTypeEnum.LightControlInterface:
             case CommunicationTypeEnum.Cable:
+            case CommunicationTypeEnum.BLE:
             case CommunicationTypeEnum.LCi2:
             case CommunicationTypeEnum.LightControlInterface_Network:
                 {

@@ -398,6 +398,8 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.PJ2.Data
 
             case GlobalCommunication.CommunicationTypeEnum.LightControlInterface:
             case GlobalCommunication.CommunicationTypeEnum.Cable:
+            case GlobalCommunication.CommunicationTypeEnum.BLE:
+            case GlobalCommunication.CommunicationTypeEnum.RemoteAccess:
             case GlobalCommunication.CommunicationTypeEnum.LCi2:
             case GlobalCommunication.CommunicationTypeEnum.LightControlInterface_Network:
             {
