@@ -28,7 +28,7 @@ namespace Calvoro.Tests
         private bool _validated;
         private CommunicationTypeEnum _link;
         /// <summary>The simulated box's BLE radio address (MELVALIN-2041, the near one).</summary>
-        public const ulong BleBox = 0xC0FFEE002041;
+        private const ulong BleBox = 0xC0FFEE002041;
 
         public BaseTabPage Page { get; private set; }
 
@@ -65,7 +65,7 @@ namespace Calvoro.Tests
             Context.GetOptions();
             var found = new BlockingCollection<ulong>();
             Context.OnBLEDeviceEvent onFound = d => found.Add(d.DeviceId);
-            Context.BLEDeviceFound += onFound;
+            if (link == CommunicationTypeEnum.BLE) Context.BLEDeviceFound += onFound;
             Context.ChangeCommunicationType(link);
             if (link == CommunicationTypeEnum.OpenBus)
             {
