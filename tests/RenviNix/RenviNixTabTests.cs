@@ -69,6 +69,21 @@ namespace Calvoro.Tests
             return texts;
         }
 
+        /// <summary>Once the box keeps back the answer to the held register's read, shows a tab; then lets the answer go.</summary>
+        internal static void ShowTabWhileHeld(RenviNixPage page, ManualResetEventSlim held, string tab)
+        {
+            try
+            {
+                Assert.True(HostApp.Pump(() => held.IsSet, 30000), "the held register was not read");
+                page.ShowTab(Tabs + tab);
+                HostApp.Pump(() => false, 300);
+            }
+            finally
+            {
+                page.Box.Release();
+            }
+        }
+
         internal static void AssertShows(string[] texts, params string[] parts)
         {
             foreach (string part in parts)
@@ -381,23 +396,39 @@ namespace Calvoro.Tests
             Assert.True(_fixture.Valid);
             RenviNixPage page = _fixture.Page;
             RenviNixTabTests.ShowAndWaitFor(page, "Battery.BatteryView", "97 %");
-            ManualResetEventSlim held = page.Box.Hold("Status.CBStatusFlags");
-            Assert.True(HostApp.Pump(() => held.IsSet, 30000), "the battery's pass asked no status");
-            try
-            {
-                page.ShowTab("RenviNix.Tabs.WeAssist.WeAssist");
-                HostApp.Pump(() => false, 300);
-            }
-            finally
-            {
-                page.Box.Release();
-            }
+            RenviNixTabTests.ShowTabWhileHeld(page, page.Box.Hold("Status.CBStatusFlags"), "WeAssist.WeAssist");
             RenviNixTabTests.AssertShows(RenviNixTabTests.ShowAndWaitFor(page, "WeAssist.WeAssist", "3456", "1.500"), "3456", "1.500");
             // The late status answer does not hand the reader back to the battery: AC SW no. stays the WeAssist's.
             HostApp.Pump(() => false, 3000);
             string[] texts = RenviNixPage.Texts((Control)page.Views["RenviNix.Tabs.WeAssist.WeAssist"]);
             RenviNixTabTests.AssertShows(texts, "3456");
             Assert.DoesNotContain(texts, t => t != null && t.Contains("21086"));
+        }
+    }
+
+    /// <summary>
+    /// Issue 32 on a page of its own: WeAssist was shown, then Battery is left while the battery's software number
+    /// (register 35 of NAD 1, WeAssist's is NAD 13) is read; the late answer comes to the shared reader while WeAssist
+    /// shows, and WeAssist takes only values read from its own NAD.
+    /// </summary>
+    public sealed class RenviNixWeAssistAfterBatteryTests : IClassFixture<RenviNixPageFixture>
+    {
+        private readonly RenviNixPageFixture _fixture;
+
+        public RenviNixWeAssistAfterBatteryTests(RenviNixPageFixture fixture) => _fixture = fixture;
+
+        [Fact]
+        public void WeAssist_AfterBatteryLeftDuringItsSoftwareNumberRead_ShowsItsOwnNumber()
+        {
+            Assert.True(_fixture.Valid);
+            RenviNixPage page = _fixture.Page;
+            RenviNixTabTests.ShowAndWaitFor(page, "WeAssist.WeAssist", "3456", "1.500");
+            ManualResetEventSlim held = page.Box.Hold("NID#34.NAD#1.ParamId#35");
+            page.ShowTab("RenviNix.Tabs.Battery.BatteryView");
+            RenviNixTabTests.ShowTabWhileHeld(page, held, "WeAssist.WeAssist");
+            HostApp.Pump(() => false, 3000);
+            string[] texts = RenviNixPage.Texts((Control)page.Views["RenviNix.Tabs.WeAssist.WeAssist"]);
+            Assert.Equal("3456", texts[Array.IndexOf(texts, "AC SW no.") + 1]);
         }
     }
 

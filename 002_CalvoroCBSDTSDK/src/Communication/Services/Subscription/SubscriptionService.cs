@@ -440,8 +440,11 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.Subscription
             }
             // Runs until the service stops. Each pass waits up to 500 ms on the pause event, so a
             // pause is checked at least twice a second.
+            bool idle = false;
             while (IsStarted)
             {
+                // The idle wait holds neither lock, so a request is queued meanwhile.
+                if (idle) { idle = false; Thread.Sleep(20); }
                 if (_pauseAwait.WaitOne(TimeSpan.FromMilliseconds(500)))
                 {
                     if (!IsStarted) { break; }
@@ -464,7 +467,7 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.Subscription
                                         _dataProvider.StopSubscribtion();
 
                                         SDTLogger.Debug($"SubscriptionService: SubscriptionQueue.Count = {_subscriptionQueue.Count}. Wait 20 milliseconds");
-                                        Thread.Sleep(20);
+                                        idle = true;
                                         continue;
                                     }
                                     Current = _subscriptionQueue.Dequeue();

@@ -199,9 +199,9 @@ public class BatteryPresenter : Presenter<BatteryView>, IDisposable
     private void _batteryReader_ContinuousDataReady(RegisterReadData obj)
     {
         // Readings are dropped while the view is inactive. They are also dropped when their
-        // register is not in the current list, such as readings from a list that has since been
-        // replaced.
-        if (!this.IsActive || !this._currentRegisterList!.Any(x => x.RegNumber == obj.RegNumber)) return;
+        // NAD or register is not the current request's, such as readings from a list that has
+        // since been replaced.
+        if (!this.IsActive || obj.Nad != this._currentBatteryNUD || !this._currentRegisterList!.Any(x => x.RegNumber == obj.RegNumber)) return;
         SDTLogger.Debug($"batteryReader_ContinuousDataReady. Reg:{obj.RegNumber} Value:{obj.Value} Description: {obj.Description}");
         var data = BatteryRegistersHelper.GetViewBatteryInfo(obj);
         // This is protocol detection. While no version is confirmed, a reading that does not map

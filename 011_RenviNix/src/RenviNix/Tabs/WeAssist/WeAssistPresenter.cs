@@ -140,8 +140,8 @@ namespace RenviNix.Tabs.WeAssist
         {
             if (!IsActive)
                 return;
-            // Replies for registers outside the current request are ignored.
-            if (!_currentRegisterList.Any(x => x.RegNumber == obj.RegNumber))    // Do not allow unexpected data - large active commands caused other data to show
+            // Replies for registers outside the current request (its NAD and registers) are ignored.
+            if (obj.Nad != WeAssistRegistersHelper.Nad || !_currentRegisterList.Any(x => x.RegNumber == obj.RegNumber))    // Do not allow unexpected data - large active commands caused other data to show
                 return;
             try
             {

@@ -567,6 +567,7 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.BA21.Data
                 case CommunicationTypeEnum.OpenBus when !reg.NidNadRequest:
                 case CommunicationTypeEnum.Default when !reg.NidNadRequest:
                     {
+                        reg.Nad = _nud;
                         // Read data via NUD - just Send old controlbox command
                         if (SDTGlobal.FrameworkInterface == FrameworkInterfaceType.New)
                         {
