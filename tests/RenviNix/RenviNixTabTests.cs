@@ -84,6 +84,15 @@ namespace Calvoro.Tests
             }
         }
 
+        /// <summary>A late battery answer has come and gone: 3 s on, WeAssist's AC SW no. is still its own, 21086 nowhere.</summary>
+        internal static void AssertWeAssistKeepsItsSoftwareNumber(RenviNixPage page)
+        {
+            HostApp.Pump(() => false, 3000);
+            string[] texts = RenviNixPage.Texts((Control)page.Views[Tabs + "WeAssist.WeAssist"]);
+            Assert.Equal("3456", texts[Array.IndexOf(texts, "AC SW no.") + 1]);
+            Assert.DoesNotContain(texts, t => t != null && t.Contains("21086"));
+        }
+
         internal static void AssertShows(string[] texts, params string[] parts)
         {
             foreach (string part in parts)
@@ -399,10 +408,7 @@ namespace Calvoro.Tests
             RenviNixTabTests.ShowTabWhileHeld(page, page.Box.Hold("Status.CBStatusFlags"), "WeAssist.WeAssist");
             RenviNixTabTests.AssertShows(RenviNixTabTests.ShowAndWaitFor(page, "WeAssist.WeAssist", "3456", "1.500"), "3456", "1.500");
             // The late status answer does not hand the reader back to the battery: AC SW no. stays the WeAssist's.
-            HostApp.Pump(() => false, 3000);
-            string[] texts = RenviNixPage.Texts((Control)page.Views["RenviNix.Tabs.WeAssist.WeAssist"]);
-            RenviNixTabTests.AssertShows(texts, "3456");
-            Assert.DoesNotContain(texts, t => t != null && t.Contains("21086"));
+            RenviNixTabTests.AssertWeAssistKeepsItsSoftwareNumber(page);
         }
     }
 
@@ -426,9 +432,7 @@ namespace Calvoro.Tests
             ManualResetEventSlim held = page.Box.Hold("NID#34.NAD#1.ParamId#35");
             page.ShowTab("RenviNix.Tabs.Battery.BatteryView");
             RenviNixTabTests.ShowTabWhileHeld(page, held, "WeAssist.WeAssist");
-            HostApp.Pump(() => false, 3000);
-            string[] texts = RenviNixPage.Texts((Control)page.Views["RenviNix.Tabs.WeAssist.WeAssist"]);
-            Assert.Equal("3456", texts[Array.IndexOf(texts, "AC SW no.") + 1]);
+            RenviNixTabTests.AssertWeAssistKeepsItsSoftwareNumber(page);
         }
     }
 
