@@ -159,7 +159,7 @@ namespace RemoteAcceessCommunication
         internal bool SubscribeRegister(SubscribtionMode mode, string[] parameters)
         {
             Calvoro.CB.SDT.Utils.SDTLoggerBase.Debug($"SubscribeRegister {parameters.Count()} params in {mode.ToString()}");
-            semaphoreRead.WaitAsync();
+            semaphoreRead.Wait();
             try
             {
                 var result = true;
@@ -247,7 +247,7 @@ namespace RemoteAcceessCommunication
         public bool SubscribePCP2(SubscribtionMode mode, string[] parameters)
         {
             Calvoro.CB.SDT.Utils.SDTLoggerBase.Debug($"SubscribePCP2 {parameters.Count()} {mode.ToString()}");
-            semaphoreRead.WaitAsync();
+            semaphoreRead.Wait();
             try
             {
                 var result = true;
@@ -287,7 +287,7 @@ namespace RemoteAcceessCommunication
         public bool SubscribeNidNadParam(SubscribtionMode mode, string[] parameters)
         {
             Calvoro.CB.SDT.Utils.SDTLoggerBase.Debug($"SubscribeNidNadParam {parameters.Count()} {mode.ToString()}");
-            semaphoreRead.WaitAsync();
+            semaphoreRead.Wait();
             try
             {
                 var result = true;
@@ -332,7 +332,7 @@ namespace RemoteAcceessCommunication
         {
             Calvoro.CB.SDT.Utils.SDTLoggerBase.Debug($"SubscribeOpenbus {parameters.Count()} {mode.ToString()}");
 
-            semaphoreRead.WaitAsync();
+            semaphoreRead.Wait();
             try
             {
                 Calvoro.CB.SDT.Utils.SDTLoggerBase.Debug("Start reading Openbus frames.");
@@ -649,9 +649,11 @@ namespace RemoteAcceessCommunication
             isStarted = false;
             try
             {
-                semaphoreRead.Release();
+                if (semaphoreRead.CurrentCount == 0)
+                    semaphoreRead.Release();
                 StopReadTaskAsync();
-                openTaskSemaphore.Release();
+                if (openTaskSemaphore.CurrentCount == 0)
+                    openTaskSemaphore.Release();
                 UnsubscribeAll();
                 ClearDataMap();
 
@@ -669,7 +671,7 @@ namespace RemoteAcceessCommunication
         internal void Unsubscribe(string[] parameters)
         {
             Calvoro.CB.SDT.Utils.SDTLoggerBase.Debug($"Unsubscribe");
-            semaphoreRead.WaitAsync();
+            semaphoreRead.Wait();
             try
             {
                 lock (_lock)
