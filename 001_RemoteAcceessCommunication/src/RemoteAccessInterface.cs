@@ -203,7 +203,13 @@ namespace RemoteAcceessCommunication
             {
                 // The receive loop runs in the background and is not awaited, so this method
                 // returns once the connection is made.
-                Task task = Task.Run(ReceiveMessages);
+                Task task = Task.Run(ReceiveMessages).ContinueWith(
+                    t =>
+                    {
+                        SDTLoggerBase.Error(string.Format("RemoteAccess: Receive loop failed Exception: {0}", t.Exception?.GetBaseException().Message), t.Exception?.GetBaseException());
+                        ConnState = ConnectionStatus.ConnectionError;
+                    },
+                    TaskContinuationOptions.OnlyOnFaulted);
             }
             else
             {
