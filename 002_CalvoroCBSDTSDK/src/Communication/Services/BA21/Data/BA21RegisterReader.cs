@@ -52,6 +52,10 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.BA21.Data
         private ushort _nud;
 
         private readonly AutoResetEvent _syncOperationWaitHandle;
+        /// <summary>
+        /// Number of callers currently waiting in RequestImmidiateData.
+        /// </summary>
+        private int _immediateWaiters;
 
         private readonly object _continuousReadListLocked = new object();
         private readonly object _oneShotReadListLocker = new object();
@@ -154,6 +158,7 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.BA21.Data
             lock (_oneShotReadListLocker)
             {
                 _oneShotReadList = null;
+                _oneShotReadRequested = false;
             }
             lock (_continuousReadListLocked)
             {
@@ -358,7 +363,7 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.BA21.Data
 
             lock (_oneShotReadListLocker)
             {
-                _resultData.Clear();
+                _resultData = new Dictionary<uint, RegisterReadData>();
 
                 if (!IsStarted)
                 {
@@ -367,6 +372,8 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.BA21.Data
 
                 if (!_oneShotReadRequested)
                 {
+                    _syncOperationWaitHandle.Reset();
+
                     if (IsPaused)
                     {
                         Resume();
@@ -389,7 +396,10 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.BA21.Data
 
             // The wait is outside the lock because the read thread needs the one-shot lock to take
             // the batch.
+            Interlocked.Increment(ref _immediateWaiters);
             _syncOperationWaitHandle.WaitOne();
+            if (Interlocked.Decrement(ref _immediateWaiters) > 0)
+                _syncOperationWaitHandle.Set();
 
             Pause();
 
@@ -411,10 +421,12 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.BA21.Data
 
 
                     RegisterDescription[] oneShotReadList = null;
+                    RegisterDescription[] oneShotSource = null;
                     lock (_oneShotReadListLocker)
                     {
                         if (_oneShotReadRequested && _oneShotReadList != null)
                         {
+                            oneShotSource = _oneShotReadList;
                             // The list is copied so the batch can be read without holding the lock
                             // during slow bus I/O.
                             oneShotReadList = _oneShotReadList.ToArray();
@@ -437,10 +449,10 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.BA21.Data
                                 {
                                     // The key is the decimal NAD followed by the decimal register
                                     // number, e.g. NAD 12 and register 345 give 12345. Different
-                                    // pairs can give the same key, which makes Add throw. Long
+                                    // pairs can give the same key; the later one is kept. Long
                                     // strings can overflow uint.
                                     var combinationString = registerReadData.Nad.ToString() + registerReadData.RegNumber.ToString();
-                                    outputValues.Add(uint.Parse(combinationString), registerReadData);
+                                    outputValues[uint.Parse(combinationString)] = registerReadData;
                                 }
                                 else
                                 {
@@ -465,7 +477,7 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.BA21.Data
                                     if (oneShotReadList[i].NidNadRequest)
                                     {
                                         var combinationString = oneShotReadList[i].Nad.ToString() + oneShotReadList[i].RegNumber.ToString();
-                                    outputValues.Add(uint.Parse(combinationString), reg);
+                                    outputValues[uint.Parse(combinationString)] = reg;
                                     }
                                     else
                                     {
@@ -480,13 +492,17 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.BA21.Data
                         // request the waiter queues at once is read.
                         _resultData = outputValues.ToDictionary(entry => entry.Key, entry => entry.Value);
 
+                        // A batch queued after a cancel during this one is left for the next pass,
+                        // and its waiter waits for it.
                         lock (_oneShotReadListLocker)
                         {
-                            _oneShotReadList = null;
-                            _oneShotReadRequested = false;
+                            if (ReferenceEquals(_oneShotReadList, oneShotSource))
+                            {
+                                _oneShotReadList = null;
+                                _oneShotReadRequested = false;
+                                _syncOperationWaitHandle.Set();
+                            }
                         }
-
-                        _syncOperationWaitHandle.Set();
 
 
                         // No event is raised if the reader was paused or stopped during the batch.
@@ -806,17 +822,18 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.BA21.Data
                             else
                             {
                                 ulong.TryParse(result.Value.ToString(), out var parseValueSingle);
-                            // The search for extra parts covers the whole reply, so parts that
-                            // belong to another register can be attached here.
-                            var nextParttest = results.FirstOrDefault(x => x.Key.EndsWith("_part2"));
+                            // Extra parts are looked up by this entry's key followed by the
+                            // part suffix.
+                            var nextParttest = results.FirstOrDefault(x => x.Key == result.Key + "_part2");
                             bool hasNextPart = false;
                             List<ulong> concatValues = new List<ulong>();
-                            int index = 2;
+                            int index = 3;
                             while (!nextParttest.Equals(default(KeyValuePair<string, object>)))
                             {
                                 hasNextPart = true;
                                 concatValues.Add((ulong)nextParttest.Value);
-                                nextParttest = results.FirstOrDefault(x => x.Key.EndsWith($"_part{index++}"));
+                                nextParttest = results.FirstOrDefault(x => x.Key == $"{result.Key}_part{index}");
+                                index++;
                             }
 
                             if (hasNextPart)
@@ -846,10 +863,21 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.BA21.Data
 
         public void CancelOneShotReading()
         {
-            // Sets the fields without taking the lock. The read thread checks the flag between
-            // registers.
-            _oneShotReadRequested = false;
-            _oneShotReadList = null;
+            // Sets the fields under the one-shot lock and releases any blocked caller. The read
+            // thread checks the flag between registers.
+            lock (_oneShotReadListLocker)
+            {
+                _oneShotReadRequested = false;
+                _oneShotReadList = null;
+            }
+
+            try
+            {
+                _syncOperationWaitHandle.Set();
+            }
+            catch (ObjectDisposedException)
+            {
+            }
         }
     }
 }
