@@ -257,7 +257,7 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.CO.Commands
                         kvp = values.FirstOrDefault(x => x.Key.EndsWith("_part2"));
                         // Collects _part2, _part3, and so on in order and stops at the first
                         // missing index, so a gap ends the list.
-                        for (int i = 2; !kvp.Equals(default(KeyValuePair<string, object>)); i++)
+                        for (int i = 3; !kvp.Equals(default(KeyValuePair<string, object>)); i++)
                         {
                             hasPartsValue = true;
                             resPartsList.Add((ulong)kvp.Value);
@@ -351,7 +351,7 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.CO.Commands
 
                     //find parts value
                     kvp = values.FirstOrDefault(x => x.Key.EndsWith("_part2"));
-                    for (int i = 2; !kvp.Equals(default(KeyValuePair<string, object>)); i++)
+                    for (int i = 3; !kvp.Equals(default(KeyValuePair<string, object>)); i++)
                     {
                         hasPartsValue = true;
                         resPartsList.Add((ulong)kvp.Value);
@@ -540,12 +540,18 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.CO.Commands
                             }
                             else
                             {
+                                if (attempts >= READ_REGISTER_ATTEMPTS)
+                                {
+                                    SDTLogger.Debug($"Read register {id} reached READ_REGISTER_ATTEMPTS={READ_REGISTER_ATTEMPTS} limit");
+                                    break;
+                                }
                                 SDTLogger.Debug($"Read register {id} received response for register {_commandResponse_register}. Trying to resend command");
-                                // A resend after a mismatched register resets the 10 s window but
-                                // does not use up a retry attempt.
+                                // A resend after a mismatched register resets the 10 s window and
+                                // uses up a retry attempt.
                                 send = DateTime.UtcNow;
                                 response = _sendCommand(command, id, size, true);
                                 _readResponse();
+                                attempts++;
                             }
                         }
                         else
