@@ -76,7 +76,7 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.FrameMonitoring
         {
             lock (_frameParamsLocker)
             {
-                _frameParams = ((FastFrameMonitorContext<U, D>)context)._frameParamsSnapshot;
+                _frameParams = new Dictionary<string, U>(((FastFrameMonitorContext<U, D>)context)._frameParamsSnapshot);
             }
         }
 
@@ -231,16 +231,17 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.FrameMonitoring
         /// </summary>
         private void _checkSubscriptionStatus(object? sender, System.Timers.ElapsedEventArgs e)
         {
+            TimeSpan timeSpan;
             lock (_lastEventTimeLocker)
             {
-                var timeSpan = DateTime.Now - _lastEventTime;
-                if ((timeSpan > TimeSpan.FromMilliseconds(STATUS_CHECK_INTERVAL)) && _frameParams.Count != 0)
-                {
+                timeSpan = DateTime.Now - _lastEventTime;
+            }
+            if ((timeSpan > TimeSpan.FromMilliseconds(STATUS_CHECK_INTERVAL)) && _frameParams.Count != 0)
+            {
 
-                    //it is necessary to reinit subscription
-                    _restartSubscription(false);
-                    Trace.WriteLine($"FastFrame monitor restart subscription {timeSpan.TotalMilliseconds}");
-                }
+                //it is necessary to reinit subscription
+                _restartSubscription(false);
+                Trace.WriteLine($"FastFrame monitor restart subscription {timeSpan.TotalMilliseconds}");
             }
         }
 
