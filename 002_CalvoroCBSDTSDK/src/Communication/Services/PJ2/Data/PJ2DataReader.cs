@@ -93,6 +93,7 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.PJ2.Data
             lock (_oneShotReadListLocker)
             {
 				_oneShotReadList = null;
+				_oneShotReadRequested = false;
 			}
 			lock (_continuousReadListLocked)
 			{
@@ -155,26 +156,39 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.PJ2.Data
             var _syncOperationWaitHandle = new System.Threading.AutoResetEvent(false);
             var res = 0;
             DataReady += PJ2DataReader_DataReady;
-            if (AddOneShotRequest(new byte[] { nud }, registers))
+            bool added;
+            lock (_oneShotReadListLocker)
             {
-                // The callback is stored only after the request is queued. It is cleared after its
-                // first use, so only the first register read completes the wait.
-                _oneShotCallBack = (t, values) =>
+                added = AddOneShotRequest(new byte[] { nud }, registers);
+                if (added)
                 {
-                    // A value that is not an integer, such as "N/A" after a read error, leaves res
-                    // at 0.
-                    _ = int.TryParse(values.Value.ToString(), out res);
-                    _syncOperationWaitHandle.Set();
-                };
+                    // The callback is stored under the same lock that queues the request. It is cleared after its
+                    // first use, so only the first register read completes the wait.
+                    _oneShotCallBack = (t, values) =>
+                    {
+                        // A value that is not an integer, such as "N/A" after a read error, leaves res
+                        // at 0.
+                        _ = int.TryParse(values.Value.ToString(), out res);
+                        _syncOperationWaitHandle.Set();
+                    };
+                }
+            }
 
+            if (added)
+            {
                 if (!IsStarted)
                 {
                     Start();
                 }
-                // This wait has no timeout. It returns only once the read thread processes this
-                // request.
-                _syncOperationWaitHandle.WaitOne();
+                // The wait returns once the read thread processes this request, or ends if the
+                // service stops.
+                while (!_syncOperationWaitHandle.WaitOne(200))
+                {
+                    if (!IsStarted)
+                        break;
+                }
             }
+            DataReady -= PJ2DataReader_DataReady;
             return res;
         }
 
@@ -328,6 +342,9 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.PJ2.Data
 				{
 					PJ2IdsDescription? param = null;
 					byte channel = 0;
+					D currentKey = default;
+					int registerCount = 0;
+					int channelCount = 0;
 					lock (_continuousReadListLocked)
 					{
 						if (_continuousReadList == null)
@@ -342,6 +359,14 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.PJ2.Data
 							key = _continuousReadList.ElementAt(registerIndex).Key;
 							param = _continuousReadList[key];
 							channel = _continuousReadChannelNums[channelChangedCount];
+							currentKey = key;
+							registerCount = _continuousReadList.Count;
+							channelCount = _continuousReadChannelNums.Length;
+						}
+						else
+						{
+							registerIndex = 0;
+							channelChangedCount = 0;
 						}
 					}
 
@@ -350,9 +375,9 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.PJ2.Data
 						System.Threading.Thread.Sleep(200);
 						continue;
 					}
-					else if (_continuousReadList != null)
+					else
 					{
-						key = _continuousReadList.ElementAt(registerIndex).Key;
+						key = currentKey;
 						PJ2Data result = ReadData(channel, param);
 						if (IsStarted && DataReady != null)
 						{
@@ -362,14 +387,14 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.PJ2.Data
 						// After the last register the index wraps to 0 and moves to the next
 						// channel. For example, with 2 channels and 3 registers the order is
 						// ch0:r0,r1,r2 then ch1:r0,r1,r2.
-						if (registerIndex < _continuousReadList?.Count - 1)
+						if (registerIndex < registerCount - 1)
 						{
 							registerIndex++;
 						}
 						else
 						{
 							registerIndex = 0;
-							channelChangedCount = channelChangedCount < _continuousReadChannelNums.Length - 1 ? channelChangedCount + 1 : 0;
+							channelChangedCount = channelChangedCount < channelCount - 1 ? channelChangedCount + 1 : 0;
 						}
 					}
 				}
