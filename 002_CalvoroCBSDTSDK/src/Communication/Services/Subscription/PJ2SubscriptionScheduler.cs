@@ -38,6 +38,7 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.Subscription
         private Command? _forceCommand;
         private ManualResetEvent _forceCmdResetEvent;
         private Services.CO.Commands.SendCommandResponse _forceCommandResponse;
+        private readonly object _sendCommandLocker = new object();
 
         private enum ResponseState
         {
@@ -290,16 +291,19 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.Subscription
 
         public Services.CO.Commands.SendCommandResponse SendCommand(RequestCommand reqCommand, uint arg1, uint arg2)
         {
-            _forceCmdResetEvent.Reset();
-            _forceCommand = new Command(reqCommand.Command, arg1, arg2, reqCommand.Name);                    // Call PJ2SubscriptionScheduler._requestThreadLoop thread
-            while (IsStarted)
+            lock (_sendCommandLocker)
             {
-                if (_forceCmdResetEvent.WaitOne(TimeSpan.FromSeconds(50)))
+                _forceCmdResetEvent.Reset();
+                _forceCommand = new Command(reqCommand.Command, arg1, arg2, reqCommand.Name);                    // Call PJ2SubscriptionScheduler._requestThreadLoop thread
+                while (IsStarted)
                 {
-                    return _forceCommandResponse;
+                    if (_forceCmdResetEvent.WaitOne(TimeSpan.FromSeconds(50)))
+                    {
+                        return _forceCommandResponse;
+                    }
                 }
+                return Services.CO.Commands.SendCommandResponse.SetFailed;
             }
-            return Services.CO.Commands.SendCommandResponse.SetFailed;
         }
 
         public bool ContainsRequest(U type)
@@ -366,10 +370,13 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.Subscription
                         _subscriptionController.Pause();
                         _writeService.Resume();                                         // Call COWriteService
                         _forceCommandResponse = _writeService.SendCommandToDevice(_forceCommand.Value.Num, _forceCommand.Value.Arg1, _forceCommand.Value.Arg2, _forceCommand.Value.Name);       // Call by SendCommand - PJ2SubscriptionScheduler thread
-                        _forceCmdResetEvent.Set();
                         _forceCommand = null;
+                        _forceCmdResetEvent.Set();
                         _subscriptionController.Resume();
                     }
+
+                    if (IsPaused)
+                        continue;
 
                     if (currentRequest == null || _restartRead) // if request from other thread was removed
                     {                                               // We need to start reading forcily
@@ -468,7 +475,12 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.Subscription
                 catch (Exception exc)
                 {
                     SDTLogger.Debug($"Exception in requestThreadLoop of PJ2SubscriptionScheduler: {exc.Message} {exc.StackTrace} InnerException: {exc.InnerException}");
-                    throw;
+                    if (_forceCommand != null)
+                    {
+                        _forceCommandResponse = Services.CO.Commands.SendCommandResponse.SetFailed;
+                        _forceCommand = null;
+                        _forceCmdResetEvent.Set();
+                    }
                 }
             }
             SDTLogger.Debug("PJ2SubscriptionSchaduler is stopped. Exit from loop.");
@@ -508,6 +520,8 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.Subscription
             if (SDTGlobal.CommunicationType == GlobalCommunication.CommunicationTypeEnum.Openbus)
             {
                 value = ReadDataExtOpenbus(nad, param.ID, param.Size, out error);
+                if (!string.IsNullOrEmpty(error))
+                    return null;
                 result.Add(param.Name, value);
             }
             else
@@ -717,6 +731,8 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.Subscription
                     if (idsDescrioption != null)
                     {
                         var result = ReadData(request.UpdateType, nud, idsDescrioption);
+                        if (result == null)
+                            errorCounter++;
                         if (result != null && result.Count > 0)
                         {
                             foreach (var r in result)
