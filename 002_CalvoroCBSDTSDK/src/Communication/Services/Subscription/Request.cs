@@ -48,10 +48,9 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.Subscription
             }
             Priority = priority;
             UpdateType = type;
-            // Sized to the channel count, not the bound names; slots past the last match stay
-            // null, and more matches than channels overflow the array.
-            RegisterOrFrameNames = new string[channels.Length];
+            // Sized to the bound names, then trimmed to the names that match the channels.
             var names = BindingsRegistry<T>.GetInstance().GetBinding(type);
+            RegisterOrFrameNames = new string[names.Length];
             int i = 0;
             foreach (var name in names)
             {
@@ -80,6 +79,7 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.Subscription
                     }
                 }
             }
+            Array.Resize(ref RegisterOrFrameNames, i);
 
             IsInitializid = false;
             Forced = false;
