@@ -423,9 +423,12 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.Subscription
             catch (Exception ex)
             {
                 SDTLogger.Debug("SubscriptionScheduler.PerformRequest Exception:", ex);
+                // A request that fails every time does not spin the worker.
+                _requestAwait.WaitOne(TimeSpan.FromMilliseconds(500));
+                return;
             }
 
-            // Runs even after an exception, so a failed request also waits for the next signal.
+            // Runs only after the read was started, so the thread waits for its signal.
             _requestAwait.WaitOne();
         }
 
