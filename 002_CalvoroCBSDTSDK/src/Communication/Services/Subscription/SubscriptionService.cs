@@ -114,9 +114,15 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.Subscription
         protected override void OnStopped()
         {
             SDTLogger.Debug($"Subscription service STOPPED");
-            // Current and the queue are cleared without taking their locks.
-            Current = null;
-            _subscriptionQueue.Clear();
+            // Current and the queue are cleared under their locks, in the same order as ThreadFunc.
+            lock (_currentLocker)
+            {
+                lock (_subscriptionQueueLocker)
+                {
+                    Current = null;
+                    _subscriptionQueue.Clear();
+                }
+            }
 
             // Both events are set so a worker blocked on pause or on the current read wakes up,
             // sees IsStarted false and leaves the loop. ObjectDisposedException is ignored because
@@ -200,6 +206,7 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.Subscription
                     _syncOperationWaitHandle.Set();
                 });
                 if (!IsStarted) { Start(); }
+                if (IsPaused) { Resume(); }
                 _syncOperationWaitHandle.WaitOne();
             }
             return res;
@@ -222,9 +229,9 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.Subscription
                     _syncOperationWaitHandle.Set();
                 }, SDTSubscriptionMode.OneShot);
                 if (!IsStarted) { Start(); }
-                // Unlike the other overload, this one also resumes a paused service; otherwise
-                // WaitOne would block until some other code resumes it. The subscriptionMode
-                // argument is not passed on: the request is always one-shot.
+                // A paused service is resumed, as in the other overload; otherwise WaitOne would
+                // block until some other code resumes it. The subscriptionMode argument is not
+                // passed on: the request is always one-shot.
                 if (IsPaused) { Resume(); }
                 _syncOperationWaitHandle.WaitOne();
             }
@@ -279,7 +286,8 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.Subscription
             {
                 // Counts queued requests of the same type by comparing their string forms. The
                 // limit depends on priority: EachTime allows up to 10 queued, EveryFifth up to 2,
-                // EveryTwenties and Single only 1. Any other priority value is never queued.
+                // EveryTwenties only 1, and Single is always queued. Any other priority value is
+                // never queued.
                 int queueCountForSameCommand = _subscriptionQueue.ToArray().Count(i => i.UpdateType.ToString() == type.ToString());
                 bool res = false;
                 switch (priority)
@@ -293,9 +301,11 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.Subscription
                             res = true;
                         break;
                     case RequestPriority.EveryTwenties:
-                    case RequestPriority.Single:
                         if (queueCountForSameCommand == 0)
                             res = true;
+                        break;
+                    case RequestPriority.Single:
+                        res = true;
                         break;
                 }
                 if (res)
