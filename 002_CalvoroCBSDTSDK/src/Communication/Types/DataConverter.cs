@@ -217,7 +217,7 @@ namespace Calvoro.CB.SDT.SDK.Communication.Types
                                 else if (convertion.Type == typeof(uint))
                                 {
                                     uint convertedValue = (convertion as Convertion<uint>).Execute(num, (uint)value);
-                                    uintValues.Add(dataType, convertedValue);
+                                    uintValues[dataType] = convertedValue;
                                 }
                                 else if (convertion.Type == typeof(int))
                                 {
@@ -233,7 +233,7 @@ namespace Calvoro.CB.SDT.SDK.Communication.Types
                         else
                         {
                             //simply copy values
-                           uintValues.Add(dataType,(uint)value);
+                           uintValues[dataType] = (uint)value;
                         }
                     }
                 }
