@@ -389,12 +389,12 @@ namespace Calvoro.CB.SDT.SDK.Controls
         {
             if (_pointsListBox1.SelectedIndex == -1)
             {
-                _pointsListBox1.Items.Add($"x={_numericUpDownX1.Value}, y={_numericUpDownY1.Value}");
+                _pointsListBox1.Items.Add($"x={(int)Math.Round(_numericUpDownX1.Value, MidpointRounding.AwayFromZero)}, y={(int)Math.Round(_numericUpDownY1.Value, MidpointRounding.AwayFromZero)}");
                 return;
             }
 
             _pointsListBox1.Items[_pointsListBox1.SelectedIndex] =
-                $"x={_numericUpDownX1.Value}, y={_numericUpDownY1.Value}";
+                $"x={(int)Math.Round(_numericUpDownX1.Value, MidpointRounding.AwayFromZero)}, y={(int)Math.Round(_numericUpDownY1.Value, MidpointRounding.AwayFromZero)}";
             _pointsListBox1.SelectedItems.Clear();
         }
 
@@ -406,12 +406,12 @@ namespace Calvoro.CB.SDT.SDK.Controls
         {
             if (_pointsListBox2.SelectedIndex == -1)
             {
-                _pointsListBox2.Items.Add($"x={_numericUpDownX2.Value}, y={_numericUpDownY2.Value}");
+                _pointsListBox2.Items.Add($"x={(int)Math.Round(_numericUpDownX2.Value, MidpointRounding.AwayFromZero)}, y={(int)Math.Round(_numericUpDownY2.Value, MidpointRounding.AwayFromZero)}");
                 return;
             }
 
             _pointsListBox2.Items[_pointsListBox2.SelectedIndex] =
-                $"x={_numericUpDownX2.Value}, y={_numericUpDownY2.Value}";
+                $"x={(int)Math.Round(_numericUpDownX2.Value, MidpointRounding.AwayFromZero)}, y={(int)Math.Round(_numericUpDownY2.Value, MidpointRounding.AwayFromZero)}";
 
             _pointsListBox2.SelectedItems.Clear();
         }
