@@ -157,9 +157,9 @@ namespace Calvoro.CB.SDT.SDK.Controls.BaseControls
                 realCurValue = _maxValue;
             }
 
-            // The position scales the value itself, not value minus minimum. Range 0..200 with
+            // The position scales the value minus the minimum. Range 0..200 with
             // value 100 gives round(100 * 0.5 * 0.7) = 35.
-            _currentStateValue = (Int32)Math.Round( realCurValue * _percentCoeff * _barValCoeff );
+            _currentStateValue = (Int32)Math.Round( ( realCurValue - _minValue ) * _percentCoeff * _barValCoeff );
             // Screen y grows downward, so the offset is inverted and higher values sit nearer the
             // top: 70 - 35 = 35.
             _currentStateValue = BarHeight - _currentStateValue;
