@@ -178,7 +178,16 @@ namespace Calvoro.CB.SDT.SDK.Controls
 
     public void Clear()
     {
+      for (int i = Controls.Count - 1; i >= 0; i--)
+      {
+        Controls[i].Dispose();
+      }
+
       Controls.Clear();
+      btnImages.Clear();
+      _visibleButtonCount = 0;
+      selButtonIndex = -1;
+      selectedButton = null;
     }
 
     #endregion // Public methods
@@ -269,6 +278,7 @@ namespace Calvoro.CB.SDT.SDK.Controls
             if (btn.Visible)
             {
               ActivateBtn(btn, true);
+              selButtonIndex = btn.TabIndex;
               selectedButton = btn;
               RaiseButtonSelectedEvent(btn.Name);
               RaiseButtonVisibilityChangedEvent(btn.Name, btn.Visible);
@@ -296,7 +306,7 @@ namespace Calvoro.CB.SDT.SDK.Controls
       {
         if (disposing)
         {
-          foreach (Control ctrl in Controls)
+          foreach (Control ctrl in new System.Collections.ArrayList(Controls))
           {
             var btn = ctrl as Control;
             if (btn is PictureBox)
