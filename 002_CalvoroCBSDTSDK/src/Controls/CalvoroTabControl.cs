@@ -58,6 +58,7 @@ namespace Calvoro.CB.SDT.SDK.Controls
             this.MainPanel.Controls.Add(tab);
             if (activeBtn == null)
             {
+                SelectedTabIndex = (uint)(tabNames.Count - 1);
                 SelectTab(newButton, tab);
             }
         }
@@ -167,7 +168,7 @@ namespace Calvoro.CB.SDT.SDK.Controls
             if (disposing)
             {
                 SizeChanged -= CalvoroTabControl_SizeChanged;
-                foreach (var element in this.Controls)
+                foreach (var element in new System.Collections.ArrayList(this.Controls))
                 {
                     Control c = element as Control;
                     // Tab buttons are unhooked before disposal; MainPanel, and with it the shown
