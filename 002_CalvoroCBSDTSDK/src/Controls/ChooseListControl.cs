@@ -87,7 +87,7 @@ namespace Calvoro.CB.SDT.SDK.Controls
         {
             if (disposing)
             {
-                foreach (object ctrl in this.Controls)
+                foreach (object ctrl in new System.Collections.ArrayList(this.Controls))
                 {
                     Control control = ctrl as Control;
 
