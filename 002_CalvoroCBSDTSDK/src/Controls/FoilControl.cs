@@ -355,8 +355,8 @@ namespace Calvoro.CB.SDT.SDK.Controls
 
         private void comboBox_SelectedIndexChanged(object sender, EventArgs e)
         {
-            // Picking NEW FOIL opens the file dialog; a cancelled dialog leaves NEW FOIL selected
-            // and stored as TypeName below.
+            // Picking NEW FOIL opens the file dialog; a cancelled dialog reselects the previous
+            // type.
             if (this.comboBox.SelectedItem.ToString() == NewFoilItem)
             {
                 this.openFileDialog.Filter = "Image files (*.png, *.jpg, *.bmp, *.gif)|*.png; *.jpg; *.bmp; *.gif";
@@ -364,6 +364,10 @@ namespace Calvoro.CB.SDT.SDK.Controls
                 if (this.openFileDialog.ShowDialog() == DialogResult.OK)
                 {
                     AddNewFoil(this.openFileDialog.FileName);
+                }
+                else
+                {
+                    this.comboBox.SelectedItem = this.Handset.TypeName;
                 }
             }
             else
@@ -515,7 +519,7 @@ namespace Calvoro.CB.SDT.SDK.Controls
 
             foreach (LedControl contr in this.ledControls.Values)
             {
-                contr.ActiveOnly = true;
+                contr.ActiveOnly = !this.Handset.LedsVisible;
                 contr.MouseDown -= new MouseEventHandler(ledContr_MouseDown);
                 contr.MouseMove -= new MouseEventHandler(ledContr_MouseMove);
                 contr.Refresh();
