@@ -202,6 +202,7 @@ namespace Calvoro.CB.SDT.SDK.Controls
 
             this.panel.RowStyles.Add(new RowStyle(SizeType.AutoSize, InfoHeight));
             LedControl led1 = new LedControl(Color.Red);
+            led1.Status = value;
             Label infoLabel = new Label()
             {
                 Text = infoText,
@@ -223,8 +224,10 @@ namespace Calvoro.CB.SDT.SDK.Controls
         {
             if (labelsInfoList.ContainsKey(row))
             {
-                labelsInfoList[row][0].Hide();
-                labelsInfoList[row][1].Hide();
+                foreach (Control control in labelsInfoList[row])
+                {
+                    control.Hide();
+                }
             }
         }
 
