@@ -81,24 +81,28 @@ namespace Calvoro.CB.SDT.SDK.Controls
         }
 
         /// <summary>
-        /// There is no null check here, so a PowerRequest frame arriving when the lamp is off, or
-        /// any frame before Load, throws NullReferenceException.
+        /// A PowerRequest frame arriving when the lamp is off, or any frame before Load, is
+        /// ignored.
         /// </summary>
         public void UpdateData(Frames frame, uint value)
         {
             switch (frame)
             {
                 case Frames.PowerRequest:
-                    powerRequestLed.Status = value == 0 ? LedStatus.Normal : LedStatus.On;
+                    if (powerRequestLed != null)
+                        powerRequestLed.Status = value == 0 ? LedStatus.Normal : LedStatus.On;
                     break;
                 case Frames.FrameHB:
-                    hFrame.UpdateIndicators(value);
+                    if (hFrame != null)
+                        hFrame.UpdateIndicators(value);
                     break;
                 case Frames.FrameACP:
                     // One ACP value drives both A frames, and each frame reads the bits that
                     // belong to it.
-                    aFrameLeds.UpdateIndicators(value);
-                    aFrameInput.UpdateIndicators(value);
+                    if (aFrameLeds != null)
+                        aFrameLeds.UpdateIndicators(value);
+                    if (aFrameInput != null)
+                        aFrameInput.UpdateIndicators(value);
                     break;
             }
         }
