@@ -46,9 +46,9 @@ namespace Calvoro.CB.SDT.SDK.Controls
                 powerLabel.Location = new System.Drawing.Point(450, currentYLocation + 2);
                 Controls.Add(powerLabel);
                 
-                // The width grows by the label's right edge. Since it starts at LeftControlsGap,
-                // the gap ends up counted twice in the final width.
-                currentWidth += (powerLabel.Location.X + powerLabel.Width);
+                // The width must reach at least the label's right edge plus a gap; the wider of
+                // this and the frame decides the final width.
+                currentWidth = powerLabel.Location.X + powerLabel.Width + ControlConstants.GapBetweenControls;
                 currentYLocation += ControlConstants.GapBetweenControls;
             }
             
@@ -57,25 +57,28 @@ namespace Calvoro.CB.SDT.SDK.Controls
             Controls.Add(hFrame);
             // With no lamp the width works out as LeftControlsGap + hFrame.Width + gap, the same
             // as the other panels.
-            currentWidth += (hFrame.Width + ControlConstants.GapBetweenControls);
+            currentWidth = Math.Max(currentWidth,
+                ControlConstants.LeftControlsGap + hFrame.Width + ControlConstants.GapBetweenControls);
             
             Size = new System.Drawing.Size(currentWidth, 
                 hFrame.Location.Y + hFrame.Height + ControlConstants.GapBetweenControls);
         }
 
         /// <summary>
-        /// As in OpenBusPanelHA, these fields are used without null checks; they stay null before
-        /// Load and when the lamp is off.
+        /// As in OpenBusPanelHA, a PowerRequest frame arriving when the lamp is off, or any frame
+        /// before Load, is ignored.
         /// </summary>
         public void UpdateData(Frames frame, uint value)
         {
             switch (frame)
             {
                 case Frames.PowerRequest:
-                    powerRequestLed.Status = value == 0 ? LedStatus.Normal : LedStatus.On;
+                    if (powerRequestLed != null)
+                        powerRequestLed.Status = value == 0 ? LedStatus.Normal : LedStatus.On;
                     break;
                 case Frames.FrameHB:
-                    hFrame.UpdateIndicators(value);
+                    if (hFrame != null)
+                        hFrame.UpdateIndicators(value);
                     break;
             }
         }
