@@ -221,7 +221,7 @@ namespace Calvoro.CB.SDT.SDK.Controls
                 _savePanel.Controls.Clear();
                 // Detaches DataFilled from tabs in MainPanel before disposing them; tabs not
                 // placed directly in MainPanel keep their subscription.
-                foreach (var c in MainPanel.Controls)
+                foreach (var c in new System.Collections.ArrayList(MainPanel.Controls))
                 {
                     Control control = c as Control;
                     if (control is IDataFilled)
