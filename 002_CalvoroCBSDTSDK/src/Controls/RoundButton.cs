@@ -27,13 +27,15 @@ namespace Calvoro.CB.SDT.SDK.Controls
             SetStyle(ControlStyles.UserPaint | ControlStyles.OptimizedDoubleBuffer, true);
             UpdateStyles();
 
-            // Refresh, and any other value, returns no image, so the Width and Height lines below
-            // would dereference null.
+            // Refresh, and any other value, returns no image, so the size is then left as it is.
             iconBox.Image = GetImageByType(type);
 
             // Adds 11 pixels to the icon size: 5 for the inset on each side plus 1.
-            Width = iconBox.Image.Width + 11;
-            Height = iconBox.Image.Height + 11;
+            if (iconBox.Image != null)
+            {
+                Width = iconBox.Image.Width + 11;
+                Height = iconBox.Image.Height + 11;
+            }
 
             iconBox.Location = new Point(5, 5);
 
