@@ -301,7 +301,7 @@ namespace Calvoro.CB.SDT.SDK.Controls
                 bottomPanel.SizeChanged -= bottomPanel_OnSizeChanged;
                 // Disposing a control also disposes its child controls. Views not currently inside
                 // mainPanel are not children and are not disposed here.
-                foreach (var control in this.Controls)
+                foreach (var control in this.Controls.Cast<Control>().ToList())
                 {
                     if (control is ButtonBar) 
                     {
