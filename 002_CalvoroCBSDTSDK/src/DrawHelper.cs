@@ -180,15 +180,15 @@ namespace Calvoro.CB.SDT.SDK
         public static void DrawTableWithDoubleHead(Graphics g, Pen p, float x, float y,
             float width, float height, int headerSize, float radius)
         {
-            // The second band is placed at half of height, measured from the drawing origin and
-            // not from y. It starts 2 pixels lower and is 2 pixels shorter than headerSize, so the
+            // The second band is placed at half of height, measured from y. It starts 2 pixels
+            // lower and is 2 pixels shorter than headerSize, so the
             // table border lines stay visible. Example: height 200 and headerSize 20 give a band
-            // at row 102 that is 18 pixels tall.
+            // 102 pixels below y that is 18 pixels tall.
             DrawTableWithTopHead(g, p, x, y, width, height, headerSize, radius);
             Brush br = new SolidBrush(ControlConstants.PanelsColor);
             // The band is inset 1 pixel from the left edge and keeps the 1-pixel inset on the
             // width, so it does not cover the side lines.
-            g.FillRectangle(br, new Rectangle((int)x + 1, (int)(height / 2) + 2, (int)width - 1, headerSize - 2));
+            g.FillRectangle(br, new Rectangle((int)x + 1, (int)(y + height / 2) + 2, (int)width - 1, headerSize - 2));
             br.Dispose();
         }
 
