@@ -234,8 +234,7 @@ namespace RenviNix.Tabs.Battery
         {
             if (labelsInfoList.ContainsKey(row))
             {
-                // The LED is red on creation, and its status is set only on later calls for the
-                // same row.
+                // The status is set on creation and updated on later calls for the same row.
                 if (labelsInfoList[row][0] is LedControl led)
                 {
                     led.Status = value;
@@ -249,6 +248,7 @@ namespace RenviNix.Tabs.Battery
             {
                 panel.RowStyles.Add(new RowStyle(SizeType.Absolute, 18));
                 LedControl ledLabel = new LedControl(Color.Red);
+                ledLabel.Status = value;
                 Label label = new Label();
                 label.Text = infoText;
                 label.AutoSize = true;
@@ -378,8 +378,11 @@ namespace RenviNix.Tabs.Battery
                 _currentBlinkingControls.Clear();
                 foreach (int key in labelsInfoList.Keys)
                 {
-                    // Every row must have an element at this column. With column 1, a header row
-                    // of length 1 throws.
+                    // Rows without an element at this column, such as header rows, are skipped.
+                    if (labelsInfoList[key].Length <= column)
+                    {
+                        continue;
+                    }
                     var control = labelsInfoList[key][column];
                     _currentBlinkingControls.Add(control);
                 }
