@@ -55,9 +55,9 @@ namespace Calvoro.CB.SDT.SDK
             {
                 while (reader.Read())
                 {
-                    // Any node named Command counts, so an element's end tag is also visited;
-                    // GetAttribute returns null there and the cmd check would then fail.
-                    if (reader.Name != "Command")
+                    // Only Command start elements count; end tags are skipped since
+                    // GetAttribute returns null there.
+                    if (reader.NodeType != XmlNodeType.Element || reader.Name != "Command")
                         continue;
 
                     ushort cmd;
