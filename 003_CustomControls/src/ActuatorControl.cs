@@ -323,7 +323,12 @@ namespace CustomControls
             movingInImage.Reset();
             movingOutImage.Reset();
 
+            bool wasPositionLost = status_ == Status.PositionLost;
             status_ = status;
+
+            // Leaving the lost state brings the position line back.
+            if (wasPositionLost)
+                UpdatePositionText();
 
             UpdateStatus();
 
@@ -377,7 +382,10 @@ namespace CustomControls
             if (!isInitialized_)
                 return;
 
-            Graphics g = CreateGraphics();
+            using Graphics g = CreateGraphics();
+            using var backBrush = new SolidBrush(BackColor);
+            using var font = new Font(FontFamily, FontSize);
+            using var boldFont = new Font(FontFamily, FontSize, FontStyle.Bold);
 
             // Координаты начала выводимой строки
             var drawPoint = new Point(10, actuatorPosTextPosition.Y);
@@ -386,7 +394,7 @@ namespace CustomControls
                 return;
 
             // Clears the old text line first so a shorter number leaves no leftover digits.
-            g.FillRectangle(new SolidBrush(BackColor), new Rectangle(drawPoint, new Size(150, 15)));
+            g.FillRectangle(backBrush, new Rectangle(drawPoint, new Size(150, 15)));
 
             // При потере позиции текст о положении привода не выводится
             if (status_ == Status.PositionLost)
@@ -394,17 +402,15 @@ namespace CustomControls
 
             // Текст сообщения о положении привода
             g.DrawString("Position: ",
-                new Font(FontFamily, FontSize),
-                new SolidBrush(Color.Black),
+                font,
+                Brushes.Black,
                 drawPoint);
 
             // The value is drawn from the X of the stored text position, to the right of the label
             // drawn at X 10.
             g.DrawString(position_.ToString() + " mm",
-                new Font(FontFamily,
-                FontSize,
-                FontStyle.Bold),
-                new SolidBrush(Color.Black),
+                boldFont,
+                Brushes.Black,
                 actuatorPosTextPosition);
         }
 
@@ -417,12 +423,15 @@ namespace CustomControls
             if (!isInitialized_)
                 return;
 
-            Graphics g = CreateGraphics();
+            using Graphics g = CreateGraphics();
+            using var backBrush = new SolidBrush(BackColor);
+            using var font = new Font(FontFamily, FontSize);
+            using var boldFont = new Font(FontFamily, FontSize, FontStyle.Bold);
             // With position info off the status line moves up into the position line's place.
             Point usedStatusTextPosition = enablePositionInfo_ ? statusTextPosition : actuatorPosTextPosition;
             Point textPosition = new Point(10, usedStatusTextPosition.Y);
 
-            g.FillRectangle(new SolidBrush(BackColor), new Rectangle(textPosition, new Size(155, 15)));
+            g.FillRectangle(backBrush, new Rectangle(textPosition, new Size(155, 15)));
 
             switch (status_)
             {
@@ -471,15 +480,13 @@ namespace CustomControls
 
             // Текст сообщения о состоянии привода
             g.DrawString("Status: ",
-                new Font(FontFamily, FontSize),
-                new SolidBrush(Color.Black),
+                font,
+                Brushes.Black,
                 textPosition);
 
             g.DrawString(GetStatusMessage(status_),
-                new Font(FontFamily,
-                FontSize,
-                FontStyle.Bold),
-                new SolidBrush(Color.Black),
+                boldFont,
+                Brushes.Black,
                 usedStatusTextPosition);
         }
 
