@@ -115,8 +115,8 @@ namespace CustomControls
         public PointF GetPointPosition(ValueType value, PointF center, float lengthFromCenter)
         {
             // Fraction of the span: with bounds 0..100, a reading of 25 gives 0.25; the lower
-            // bound is not subtracted from the value.
-            var dAngle = typeconverter_.ToDouble(arithmCalculator_.Divide(value, arithmCalculator_.Subtract(BoundValues.Upper, BoundValues.Lower)));
+            // bound is subtracted from the value first.
+            var dAngle = (typeconverter_.ToDouble(value) - typeconverter_.ToDouble(BoundValues.Lower)) / (typeconverter_.ToDouble(BoundValues.Upper) - typeconverter_.ToDouble(BoundValues.Lower));
             // Degree span turned into radians, e.g. 0..180 gives PI.
             var radInGrad_ = (BoundRadians.Upper.Value - BoundRadians.Lower.Value) * Math.PI / 180;
             var angle = radInGrad_ * dAngle;
@@ -143,7 +143,7 @@ namespace CustomControls
             // Share of the degree span: 45 on a 0..180 dial gives 0.25, times a 0..100 value span
             // gives 25.
             var argumentPart = (double)grade / (BoundRadians.Upper.Value - BoundRadians.Lower.Value);
-            var res = arithmCalculator_.Multiply(arithmCalculator_.Subtract(BoundValues.Upper, BoundValues.Lower), typeconverter_.FromDouble(argumentPart));
+            var res = typeconverter_.FromDouble(typeconverter_.ToDouble(BoundValues.Lower) + typeconverter_.ToDouble(arithmCalculator_.Subtract(BoundValues.Upper, BoundValues.Lower)) * argumentPart);
             return res;
         }
 
