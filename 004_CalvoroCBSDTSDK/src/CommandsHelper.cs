@@ -29,10 +29,9 @@ namespace Calvoro.CB.SDT.SDK
             {
                 while (reader.Read())
                 {
-                    // Every node named "Command" is taken, including end tags, so the element must
-                    // be self-closing or written as start and end tags that the caller tolerates
-                    // reading twice.
-                    if (reader.Name != "Command")
+                    // Only element nodes named "Command" are taken; end tags are skipped, so the
+                    // element may be self-closing or written as start and end tags.
+                    if (reader.NodeType != XmlNodeType.Element || reader.Name != "Command")
                         continue;
 
                     ushort cmd;
