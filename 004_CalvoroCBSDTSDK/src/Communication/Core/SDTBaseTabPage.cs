@@ -132,6 +132,8 @@ namespace Calvoro.CB.SDT.SDK.Communication.Core
 
 			_xmlRegistersList = new XmlRegistersList(SDTGlobal.DeviceRegistersXmlPath);
 			Initialize();
+			if (_vitalsReady && !_isDeviceValid)
+				ThreadPool.QueueUserWorkItem(o => ValidateDeviceAndExecuteViewIsVisibleConditions());
 		}
 
 		private void SDTGlobal_PrimarySecondaryChanged(bool isPrimary)
@@ -181,13 +183,14 @@ namespace Calvoro.CB.SDT.SDK.Communication.Core
 			if (_dialogService == null)
 				_dialogService = new DialogService(this);
 
+			Form activeForm = null;
 			try
 			{
 				// Runs on a thread-pool thread, so every UI update below goes through BeginInvoke
 				// on a form. Form.ActiveForm can be null here; the loop falls back to the first
 				// open form and polls every 10 ms until one exists, so this thread blocks until
 				// some form is open.
-				Form activeForm = Form.ActiveForm;
+				activeForm = Form.ActiveForm;
 				//somthing has uncorrect with Form.ActiveForm. It begin some times return null
 				while (activeForm == null)
 				{
@@ -212,13 +215,14 @@ namespace Calvoro.CB.SDT.SDK.Communication.Core
 				// Direct access is enabled only for the length of the scan and turned off again
 				// after the visibility conditions have run.
 				_directServiceLocator.IsAccessEnabled = true;
+				_isDeviceValid = false;
 				foreach (var c in _configurations)
 				{
 					if (!c.ValidateDevice(_directServiceLocator))
 					{
-						// _isDeviceValid holds the result of the last configuration in the array,
-						// so a later configuration can overwrite an earlier one's result.
-						_isDeviceValid = false;
+						// A configuration that does not match leaves the result of an earlier
+						// matching configuration in place.
+						SDTLogger.Debug("ValidateDevice = false");
 					}
 					else
 					{
@@ -350,6 +354,10 @@ namespace Calvoro.CB.SDT.SDK.Communication.Core
             catch (Exception ex)
 			{
 				SDTLogger.Debug("ValidateDevice Exception:", ex);
+				activeForm?.BeginInvoke((System.Windows.Forms.MethodInvoker)delegate ()
+					{
+						_dialogService?.CloseProgressWindow();
+					});
 			}
 
 			finally
@@ -594,6 +602,7 @@ namespace Calvoro.CB.SDT.SDK.Communication.Core
 				DisposeControls();
 				DataAccessor.Controller.GetInstance().Clear();
 				Load -= new EventHandler(SDTBaseTabPage_Load);
+				SDTGlobal.PrimarySecondaryChanged -= SDTGlobal_PrimarySecondaryChanged;
 
 				SDTGlobal.ActivatedChannels = ActiveChannels.NotActivated;
 				foreach (var config in _configurations)
