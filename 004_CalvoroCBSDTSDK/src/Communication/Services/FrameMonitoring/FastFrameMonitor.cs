@@ -88,7 +88,7 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.FrameMonitoring
         {
             lock (this._frameParamsLocker)
             {
-                this._frameParams = ((FastFrameMonitorContext<U, D>)context)._frameParamsSnapshot;
+                this._frameParams = new Dictionary<string, U>(((FastFrameMonitorContext<U, D>)context)._frameParamsSnapshot);
             }
         }
 
@@ -225,18 +225,19 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.FrameMonitoring
 
         private void _checkSubscriptionStatus(object sender, ElapsedEventArgs e)
         {
+            TimeSpan diff;
             lock (this._lastEventTimeLocker)
             {
-                var diff = DateTime.Now - _lastEventTime;
-                // With a 2000 ms interval, a gap of 2001 ms or more since the last data causes a
-                // resubscribe. An empty frame list is never restarted.
-                if (diff > TimeSpan.FromMilliseconds(this.STATUS_CHECK_INTERVAL) && this._frameParams.Count != 0)
-                {
-                    // False keeps the timer running, so it continues checking every interval after
-                    // the restart.
-                    this._restartSubscription(false);
-                    System.Diagnostics.Trace.WriteLine($"FastFrame monitor restart subscription {diff.TotalMilliseconds}");
-                }
+                diff = DateTime.Now - _lastEventTime;
+            }
+            // With a 2000 ms interval, a gap of 2001 ms or more since the last data causes a
+            // resubscribe. An empty frame list is never restarted.
+            if (diff > TimeSpan.FromMilliseconds(this.STATUS_CHECK_INTERVAL) && this._frameParams.Count != 0)
+            {
+                // False keeps the timer running, so it continues checking every interval after
+                // the restart.
+                this._restartSubscription(false);
+                System.Diagnostics.Trace.WriteLine($"FastFrame monitor restart subscription {diff.TotalMilliseconds}");
             }
         }
 
