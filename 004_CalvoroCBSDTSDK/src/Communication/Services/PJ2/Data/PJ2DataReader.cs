@@ -109,6 +109,7 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.PJ2.Data
             lock (this._oneShotReadListLocker)
             {
                 this._oneShotReadList = null;
+                this._oneShotReadRequested = false;
             }
             lock (this._continuousReadListLocked)
             {
@@ -170,22 +171,35 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.PJ2.Data
             AutoResetEvent _syncOperationWaitHandle = new AutoResetEvent(false);
             int res = 0;
             this.DataReady += this.PJ2DataReader_DataReady;
-            // The callback is assigned after the request is queued. A read that finishes before
-            // the assignment will not signal, and WaitOne has no timeout.
-            if (this.AddOneShotRequest(new byte[] { nud }, registers))
+            // The callback is assigned under the same lock that queues the request, so the read
+            // thread cannot take the request before the callback is set. The wait ends if the
+            // service stops.
+            bool requested;
+            lock (this._oneShotReadListLocker)
             {
-                _oneShotCallBack = delegate (D t, PJ2Data values)
+                requested = this.AddOneShotRequest(new byte[] { nud }, registers);
+                if (requested)
                 {
-                    int.TryParse(values.Value.ToString(), out res);
-                    _syncOperationWaitHandle.Set();
-                };
+                    _oneShotCallBack = delegate (D t, PJ2Data values)
+                    {
+                        int.TryParse(values.Value.ToString(), out res);
+                        _syncOperationWaitHandle.Set();
+                    };
+                }
+            }
+            if (requested)
+            {
                 // Starting the service here lets a one-shot read work without an explicit Start
                 // call.
                 if (!this.IsStarted)
                     this.Start();
-                _syncOperationWaitHandle.WaitOne();
+                while (!_syncOperationWaitHandle.WaitOne(200))
+                {
+                    if (!this.IsStarted)
+                        break;
+                }
             }
-           
+            this.DataReady -= this.PJ2DataReader_DataReady;
             return res;
         }
 
@@ -318,6 +332,8 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.PJ2.Data
                     }
                     PJ2IdsDescription param = null;
                     byte nudNumber = 0;
+                    Dictionary<D, PJ2IdsDescription> continuousReadList = null;
+                    byte[] continuousReadChannelNums = null;
                     lock (this._continuousReadListLocked)
                     {
                         if (this._continuousReadList == null)
@@ -333,6 +349,13 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.PJ2.Data
                             id = this._continuousReadList.ElementAt(continuousListIndex).Key;
                             param = this._continuousReadList[id];
                             nudNumber = this._continuousReadChannelNums[continuousNudIndex];
+                            continuousReadList = this._continuousReadList;
+                            continuousReadChannelNums = this._continuousReadChannelNums;
+                        }
+                        else
+                        {
+                            continuousListIndex = 0;
+                            continuousNudIndex = 0;
                         }
                     }
 
@@ -342,11 +365,11 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.PJ2.Data
                         continue;
                     }
 
-                    // The list is read again here without the lock. It can differ from the one
-                    // that supplied param, so the id may not match param.
-                    if (this._continuousReadList != null)
+                    // The list and channels taken under the lock are used here, so the id matches
+                    // param.
+                    if (continuousReadList != null)
                     {
-                        id = this._continuousReadList.ElementAt(continuousListIndex).Key;
+                        id = continuousReadList.ElementAt(continuousListIndex).Key;
                         PJ2Data data = this.ReadData(nudNumber, param);
 
                         if (this.IsStarted && (this.DataReady != null))
@@ -354,12 +377,12 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.PJ2.Data
                         // The register index advances first. Only after the last register does the
                         // channel index advance, so each channel gets a full pass over the
                         // registers.
-                        if (continuousListIndex < this._continuousReadList?.Count - 1)
+                        if (continuousListIndex < continuousReadList.Count - 1)
                             continuousListIndex++;
                         else
                         {
                             continuousListIndex = 0;
-                            if (continuousNudIndex < this._continuousReadChannelNums.Length - 1)
+                            if (continuousNudIndex < continuousReadChannelNums.Length - 1)
                                 continuousNudIndex++;
                             else
                                 continuousNudIndex = 0;
