@@ -53,6 +53,7 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.Subscription
         private Command? _forceCommand = null;
         private readonly ManualResetEvent _forceCmdResetEvent;
         private SendCommandResponse _forceCommandResponse;
+        private readonly object _sendCommandLocker = new object();
 
         public event EventHandler<RequestDataReadyArgs<U, D>> RequestDataReady;
         public event EventHandler<CustomEventArgs<string>> RequestSent;
@@ -296,23 +297,26 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.Subscription
 
         public SendCommandResponse SendCommand(RequestCommand reqCommand, UInt32 arg1, UInt32 arg2)
         {
-            // Only one forced command is held at a time; a second caller before it is picked up
-            // replaces the first.
-            _forceCmdResetEvent.Reset();
-            _forceCommand = new Command(reqCommand.Command, arg1, arg2, reqCommand.Name);
-            while (IsStarted)
+            // Only one forced command is held at a time; a second caller waits until the first
+            // is answered.
+            lock (_sendCommandLocker)
             {
-                // The caller is blocked until the loop thread sends the command. It re-waits in 50
-                // second slices while the service is started and returns SetFailed once the
-                // service stops.
-                bool resetEventIndex = _forceCmdResetEvent.WaitOne(TimeSpan.FromSeconds(50));
-                if (resetEventIndex)
+                _forceCmdResetEvent.Reset();
+                _forceCommand = new Command(reqCommand.Command, arg1, arg2, reqCommand.Name);
+                while (IsStarted)
                 {
-                    return _forceCommandResponse;
+                    // The caller is blocked until the loop thread sends the command. It re-waits in 50
+                    // second slices while the service is started and returns SetFailed once the
+                    // service stops.
+                    bool resetEventIndex = _forceCmdResetEvent.WaitOne(TimeSpan.FromSeconds(50));
+                    if (resetEventIndex)
+                    {
+                        return _forceCommandResponse;
+                    }
                 }
-            }
 
-            return SendCommandResponse.SetFailed;
+                return SendCommandResponse.SetFailed;
+            }
         }
 
         public Boolean ContainsRequest(U type)
@@ -385,12 +389,15 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.Subscription
                             _forceCommand.Value.Arg2,
                             _forceCommand.Value.Name);
 
-                        _forceCmdResetEvent.Set();
                         _forceCommand = null;
+                        _forceCmdResetEvent.Set();
 
                         _subscriptionController.Resume();
                     }
                     
+                    if (IsPaused)
+                        continue;
+
                     // When _restartRead is set by the bulk AddRequest, the next pass starts again
                     // at the head of the list, so the new entries are polled in priority order.
                     if (currentRequest == null || _restartRead)
@@ -501,8 +508,13 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.Subscription
                 catch (Exception e)
                 {
                     SDTLogger.Debug($"Exception in requestThreadLoop of PJ2SubscriptionScheduler: {e.Message} {e.StackTrace} InnerException: {e.InnerException}");
-                    // The exception is rethrown after logging, so it ends the polling thread.
-                    throw;
+                    // The loop goes on after logging; a command that failed releases its caller.
+                    if (_forceCommand.HasValue)
+                    {
+                        _forceCommandResponse = SendCommandResponse.SetFailed;
+                        _forceCommand = null;
+                        _forceCmdResetEvent.Set();
+                    }
                 }
 
             }
@@ -543,7 +555,8 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.Subscription
             if (SDTGlobal.CommunicationType == default(GlobalCommunication.CommunicationTypeEnum))
             {
                 value = ReadDataExtOpenbus(command, param.ID, param.Size, out error);                                
-                result.Add(param.Name, value);
+                if (string.IsNullOrEmpty(error))
+                    result.Add(param.Name, value);
             }
             else
             {
