@@ -37,6 +37,7 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.Subscription
         private AutoResetEvent _requestAwait;
         private ManualResetEvent _pauseAwait;
         private Thread _requestQueueThread;
+        private bool _requestSkipped;
 
         public event EventHandler<RequestDataReadyArgs<U, D>> RequestDataReady;
 
@@ -289,7 +290,8 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.Subscription
                     case RequestPriority.Single:
                         SDTLogger.Debug($"Priority:Single UpdateType:{currentRequest.Value.UpdateType}");
                         _performRequest(currentRequest.Value);
-
+                        if (_requestSkipped)
+                            continue;
 
                         var typ = currentRequest.Value.UpdateType;
                         // Advance before removing, so the node that is removed is not the one used
@@ -380,8 +382,12 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.Subscription
             {
                 // If the scheduler stays paused for 35 seconds the request is skipped, but the
                 // wait on _requestAwait below still happens.
+                _requestSkipped = false;
                 if (!_pauseAwait.WaitOne(TimeSpan.FromSeconds(35)))
+                {
+                    _requestSkipped = true;
                     return;
+                }
 
                 switch (_getProtocol(request.RegisterOrFrameNames, request.UpdateType))
                 {
@@ -403,6 +409,9 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.Subscription
             catch (Exception eexx)
             {
                 SDTLogger.Debug("SubscriptionScheduler.PerformRequest Exception:", eexx);
+                // A request that fails every time does not spin the worker.
+                _requestAwait.WaitOne(TimeSpan.FromMilliseconds(500));
+                return;
             }
 
             // Blocks until the data callback, a removal, a pause, a stop or a forced request sets
