@@ -135,17 +135,24 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.Subscription
                 _subscriptionThread = new Thread(ThreadFunc);
             }
 
-            // Start throws if the thread is still alive, as happens when the Join in OnStopped
-            // timed out.
-            _subscriptionThread.Start();
+            // A thread still alive after the Join in OnStopped timed out keeps running its loop
+            // and is not started again.
+            if (!_subscriptionThread.IsAlive)
+                _subscriptionThread.Start();
         }
 
         protected override void OnStopped()
         {
             SDTLogger.Debug("Subscription service STOPPED");
 
-            Current = null;
-            _subscriptionQueue.Clear();
+            lock (_currentLocker)
+            {
+                lock (_subscriptionQueueLocker)
+                {
+                    Current = null;
+                    _subscriptionQueue.Clear();
+                }
+            }
 
             try
             {
@@ -253,6 +260,9 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.Subscription
                 if (!IsStarted)
                     Start();
 
+                if (IsPaused)
+                    Resume();
+
                 _syncOperationWaitHandle.WaitOne();
             }
 
@@ -279,7 +289,7 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.Subscription
                 if (!IsStarted)
                     Start();
 
-                // Unlike the overload without a mode, this one also resumes a paused service,
+                // Like the overload without a mode, this one resumes a paused service,
                 // since a paused worker never serves the queue. The mode argument is not used; the
                 // request is always one-shot.
                 if(IsPaused)
@@ -339,7 +349,8 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.Subscription
                 bool addToQueue = false;
 
                 // Per-type limit on pending duplicates: EachTime up to 10, EveryFifth up to 2,
-                // EveryTwenties and Single only one. Unknown priorities are dropped silently.
+                // EveryTwenties only one, and Single is always queued. Unknown priorities are
+                // dropped silently.
                 switch (priority)
                 {
                     case RequestPriority.EachTime:
@@ -357,11 +368,14 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.Subscription
                         break;
 
                     case RequestPriority.EveryTwenties:
-                    case RequestPriority.Single:
                         {
                             if (count == 0)
                                 addToQueue = true;
                         }
+                        break;
+
+                    case RequestPriority.Single:
+                        addToQueue = true;
                         break;
 
                     default:
