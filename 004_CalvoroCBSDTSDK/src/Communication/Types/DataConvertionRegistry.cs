@@ -14,6 +14,7 @@ namespace Calvoro.CB.SDT.SDK.Communication.Types
     /// There is one registry per enum type D, shared by every caller of DataConverter.
     /// </summary>
     private static DataConvertionRegistry<T> _instance;
+    private static readonly object _instanceLocker = new object();
     /// <summary>
     /// One register name can feed several enum types, and the array keeps them in registration
     /// order.
@@ -44,10 +45,13 @@ namespace Calvoro.CB.SDT.SDK.Communication.Types
         throw new ArgumentException("T must be an enum");
       }
 
-      // Lazy creation without a lock, as in BindingsRegistry.
-      if (_instance == null)
-        _instance = new DataConvertionRegistry<T>();
-      return _instance;
+      // Lazy creation under a lock, so only one registry is ever created.
+      lock (_instanceLocker)
+      {
+        if (_instance == null)
+          _instance = new DataConvertionRegistry<T>();
+        return _instance;
+      }
     }
 
     /// <summary>
