@@ -556,7 +556,7 @@ namespace Calvoro.CB.SDT.SDK.Controls
                 if (disposing)
                 {
                     // Handlers are detached before each child is disposed.
-                    foreach (System.Windows.Forms.Control control in this.actuatorPanel.Controls)
+                    foreach (System.Windows.Forms.Control control in this.actuatorPanel.Controls.Cast<System.Windows.Forms.Control>().ToList())
                     {
                         Control c = control as System.Windows.Forms.Control;
                         if (c is System.Windows.Forms.TextBox)
