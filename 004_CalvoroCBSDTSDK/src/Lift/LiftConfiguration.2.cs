@@ -62,8 +62,8 @@ namespace Lift
             RegisterRequestType(LiftUpdateType.Ch1Status, "Actuator1.State", "Actuator1.Position_mm_x10");
             RegisterRequestType(LiftUpdateType.Ch2Status, "Actuator2.State", "Actuator2.Position_mm_x10");
             RegisterRequestType(LiftUpdateType.Ch3Status, "Actuator3.State", "Actuator3.Position_mm_x10");
-            RegisterRequestType(LiftUpdateType.Ch4Status, "Actuator4.State", "Actuator4.Position_mm_x10");
-            RegisterRequestType(LiftUpdateType.Ch5Status, "Actuator5.State", "Actuator5.Position_mm_x10");
+            RegisterRequestType(LiftUpdateType.Ch4Status, "Actuator5.State", "Actuator5.Position_mm_x10");
+            RegisterRequestType(LiftUpdateType.Ch5Status, "Actuator6.State", "Actuator6.Position_mm_x10");
             RegisterRequestType(LiftUpdateType.Ch1Data, "Actuator1.ActivationsIn", "Actuator1.ActivationsOut", "Actuator1.OverloadsIn", "Actuator1.OverloadsOut");
             RegisterRequestType(LiftUpdateType.Ch2Data, "Actuator2.ActivationsIn", "Actuator2.ActivationsOut", "Actuator2.OverloadsIn", "Actuator2.OverloadsOut");
             RegisterRequestType(LiftUpdateType.Ch3Data, "Actuator3.ActivationsIn", "Actuator3.ActivationsOut", "Actuator3.OverloadsIn", "Actuator3.OverloadsOut");
