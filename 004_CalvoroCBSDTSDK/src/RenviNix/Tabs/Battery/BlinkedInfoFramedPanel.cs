@@ -284,6 +284,7 @@ namespace RenviNix.Tabs.Battery
             this.panel.RowStyles.Add(new RowStyle(SizeType.AutoSize, InfoHeight));
 
             var ledControl = new LedControl(Color.Red);
+            ledControl.Status = value;
 
             Label textLabel = new Label() { Text = infoText, AutoSize = true, Font = font};
 
@@ -413,8 +414,8 @@ namespace RenviNix.Tabs.Battery
         }
 
         /// <summary>
-        /// Every row must have a control at the given column; a header row with only one label has
-        /// none at column 1.
+        /// Rows without a control at the given column, such as a header row with only one label,
+        /// are skipped.
         /// </summary>
         public void StartBlinkAllColumn(int column)
         {
@@ -426,6 +427,8 @@ namespace RenviNix.Tabs.Battery
 
                 foreach (int row in this.labelsInfoList.Keys)
                 {
+                    if (this.labelsInfoList[row].Length <= column)
+                        continue;
                     Control currentControl = this.labelsInfoList[row][column];
                     _currentBlinkingControls.Add(currentControl);
                 }
