@@ -89,6 +89,7 @@ namespace Calvoro.CB.SDT.GUI
 
                 if (updatedDevice != null)
                 {
+                    _devices[_devices.FindIndex(x => x.DeviceId == bleDeviceInfo.DeviceId)] = bleDeviceInfo;
                     updatedDevice = bleDeviceInfo;
                     if (IsHandleCreated == true)
                     {
@@ -122,7 +123,8 @@ namespace Calvoro.CB.SDT.GUI
 
                 if (IsHandleCreated == true && IsChanged)
                 {
-                    BeginInvoke((MethodInvoker)(() => RedrawControls(_devices)));
+                    List<BLEDeviceInfo> devicesSnapshot = _devices.ToList();
+                    BeginInvoke((MethodInvoker)(() => RedrawControls(devicesSnapshot)));
                 }                
             }
         }
