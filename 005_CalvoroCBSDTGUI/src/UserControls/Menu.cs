@@ -274,7 +274,10 @@ namespace Calvoro.CB.SDT.GUI.UserControls
         {
             // The previous page is deactivated, so only one view is active at a time.
             if (_activeTabPage is not null)
+            {
                 _activeTabPage.ActiveView = false;
+                _activeTabPage.ViewPrimarySecondaryChanged -= _context.BaseTabPage_PrimarySecondaryChanged;
+            }
 
             if (TabControl.TabPages[TabControl.SelectedIndex].Controls.Count == 0)
             {
