@@ -105,6 +105,8 @@ namespace Calvoro.CB.SDT.GUI.UserControls
 
             DisposeTimer(waitDataTimer, waitDataTimer_Elapsed);
             DisposeTimer(vitalsTimer, vitalsTimer_Elapsed);
+            waitDataTimer = null;
+            vitalsTimer = null;
         }
 
         private void dataReady(Dictionary<string, ulong> dataMap)
@@ -118,6 +120,10 @@ namespace Calvoro.CB.SDT.GUI.UserControls
             // These run before the thread check, so they run twice when the call is re-posted to
             // the UI thread. Repeating Stop and -= has no effect.
             Context.DataReady -= dataReady;
+            if (waitDataTimer == null || vitalsTimer == null)
+            {
+                return;
+            }
             waitDataTimer.Stop();
 
             vitalsTimer.Stop();
@@ -520,13 +526,13 @@ namespace Calvoro.CB.SDT.GUI.UserControls
             }
             testDone = false;
 
-            // The read count is reset only when a new timer is created, so an existing timer keeps
-            // counting toward the cap. Without vitals parameters nothing restarts.
+            // The read count is reset on every call, so each cycle gets the full count of
+            // attempts. Without vitals parameters nothing restarts.
             if (parameters != null && parameters.Count > 0)
             {
+                vitalsReadCount = 0;
                 if (vitalsTimer == null)
                 {
-                    vitalsReadCount = 0;
                     vitalsTimer = CreateTimer(vitalsTimer_Elapsed);
                 }
                 vitalsTimer.Interval = 100;
@@ -755,9 +761,8 @@ namespace Calvoro.CB.SDT.GUI.UserControls
                 timer.Stop();
                 timer.Elapsed -= handler;
                 timer.Dispose();
-                // Only the parameter is cleared. The field passed in still refers to the disposed
-                // timer, and a later Start on it throws ObjectDisposedException, which
-                // vitalsTimer_Elapsed catches.
+                // Only the parameter is cleared here. The caller clears the field passed in, since
+                // a later Start on a disposed timer throws ObjectDisposedException.
                 timer = null;
             }
         }
