@@ -180,7 +180,7 @@ namespace LCICommunicationInterface.Authorization
                                                .WithPrompt(Prompt.ForceLogin)
                                                .ExecuteAsync();
 
-                    return ExtractEmailFromIdToken(result.IdToken);
+                    return result.IdToken;
                 }
                 catch (MsalServiceException ex) when (ex.ErrorCode == "temporarily_unavailable" || ex.ErrorCode == "network_not_available")
                 {
