@@ -57,6 +57,7 @@ namespace LCICommunicationInterface
             if (_dataRetriever != null)
             {
                 _dataRetriever.Dispose();
+                _dataRetriever = null;
             }
             _lciConnectionStarted = false;
         }
@@ -108,6 +109,7 @@ namespace LCICommunicationInterface
             if (_dataRetriever != null)
             {
                 _dataRetriever.Dispose();
+                _dataRetriever = null;
             }
             Disconnect();
         }
@@ -182,12 +184,16 @@ namespace LCICommunicationInterface
             {
                 _communicationService.Dispose();
             }
-            // A new service is built for each connection, and any existing retriever is repointed
-            // to it. The writer is not repointed here; LoadConfiguration is where that happens.
+            // A new service is built for each connection, and any existing retriever and writer
+            // are repointed to it.
             _communicationService = new LCIService(_cabelService, 0, 0, 0, 0);
             if (_dataRetriever != null)
             {
                 _dataRetriever.SetCommunicationService(_communicationService);
+            }
+            if (_dataWriter != null)
+            {
+                _dataWriter.SetCommunicationService(_communicationService);
             }
             _cabelService.ConnectPort(port.Port, ChipsetType.Antarus);
             // WakeUp HW. toggle power request
@@ -457,7 +463,7 @@ namespace LCICommunicationInterface
 
         public static void StopSubscribtion(string[] parameters)
         {
-            _dataRetriever.Unsubscribe(parameters);
+            _dataRetriever?.Unsubscribe(parameters);
         }
 
         public static void RemoveAllSubscribtions()
@@ -572,8 +578,8 @@ namespace LCICommunicationInterface
         }
 
         /// <summary>
-        /// Reading is paused during the writes and resumed afterwards. The result reflects only the
-        /// last entry's write, and an empty dictionary returns false.
+        /// Reading is paused during the writes and resumed afterwards. The result is true only when
+        /// every entry's write succeeds, and an empty dictionary returns false.
         /// </summary>
         public static async Task<bool> WriteData(String name, Dictionary<string, uint> data)
         {
@@ -582,15 +588,14 @@ namespace LCICommunicationInterface
                 return false;
             }
             _dataRetriever.Pause();
-            var retval = false;
+            var retval = data.Count > 0;
             SDTLoggerBase.Debug($"Write {name} register");
             foreach (var parameter in data)
             {
                 SDTLoggerBase.Debug($"Write {parameter.Key} to {parameter.Value}");
                 (bool value, string retMessage) = await _dataWriter.WriteValue(parameter.Key, parameter.Value);
-                // Each result overwrites the previous one, so an earlier failure is hidden if the
-                // last write succeeds.
-                retval = value;
+                // Any failed write makes the overall result false.
+                retval = retval && value;
                 Thread.Sleep(100);
             }
             _dataWriter.GetWriteResponse();
@@ -683,10 +688,12 @@ namespace LCICommunicationInterface
             if (_dataRetriever != null)
             {
                 _dataRetriever.Dispose();
+                _dataRetriever = null;
             }
             if (_dataWriter != null)
             {
                 _dataWriter.Dispose();
+                _dataWriter = null;
             }
         }
     }
