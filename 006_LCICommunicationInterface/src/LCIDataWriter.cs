@@ -26,10 +26,10 @@ namespace LCICommunicationInterface
                 "Frame.RES2", "Frame.RES3", "NUMBER_OF_OPENBUS_FRAMES"
             };
 
-        private Dictionary<string, LCIDataParameter> _lciParamDataMap;
+        private Dictionary<string, LCIDataParameter> _lciParamDataMap = new Dictionary<string, LCIDataParameter>();
         private LCIService communicationService;
         private const string CommandsXmlFileName = "Commands.xml";
-        public readonly List<RequestCommand> CommandsList;
+        public readonly List<RequestCommand> CommandsList = new List<RequestCommand>();
         public List<string> ConfigurationFiles { get; internal set; }
 
         public LCIDataWriter(string file, LCIService communicationService)
@@ -39,8 +39,8 @@ namespace LCICommunicationInterface
             {
 
                 ConfigurationFiles.Add(file);
-                // The map stays null when file is null; lookups then throw until a configuration
-                // is added.
+                // The map stays empty when file is null; lookups then find nothing until a
+                // configuration is added.
                 _lciParamDataMap = LoadConfiguration(file);
             }
 
@@ -54,8 +54,7 @@ namespace LCICommunicationInterface
                 ConfigurationFiles.Add(file);
                 var snd = LoadConfiguration(file);
                 // ToDictionary throws on keys present in both maps, so a second file may not
-                // repeat an already-loaded key. This also throws if the constructor was given a
-                // null file, because the map is then null.
+                // repeat an already-loaded key.
                 _lciParamDataMap = _lciParamDataMap.Concat(snd).ToDictionary(dm => dm.Key, dm => dm.Value);
 
             }
@@ -241,9 +240,9 @@ namespace LCICommunicationInterface
                             x.param.Any(y => y.name == settingName)).FirstOrDefault();
                         }
                     }
-                    // The second match uses Contains, so it may pick a different, longer-named
-                    // param than the exact one that located the device.
-                    var dataMapParam = reg?.param.Where(x => x.name.Contains(settingName)).FirstOrDefault();
+                    // The second match uses the exact name, so it picks the param that located
+                    // the device.
+                    var dataMapParam = reg?.param.Where(x => x.name == settingName).FirstOrDefault();
                     if (dataMapParam != null)
                     {
                         // Register and device are parsed as decimal; a hex or out-of-range value
