@@ -64,27 +64,32 @@ namespace Calvoro.CBIB.Public
             Log.Debug("Starting non invasive subscribtion");
             lock (sync)
             {
-                if (_currentSubscribtions == null)
+                string[] current;
+                lock (MyLock)
+                {
+                    current = _currentSubscribtions;
+                }
+                if (current == null)
                 {
                     Log.Debug("Non invasive subscribtion succeded");
                     return StartSubscribtionInternal(mode, type, parameters);
                 }
+                Log.Debug("Non invasive subscribtion was blocked");
+                bool same = true;
+                for (int i = 0; i < System.Math.Min(current.Length, parameters.Length); i++)
+                {
+                    if (current[i] != parameters[i]) same = false;
+                }
+                if (same)
+                {
+                    RemoveAllSubscribtionsInternal();                    
+                    return StartSubscribtionInternal(mode, type, parameters);
+                }
+                else
+                {
+                    return ParameterResult.Blocked;
+                }     
             }
-            Log.Debug("Non invasive subscribtion was blocked");
-            bool same = true;
-            for (int i = 0; i < System.Math.Min(_currentSubscribtions.Length, parameters.Length); i++)
-            {
-                if (_currentSubscribtions[i] != parameters[i]) same = false;
-            }
-            if (same)
-            {
-                RemoveAllSubscribtionsInternal();                    
-                return StartSubscribtionInternal(mode, type, parameters);
-            }
-            else
-            {
-                return ParameterResult.Blocked;
-            }     
         }
 
         /// <summary>
@@ -96,12 +101,17 @@ namespace Calvoro.CBIB.Public
         {
             lock (sync)
             {
-                if (_currentSubscribtions != null)
+                string[] current;
+                lock (MyLock)
+                {
+                    current = _currentSubscribtions;
+                }
+                if (current != null)
                 {
                     bool same = true;
-                    for (int i = 0; i < System.Math.Min(_currentSubscribtions.Length, parameters.Length); i++)
+                    for (int i = 0; i < System.Math.Min(current.Length, parameters.Length); i++)
                     {
-                        if (_currentSubscribtions[i] != parameters[i]) same = false;
+                        if (current[i] != parameters[i]) same = false;
                     }
                     if (same)
                     {
