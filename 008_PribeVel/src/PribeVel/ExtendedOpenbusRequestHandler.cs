@@ -258,11 +258,11 @@ namespace PribeVel
 
                 if (fittingKey != null)
                 {
-                    // Add throws if this index is already subscribed, and that throw is not caught
-                    // here.
-                    subscribtion.Add(DataMap[fittingKey], parameter);
+                    // An index that is already subscribed keeps its entry, and its parameter name
+                    // is replaced.
+                    subscribtion[DataMap[fittingKey]] = parameter;
                     if (DataMap[fittingKey].Is32Bit)
-                        subscribtion.Add(new ExtendedOpenbusIndex(DataMap[fittingKey].Device, DataMap[fittingKey].Register + 1, true), parameter);
+                        subscribtion[new ExtendedOpenbusIndex(DataMap[fittingKey].Device, DataMap[fittingKey].Register + 1, true)] = parameter;
                     Log.Debug("Found param " + fittingKey + " by parameter " + parameter);
                 }
                 else
