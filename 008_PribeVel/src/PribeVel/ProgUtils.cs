@@ -41,6 +41,7 @@ namespace PribeVel
                     binaryContent.Add(0xff);
 
                 int address = 0;
+                int recordBase = 0;
                 int filePtr = 0;
                 while (filePtr < fileLength)
                 {
@@ -77,9 +78,9 @@ namespace PribeVel
                     loadoffset <<= 4;
                     loadoffset |= Ascii2Hex(fileData[filePtr++]);
 
-                    // Replaces the low 16 bits with the load offset. For example, address
-                    // 0x00012345 with offset 0x0100 gives 0x00010100.
-                    address = address - (address & 0xffff) + (int)loadoffset;
+                    // Adds the load offset to the base set by the last address record. For example,
+                    // base 0x00010000 with offset 0x0100 gives 0x00010100.
+                    address = recordBase + (int)loadoffset;
 
                     byte rectype = Ascii2Hex(fileData[filePtr++]);
                     rectype <<= 4;
@@ -132,6 +133,7 @@ namespace PribeVel
                             }
                         }
                         address <<= 4;
+                        recordBase = address;
                     }
                     else if (rectype == 3) //start segment address record (start the execution somewhere else)
                     {
@@ -166,6 +168,7 @@ namespace PribeVel
 
                         // For example, "0800" gives 0x08000000.
                         address <<= 16;
+                        recordBase = address;
 
                         // Only 04 records before the first data record set linearBase. Later ones
                         // must keep the same bits under LPC_FLASHMASK or the conversion throws.
