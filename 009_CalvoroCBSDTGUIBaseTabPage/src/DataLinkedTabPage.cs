@@ -73,7 +73,7 @@ public partial class DataLinkedTabPage : BaseTabPage
         get
         {
             // Debug property...
-            return autoUpdate = true;
+            return autoUpdate;
         }
         set { autoUpdate = value; }
     }
@@ -301,7 +301,7 @@ public partial class DataLinkedTabPage : BaseTabPage
                         var lKey = key;
                         // A raw key such as "Dev.P" feeds every linked key that starts with it,
                         // such as "Dev.P@0x00FF".
-                        foreach (var tabKey in TabControls.Keys.Where(k => k.StartsWith(lKey)).ToList())
+                        foreach (var tabKey in TabControls.Keys.Where(k => k.StartsWith(lKey + "@") || k.StartsWith(lKey + ",")).ToList())
                         {
                             if (TabControls.ContainsKey(tabKey))
                             {
@@ -337,11 +337,14 @@ public partial class DataLinkedTabPage : BaseTabPage
                                     var comp = MaskHandler.GetComparison(tabKey);
 
                                     // A non-empty comparison text marks the control red when the
-                                    // shown value differs from it.
+                                    // shown value differs from it, and restores the default color
+                                    // when it matches again.
                                     if (comp != string.Empty)
                                     {
                                         if (TabControls[tabKey].Text != comp.ToString())
                                             TabControls[tabKey].ForeColor = System.Drawing.Color.Red;
+                                        else
+                                            TabControls[tabKey].ResetForeColor();
                                     }
                                 }
                                 catch
