@@ -147,14 +147,14 @@ namespace Calvoro.CB.SDT.GUI.BaseTabPage
                     if (!TabControls.ContainsKey(child.Tag.ToString()))
                     { // This control has a tag, but isn't in the dictionary, so add it
                         DataEntry de = new DataEntry();
-                        DisplayEntry mask=new DisplayEntry(){Control=control};
+                        DisplayEntry mask=new DisplayEntry(){Control=child};
                         de.Views.Add(mask);
                         TabControls.Add(child.Tag.ToString(), de);
                     }
                     else
                     { // This control has a tag, but is in the dictionary, so instead append to the controls
                         DataEntry de = TabControls[child.Tag.ToString()];
-                        DisplayEntry mask=new DisplayEntry(){Control=control};
+                        DisplayEntry mask=new DisplayEntry(){Control=child};
                         de.Views.Add(mask);
                     }
                 }
