@@ -260,23 +260,29 @@ namespace Calvoro.CB.SDT.GUI.BaseTabPage
                         }
                     case DisplayTypes.Int16:
                         {
-                            errorCheck = int.TryParse(Value, out int value);
+                            errorCheck = int.TryParse(Value, out int value) && value >= short.MinValue && value <= short.MaxValue;
                             error = $"Input should be between {short.MinValue} and {short.MaxValue}";
-                            setVal = Convert.ToUInt16(Math.Round(value / Scale));
+                            if (errorCheck)
+                            {
+                                setVal = unchecked((ushort)Convert.ToInt16(Math.Round(value / Scale)));
+                            }
                             break;
                         }
                     case DisplayTypes.Int32:
                         {
                             errorCheck = int.TryParse(Value, out int value);
                             error = $"Input should be between {int.MinValue} and {int.MaxValue}";
-                            setVal = Convert.ToUInt32(Math.Round(value / Scale));
+                            setVal = unchecked((uint)Convert.ToInt32(Math.Round(value / Scale)));
                             break;
                         }
                     case DisplayTypes.Float:
                         {
-                            errorCheck = float.TryParse(Value, NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out float value);
-                            error = $"Input should be between {float.MinValue} and {float.MaxValue}";
-                            setVal = Convert.ToUInt32(Math.Round(value / Scale));
+                            errorCheck = float.TryParse(Value, NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out float value) && Math.Round(value / Scale) <= uint.MaxValue;
+                            error = $"Input should be between {uint.MinValue} and {uint.MaxValue}";
+                            if (errorCheck)
+                            {
+                                setVal = Convert.ToUInt32(Math.Round(value / Scale));
+                            }
                             break;
                         }
                     case DisplayTypes.Hex:
@@ -293,7 +299,7 @@ namespace Calvoro.CB.SDT.GUI.BaseTabPage
                             // Reached when uint parsing fails, for example on a "0x" prefix or a
                             // value above 32 bits. The text is then passed on as a big value with
                             // a "0x" prefix instead of through SetValue.
-                            if (Regex.IsMatch(Value, @"[0-9A-Fa-f]+$"))
+                            if (Regex.IsMatch(Value, @"^(0x)?[0-9A-Fa-f]+$"))
                             {
                                 if (!Value.StartsWith("0x"))
                                 {
@@ -336,7 +342,9 @@ namespace Calvoro.CB.SDT.GUI.BaseTabPage
                                     {
                                         if (pair.Value == Value)
                                         {
-                                            setVal = uint.Parse(pair.Key);
+                                            setVal = pair.Key.StartsWith("0x", StringComparison.OrdinalIgnoreCase)
+                                                ? uint.Parse(pair.Key.Substring(2), NumberStyles.HexNumber)
+                                                : uint.Parse(pair.Key);
                                         }
                                     }
                                 }
