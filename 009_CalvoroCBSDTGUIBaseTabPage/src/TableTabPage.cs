@@ -12,7 +12,8 @@ namespace Calvoro.CB.SDT.GUI.BaseTabPage
 {
     public class TableTabPage : DataLinkedTabPage
     {
-        uint _restartRequested = 0;
+        int _restartRequested = 0;
+        private readonly object _restartLock = new object();
         private System.ComponentModel.IContainer components;
 
         public TableTabPage()
@@ -131,21 +132,29 @@ namespace Calvoro.CB.SDT.GUI.BaseTabPage
                 return;
             // In continuous mode the subscription is never restarted; otherwise the next timer
             // tick restarts it.
-            _restartRequested++;
+            Interlocked.Increment(ref _restartRequested);
         }
 
         System.Threading.Timer _restartTimer = null;
         /// <summary>
         /// Runs on a thread-pool thread every 3000 ms and starts at once. Any number of toggles
-        /// within one period cause a single restart. The counter is reset only after the restart
-        /// returns.
+        /// within one period cause a single restart. The counter is reset before the restart
+        /// begins, and a tick that finds a restart still running does nothing.
         /// </summary>
         private void RestartTimer_Tick(object? state)
         {
-            if (_restartRequested > 0)
+            if (!Monitor.TryEnter(_restartLock))
+                return;
+            try
             {
-                RestartSubscription();
-                _restartRequested = 0;
+                if (Interlocked.Exchange(ref _restartRequested, 0) > 0)
+                {
+                    RestartSubscription();
+                }
+            }
+            finally
+            {
+                Monitor.Exit(_restartLock);
             }
         }
 
@@ -182,7 +191,7 @@ namespace Calvoro.CB.SDT.GUI.BaseTabPage
             if (SubscriptionMode.Value == SubscribtionMode.Continuously)
                 return;
             UpdateControls();
-            _restartRequested++;
+            Interlocked.Increment(ref _restartRequested);
         }
 
         public void ToggleFetchRow(object sender, EventArgs e)
@@ -208,7 +217,7 @@ namespace Calvoro.CB.SDT.GUI.BaseTabPage
             if (SubscriptionMode.Value == SubscribtionMode.Continuously)
                 return;
             UpdateControls();
-            _restartRequested++;
+            Interlocked.Increment(ref _restartRequested);
         }
 
         protected override void Dispose(bool disposing)
