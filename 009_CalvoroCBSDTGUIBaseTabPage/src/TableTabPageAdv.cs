@@ -22,7 +22,8 @@ namespace Calvoro.CB.SDT.GUI.BaseTabPage
     public partial class TableTabPageAdv : XMLTabPage
     {
         #region Fields
-        private uint _restartRequested;
+        private int _restartRequested;
+        private readonly object _restartLock = new object();
 
         #endregion
 
@@ -62,12 +63,20 @@ namespace Calvoro.CB.SDT.GUI.BaseTabPage
         /// </summary>
         private void RestartTimer_Tick(object state)
         {
-            if (_restartRequested > 0)
+            if (!System.Threading.Monitor.TryEnter(_restartLock))
+                return;
+            try
             {
-                RestartSubscription();
-                // Cleared only after the restart returns, so toggles made while the restart is
-                // running are reset too and do not cause another restart.
-                _restartRequested = 0; // Reset after processing
+                // Cleared before the restart starts, so toggles made while the restart is
+                // running cause another restart on a later tick.
+                if (System.Threading.Interlocked.Exchange(ref _restartRequested, 0) > 0)
+                {
+                    RestartSubscription();
+                }
+            }
+            finally
+            {
+                System.Threading.Monitor.Exit(_restartLock);
             }
         }
 
@@ -164,7 +173,7 @@ namespace Calvoro.CB.SDT.GUI.BaseTabPage
                 // this without the subscribe-mode check that AddTables applies.
                 if (!string.IsNullOrEmpty(r.Access))
                     writableRows[row] = view.UserHasAccess(WriteAccess, UserName, r.Access);
-                for (int col = 0; col < r.Cells.Length; col++)
+                for (int col = 0; col < r.Cells.Length && col < writableCols.Length; col++)
                 {
                     ViewTableRowCell cell = r.Cells[col];
                     string k = MaskHandler.GetKey(cell.Data);
@@ -603,8 +612,10 @@ namespace Calvoro.CB.SDT.GUI.BaseTabPage
             for (var row = 1; row < tlpanel.RowCount; row++)
             {
                 var element = tlpanel.GetControlFromPosition(col, row);
-                // Throws NullReferenceException if the cell is empty. This happens in the bottom
-                // button row under a column that has no Set button.
+                // An empty cell is skipped. This happens in the bottom button row under a column
+                // that has no Set button.
+                if (element == null)
+                    continue;
                 element.Enabled = cb.Checked;
                 try
                 {
@@ -626,7 +637,7 @@ namespace Calvoro.CB.SDT.GUI.BaseTabPage
             // A restart is requested only when a subscription mode other than the default is set,
             // and it is done later by the timer tick rather than here.
             if (SubscriptionMode.Value != default(SubscribtionMode))
-                _restartRequested++; // Mark for restart
+                System.Threading.Interlocked.Increment(ref _restartRequested); // Mark for restart
 
         }
 
@@ -647,6 +658,8 @@ namespace Calvoro.CB.SDT.GUI.BaseTabPage
             for (var col = 1; col < tlpanel.ColumnCount; col++)
             {
                 var element = tlpanel.GetControlFromPosition(col, row);
+                if (element == null)
+                    continue;
                 element.Enabled = cb.Checked;
                 try
                 {
@@ -663,7 +676,7 @@ namespace Calvoro.CB.SDT.GUI.BaseTabPage
 
             }
             if (SubscriptionMode.Value != default(SubscribtionMode))
-                _restartRequested++; // Mark for restart
+                System.Threading.Interlocked.Increment(ref _restartRequested); // Mark for restart
 
         }
 
