@@ -389,7 +389,7 @@ namespace Calvoro.CB.SDT.SDK.Controls
         {
             if (disposing)
             {
-                foreach (var item in this.Controls)
+                foreach (var item in this.Controls.OfType<Control>().ToArray())
                 {
                     var control = item as Control;
                     if (control == null) continue;
