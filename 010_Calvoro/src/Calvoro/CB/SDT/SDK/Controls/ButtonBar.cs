@@ -173,8 +173,14 @@ namespace Calvoro.CB.SDT.SDK.Controls
 
         public void Clear()
         {
-            // btnImages keeps its entries, so adding a type that was used before Clear throws.
+            var removed = new List<Control>();
+            foreach (Control ctrl in Controls) removed.Add(ctrl);
             Controls.Clear();
+            foreach (var ctrl in removed) ctrl.Dispose();
+            btnImages.Clear();
+            _visibleButtonCount = 0;
+            selButtonIndex = -1;
+            selectedButton = null;
         }
 
         private void SelectBtn(PictureBox button)
@@ -260,6 +266,7 @@ namespace Calvoro.CB.SDT.SDK.Controls
                     if (null != btn && btn.Visible)
                     {
                         ActivateBtn(btn, true);
+                        selButtonIndex = btn.TabIndex;
                         selectedButton = btn;
                         RaiseButtonSelectedEvent(btn.Name);
                         RaiseButtonVisibilityChangedEvent(btn.Name, btn.Visible);
