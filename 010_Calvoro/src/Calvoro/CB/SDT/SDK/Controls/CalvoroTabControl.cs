@@ -70,6 +70,7 @@ namespace Calvoro.CB.SDT.SDK.Controls
             // before any tab click is handled.
             if (activeBtn == null)
             {
+                SelectedTabIndex = (uint)(tabNames.Count - 1);
                 SelectTab(button, tab);
             }
         }
