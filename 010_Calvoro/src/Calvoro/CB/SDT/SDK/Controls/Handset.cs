@@ -20,7 +20,7 @@ namespace Calvoro.CB.SDT.SDK.Controls
         public bool LedsVisible { get; set; }
 
         /// <summary>
-        /// Only the exact lowercase text "true" sets LedsVisible, and any other text leaves it
+        /// The text "true" in any letter case sets LedsVisible, and any other text leaves it
         /// false.
         /// </summary>
         [XmlAttribute("ledsVisible")]
@@ -34,7 +34,7 @@ namespace Calvoro.CB.SDT.SDK.Controls
             set
             {
                 this.LedsVisible = false;
-                if (value == "true")
+                if (string.Equals(value, "true", StringComparison.OrdinalIgnoreCase))
                 {
                     this.LedsVisible = true;
                 }
