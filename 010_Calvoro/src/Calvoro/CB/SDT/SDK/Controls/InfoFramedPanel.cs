@@ -175,6 +175,7 @@ namespace Calvoro.CB.SDT.SDK.Controls
                 this.panel.RowStyles.Add(new RowStyle(SizeType.AutoSize, InfoHeight));
                 // The lit colour here is red, not the default orange.
                 LedControl led = new LedControl(Color.Red);
+                led.Status = value;
 
                 Label infoLabel = new Label()
                 {
@@ -193,8 +194,8 @@ namespace Calvoro.CB.SDT.SDK.Controls
         {
             if (this.labelsInfoList.ContainsKey(row))
             {
-                this.labelsInfoList[row][0].Hide();
-                this.labelsInfoList[row][1].Hide();
+                foreach (Control c in this.labelsInfoList[row])
+                    c.Hide();
             }
         }
 
