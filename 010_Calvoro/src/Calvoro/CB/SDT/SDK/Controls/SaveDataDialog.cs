@@ -123,7 +123,7 @@ namespace Calvoro.CB.SDT.SDK.Controls
 			// the collection cleared.
 			if (disposing)
 			{
-			    foreach (var c in Controls)
+			    foreach (var c in new System.Collections.ArrayList(Controls))
 			    {
 			        var cntrl = c as Control;
 			        if (cntrl is CustomRadioButton)
