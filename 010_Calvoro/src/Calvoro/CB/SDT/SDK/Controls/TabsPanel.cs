@@ -284,7 +284,7 @@ namespace Calvoro.CB.SDT.SDK.Controls
                 bottomPanel.SizeChanged -= new EventHandler(bottomPanel_OnSizeChanged);
 
                 // Each child is disposed before the collection is cleared.
-                foreach (Control c in base.Controls)
+                foreach (Control c in base.Controls.Cast<Control>().ToList())
                 {
                     if (c as ButtonBar != null)
                     {
