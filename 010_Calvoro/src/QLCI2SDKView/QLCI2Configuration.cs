@@ -19,7 +19,7 @@ namespace QLCI2SDKView
 
             //Update types, dps name
             RegisterRequestType(QLCI2UpdateType.SWNumber, new string[] { "NewQLCI2SoftwareNumber" });
-            RegisterRequestType(QLCI2UpdateType.DeviceNumber, new string[] { "viewAndDeviceNumber" });
+            RegisterRequestType(QLCI2UpdateType.DeviceNumber, new string[] { "NewQLCI2viewAndDeviceNumber" });
             RegisterRequestType(QLCI2UpdateType.InterfaceVersion, new string[] { "ScaleInterfaceVersion" });
             RegisterRequestType(QLCI2UpdateType.OldStaticWeightData, new string[] { "OldDestinationWeight", "LocalWeight", "OffsetGrams" });
             RegisterRequestType(QLCI2UpdateType.OldCurrentWeightData, new string[] { "CurrentWeightGrams", "AutoGrams", "ZeroingGrams" });
