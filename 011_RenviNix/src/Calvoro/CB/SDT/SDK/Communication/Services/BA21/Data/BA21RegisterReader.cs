@@ -46,6 +46,11 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.BA21.Data
 
     private AutoResetEvent _syncOperationWaitHandle;
 
+    /// <summary>
+    /// Number of callers currently waiting in RequestImmidiateData.
+    /// </summary>
+    private int _immediateWaiters;
+
     private RegisterDescription[] _oneShotReadList = null;
 
     private readonly object _oneShotReadListLocker = new object();
@@ -127,6 +132,7 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.BA21.Data
       lock (_oneShotReadListLocker)
       {
         _oneShotReadList = null;
+        _oneShotReadRequested = false;
       }
       lock (_continuousReadListLocked)
       {
@@ -310,6 +316,7 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.BA21.Data
             ResumeServiceForLCIRequets();
           }       
           System.Diagnostics.Trace.WriteLine("Add one shot request");
+          _syncOperationWaitHandle.Reset();
           _oneShotReadRequested = true;
           _oneShotReadList = registers.ToArray();
         }
@@ -317,7 +324,10 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.BA21.Data
 
       // Blocks with no timeout until a batch finishes or the reader stops. On stop it returns
       // whatever _resultData holds, which is empty if no batch finished.
+      Interlocked.Increment(ref _immediateWaiters);
       _syncOperationWaitHandle.WaitOne();
+      if (Interlocked.Decrement(ref _immediateWaiters) > 0)
+        _syncOperationWaitHandle.Set();
       // The reader is paused after every immediate request, so continuous reading stays stopped
       // until something resumes it.
       Pause();
@@ -334,12 +344,16 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.BA21.Data
         {
           if (!IsStarted) return;
           RegisterDescription[] oneShotReadList = null;
+          RegisterDescription[] oneShotSource = null;
           // The batch is copied under the lock, so registers are read without holding it and
           // adders are not blocked during slow reads.
           lock (_oneShotReadListLocker)
           {
             if (_oneShotReadRequested && _oneShotReadList != null)
+            {
+              oneShotSource = _oneShotReadList;
               oneShotReadList = _oneShotReadList.ToArray();
+            }
           }
           
           if (oneShotReadList != null && IsStarted)
@@ -389,8 +403,11 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.BA21.Data
             _syncOperationWaitHandle.Set();
             lock (_oneShotReadListLocker)
             {
-              _oneShotReadList = null;
-              _oneShotReadRequested = false;
+              if (ReferenceEquals(_oneShotReadList, oneShotSource))
+              {
+                _oneShotReadList = null;
+                _oneShotReadRequested = false;
+              }
             }
             if (IsStarted && !IsPaused && OneShotDataReady != null)
               OneShotDataReady(allData);
@@ -600,7 +617,7 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.BA21.Data
             regFromSet = regs.FirstOrDefault(x => x.RegNumber == paramId);
           if (regFromSet != null)
           {
-            if (reg.Value != null && reg.Value.ToString() == "N/A")
+            if (reg.Value == null || reg.Value.ToString() == "N/A")
             {
               //timeout
               var errorCode = resultsDic.FirstOrDefault(x => x.Key.Contains("_errorCode"));
@@ -629,7 +646,7 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.BA21.Data
                 // An unsigned value that does not parse is reported as 0.
                 ulong.TryParse(reg.Value.ToString(), out ulong result);
 
-                var next = resultsDic.FirstOrDefault(x => x.Key.EndsWith("_part2"));
+                var next = resultsDic.FirstOrDefault(x => x.Key.StartsWith(reg.Key + "_") && x.Key.EndsWith("_part2"));
                 bool multyValue = false;
 
                 List<ulong> multyValues = new List<ulong>();
@@ -641,7 +658,7 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.BA21.Data
                   multyValue = true;
                   multyValues.Add((ulong)next.Value); // Gets the Value
                   i++;
-                  next = resultsDic.FirstOrDefault(x => x.Key.EndsWith($"_part{i}"));
+                  next = resultsDic.FirstOrDefault(x => x.Key.StartsWith(reg.Key + "_") && x.Key.EndsWith($"_part{i}"));
                 }
                 if (multyValue)
                 {
