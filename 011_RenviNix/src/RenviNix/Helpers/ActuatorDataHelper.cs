@@ -16,7 +16,7 @@ namespace RenviNix.Helpers
     {
         /// <summary>
         /// Reads the number after a "Ch" prefix: "Ch12" gives 12, "Ch3x" gives 3. Any other name
-        /// gives 0, and a name shorter than four characters throws on Substring.
+        /// gives 0, and a name shorter than three characters throws on Substring.
         /// </summary>
         public static uint GetActuatorNum(string name)
         {
@@ -25,7 +25,7 @@ namespace RenviNix.Helpers
             {
                 // Two digits are tried first so "Ch10" is not read as 1; only if that fails is the
                 // single digit used.
-                if(!uint.TryParse(name.Substring(2, 2), out num))
+                if(!uint.TryParse(name.Substring(2, Math.Min(2, name.Length - 2)), out num))
                     uint.TryParse(name.Substring(2, 1), out num);
             }
             return num;
@@ -263,12 +263,12 @@ namespace RenviNix.Helpers
         }
 
         /// <summary>
-        /// Actuators 1-4 keep their error bits in bits 4-5 and higher-numbered ones in bits 0-1,
+        /// Actuators 1-4 report an error when bits 2-3 are both set and higher-numbered ones in bits 0-1,
         /// matching the two decoders above.
         /// </summary>
         public static bool GetErrorStatusOnChannel(uint actNum, uint directionStatus)
         {
-            if ((actNum <= 4 && (directionStatus & 0x30) != 0x0) ||
+            if ((actNum <= 4 && (directionStatus & 0x0C) == 0x0C) ||
                 (actNum > 4 && (directionStatus & 3) != 0x0))
                 return true;
             return false;
