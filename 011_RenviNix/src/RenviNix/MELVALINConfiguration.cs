@@ -65,13 +65,15 @@ namespace RenviNix
                 _subscriptionService.Resume();
                 RequestDataReadyArgs<MELVALINUpdateType, MELVALINDataValueType> batteryIsSupport = _subscriptionService.RequestRegisters(MELVALINUpdateType.CBStatus, SDTSubscriptionMode.OneShot);
 
-                // The condition blocks here until a one-shot read succeeds. There is no retry
-                // limit or delay, so it keeps spinning for as long as the device does not answer.
-                while (batteryIsSupport == null)
+                // A failed one-shot read is tried once more. If the device still does not answer,
+                // the tab stays hidden and the stored battery type keeps its previous value.
+                if (batteryIsSupport == null)
                 {
                     SDTLogger.Debug("MELVALINConfiguration - MELVALINUpdateType.CBStatus was not read, try again");
                     batteryIsSupport = _subscriptionService.RequestRegisters(MELVALINUpdateType.CBStatus, SDTSubscriptionMode.OneShot);
                 }
+                if (batteryIsSupport == null)
+                    return false;
 
                 // Bit 0x04 of the status flags decides battery support. For example, a flags value
                 // of 0x0C gives 0x0C & 0x04 = 0x04, so the battery is supported, while 0x08 gives
