@@ -437,7 +437,8 @@ namespace RenviNix.Tabs.Actuators
                 case MELVALINUpdateType.Ch10Status:
                 case MELVALINUpdateType.Ch11Status:
                 case MELVALINUpdateType.Ch12Status:
-                    View.BeginInvoke(new MethodInvoker(() => View.UpdatePositionWithError(num, errors[MELVALINDataValueType.Work])));
+                    var positionError = errors.ContainsKey(MELVALINDataValueType.DirectionPosition) ? errors[MELVALINDataValueType.DirectionPosition] : errors.Values.First();
+                    View.BeginInvoke(new MethodInvoker(() => View.UpdatePositionWithError(num, positionError)));
                     View.BeginInvoke(new MethodInvoker(() => View.UpdateDirection(num, DirectionStatus.NoData)));
                     break;
 
