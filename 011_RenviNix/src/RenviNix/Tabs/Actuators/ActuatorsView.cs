@@ -385,7 +385,7 @@ namespace RenviNix.Tabs.Actuators
         /// </summary>
         protected override void Dispose(bool disposing)
         {
-            foreach(var c in this.Controls)
+            foreach(var c in new System.Collections.ArrayList(this.Controls))
             {
                 var control = c as System.Windows.Forms.Control;
                 var actuator = control as ActuatorTableInfo<MELVALINDataValueType>;
