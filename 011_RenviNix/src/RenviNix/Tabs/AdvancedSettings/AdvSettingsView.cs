@@ -36,6 +36,7 @@ namespace RenviNix.Tabs.AdvancedSettings
         private Label labelTitleNote;
         private Label labelNote;
         private Label labelSystemTableTitle;
+        private readonly List<Label> saveReminderLabels = new List<Label>();
         /// <summary>
         /// Rows are matched by index with _valuesType, so both lists must keep the same order and
         /// length (13 entries each).
@@ -185,6 +186,12 @@ namespace RenviNix.Tabs.AdvancedSettings
             // The status table is placed to the right of the actuator table, so it must be created
             // after that table has its size. The system title label is then moved to line up with
             // it.
+            if (this.statusTable != null)
+            {
+                this.Controls.Remove(this.statusTable);
+                this.statusTable.Dispose();
+            }
+
             statusTable = new DataTable<MELVALINDataValueType>(_statusList, null, _statusValuesType, _imgPath);
             this.statusTable.Location = new Point(this.table.Location.X + table.Size.Width + ControlConstants.GapBetweenControls, labelTableTitle.Location.Y + RightControlGap);
             this.statusTable.ReadOnlyValues(
@@ -267,6 +274,20 @@ namespace RenviNix.Tabs.AdvancedSettings
 
         private void AddSaveBtn()
         {
+            if (this.saveDataButton != null)
+            {
+                this.saveDataButton.Click -= this.saveDataButton_Click;
+                this.Controls.Remove(this.saveDataButton);
+                this.saveDataButton.Dispose();
+            }
+
+            foreach (var oldLabel in this.saveReminderLabels)
+            {
+                this.Controls.Remove(oldLabel);
+                oldLabel.Dispose();
+            }
+
+            this.saveReminderLabels.Clear();
             var message = new List<string> { "Please remember to save", "report with existing data", "before exchanging the", "control box" };
             this.saveDataButton = new RoundedButton("Save Data", FontsManager.Lato10, 50, 130);
             // The button sits RightControlGap from the bottom-right corner of the scroll area.
@@ -296,6 +317,7 @@ namespace RenviNix.Tabs.AdvancedSettings
                 // when the view resizes.
                 label.Anchor =  AnchorStyles.Bottom | AnchorStyles.Right;
                 this.Controls.Add(label);
+                this.saveReminderLabels.Add(label);
                 j++;
             }
 
