@@ -104,6 +104,7 @@ namespace RenviNix.Tabs.Battery
                 if (Controls.Contains(healthControl))
                     Controls.Remove(healthControl);
                 healthControl.Dispose();
+                healthControl = null;
             }
 
             if (useControl != null)
@@ -111,6 +112,7 @@ namespace RenviNix.Tabs.Battery
                 if (Controls.Contains(useControl))
                     Controls.Remove(useControl);
                 useControl.Dispose();
+                useControl = null;
             }
 
             if (detailsControl != null)
@@ -118,6 +120,7 @@ namespace RenviNix.Tabs.Battery
                 if (Controls.Contains(detailsControl))
                     Controls.Remove(detailsControl);
                 detailsControl.Dispose();
+                detailsControl = null;
             }
         }
 
