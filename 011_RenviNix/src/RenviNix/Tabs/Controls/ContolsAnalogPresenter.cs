@@ -70,9 +70,8 @@ namespace RenviNix.Tabs.Controls
 
         private void UpdateReadData(object sender, uint e)
         {
-            // Only a task that is already running is waited on. A pause task that was created but
-            // not yet scheduled is not waited for.
-            if (_stopReadDataTask != null && _stopReadDataTask.Status == TaskStatus.Running)
+            // Any pause task is waited on, whether it is running or still waiting to be scheduled.
+            if (_stopReadDataTask != null)
                 _stopReadDataTask.Wait();
             _currentTabMonutorReader = e;
             new Task(() => ChangeDataRequest(e)).Start();
