@@ -72,7 +72,7 @@ namespace RenviNix.Tabs.Controls
 
         private void UpdateReadData(object sender, uint e)
         {
-            if (_stopReadDataTask != null && _stopReadDataTask.Status == TaskStatus.Running)
+            if (_stopReadDataTask != null)
                 _stopReadDataTask.Wait();
             _currentTabMonutorReader = e;
             new Task(() => ChangeDataRequest(e)).Start();
