@@ -227,8 +227,11 @@ namespace RenviNix.Tabs.OldSummaryView
                         // with GetPJ2DirectionStatus; both feed the same movement logic.
                         _chStatus[num] = ActuatorDataHelper.GetDirection(ActuatorDataHelper.GetDirectionStatus(e.UintValues[MELVALINDataValueType.DirectionStatus]));
 
-                        View.UpdatePosition(e.UpdateType, e.DoubleValues[MELVALINDataValueType.DirectionPosition]);
-                        View.UpdateDirection(e.UpdateType, _chStatus[num]);
+                        View.BeginInvoke(new MethodInvoker(() =>
+                                                           {
+                                                               View.UpdatePosition(e.UpdateType, e.DoubleValues[MELVALINDataValueType.DirectionPosition]);
+                                                               View.UpdateDirection(e.UpdateType, _chStatus[num]);
+                                                           }));
                         // Runs after _chStatus is updated so the decision sees this channel's
                         // newest direction.
                         StartOrStopMovement();
@@ -241,8 +244,8 @@ namespace RenviNix.Tabs.OldSummaryView
                     {
                         _chStatus[num] = ActuatorDataHelper.GetDirection(ActuatorDataHelper.GetPJ2DirectionStatus(e.UintValues[MELVALINDataValueType.DirectionStatus]));
 #pragma warning disable 168
-                        // These channels update the view through BeginInvoke, while channels 1 to
-                        // 4 call it directly.
+                        // These channels update the view through BeginInvoke, as channels 1 to
+                        // 4 do.
                         View.BeginInvoke(new MethodInvoker(() =>
                                                            {
                                                                View.UpdatePosition(e.UpdateType,
@@ -331,11 +334,11 @@ namespace RenviNix.Tabs.OldSummaryView
                     }
                 case MELVALINUpdateType.ErrorStatus:
 
-                    View.UpdateErrorStatus(e.UintValues);
+                    View.BeginInvoke(new MethodInvoker(() => View.UpdateErrorStatus(e.UintValues)));
                     break;
                 case MELVALINUpdateType.BattaryState:
                     
-                    View.UpdateBattery(e.UintValues);
+                    View.BeginInvoke(new MethodInvoker(() => View.UpdateBattery(e.UintValues)));
                     break;
                     
             }
