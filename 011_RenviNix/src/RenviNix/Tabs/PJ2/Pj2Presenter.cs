@@ -29,6 +29,7 @@ namespace RenviNix.Tabs.PJ2
         private Dictionary<MELVALINDataValueType, PJ2IdsDescription> _pJ2Ids;
         private uint[] _version = new uint[2];
         private bool[] _versionRecieved = new bool[2];
+        private bool[] _errorShown = new bool[4];
 
         private uint _errorCount = 0;
 
@@ -160,6 +161,7 @@ namespace RenviNix.Tabs.PJ2
                 _errorCount++;
                 if (_errorCount >= ErrorsCountToNotify)
                 {
+                    _errorShown[pj2Num] = true;
                     // BeginInvoke queues the update to the view's thread and returns without
                     // waiting.
                     View.BeginInvoke((MethodInvoker)(() =>
@@ -183,10 +185,10 @@ namespace RenviNix.Tabs.PJ2
 
             Logger.Debug($"Parsed values: uintValue:{uintValue} ulongValue:{ulongValue}");
 
-            // The error text is removed only if it was shown, i.e. the count had reached the
-            // threshold.
-            if (_errorCount >= ErrorsCountToNotify)
+            // The error text is removed only if it was shown for this box.
+            if (_errorShown[pj2Num])
             {
+                _errorShown[pj2Num] = false;
                 View.BeginInvoke((MethodInvoker)(() =>
                 {
                     View.RemoveError(pj2Num);
