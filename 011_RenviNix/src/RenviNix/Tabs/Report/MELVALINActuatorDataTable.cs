@@ -58,10 +58,12 @@ namespace RenviNix.Tabs.Report
 
             var thatWasErrors = false;
             int i = 0;
+            int index = -1;
             foreach (string text in textList)
             {
-                // valueTypeList and textList are walked together by index i.
-                var valueType = valueTypeList[i];
+                // valueTypeList and textList are walked together by index.
+                index++;
+                var valueType = valueTypeList[index];
                 if (valueType == MELVALINDataValueType.ActuatorError1Count ||
                     valueType == MELVALINDataValueType.ActuatorError2Count ||
                     valueType == MELVALINDataValueType.ActuatorError3Count)
@@ -77,7 +79,7 @@ namespace RenviNix.Tabs.Report
                 }
                 AddLabel(i + 1, text);
 
-                AddTextBoxesRow(actuators, i + 1, valueType, valueActuatorsSum[i] == true);
+                AddTextBoxesRow(actuators, i + 1, valueType, valueActuatorsSum[index] == true);
                 i++;
             }
             AddIcons(tableIcons);
@@ -123,7 +125,7 @@ namespace RenviNix.Tabs.Report
                 if (actuatorPanel != null)
                 {
                     // Handlers are detached from the text boxes before they are disposed.
-                    foreach (var element in actuatorPanel.Controls)
+                    foreach (var element in new System.Collections.ArrayList(actuatorPanel.Controls))
                     {
                         var control = element as Control;
                         if (control is TextBox)
@@ -136,7 +138,7 @@ namespace RenviNix.Tabs.Report
                     actuatorPanel.Controls.Clear();
                 }
 
-                foreach (var element in Controls)
+                foreach (var element in new System.Collections.ArrayList(Controls))
                 {
                     var control = element as Control;
                     control.Dispose();
