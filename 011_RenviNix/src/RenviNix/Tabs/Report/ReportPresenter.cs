@@ -369,11 +369,11 @@ namespace RenviNix.Tabs.Report
                         View.BeginInvoke(new MethodInvoker(() => View.UpdateData(actuator, e.ConvertAllToDouble())));
                         break;
                     case MELVALINUpdateType.AppSoftwareNumber:
-                        View.UpdateAppSoftwareNumber(e.UintValues);
+                        View.BeginInvoke(new MethodInvoker(() => View.UpdateAppSoftwareNumber(e.UintValues)));
                         break;
                     case MELVALINUpdateType.ServiceData:
                         // ServiceCode1 is the only service value the view receives.
-                        View.UpdateServiceData(actuator, e.UintValues[MELVALINDataValueType.ServiceCode1]);
+                        View.BeginInvoke(new MethodInvoker(() => View.UpdateServiceData(actuator, e.UintValues[MELVALINDataValueType.ServiceCode1])));
                         break;
                     default:
                         break;
