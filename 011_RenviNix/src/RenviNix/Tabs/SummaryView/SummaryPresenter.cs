@@ -96,6 +96,7 @@ namespace RenviNix.Tabs.SummaryView
             {
                 _controller.AddRequest(_requestWorkTypesOldVersion);
                 _activateChannelsByWork = true;
+                _chStatus = new DirectionStatus[_actuatorCount];
             }
             else
             {
@@ -123,6 +124,14 @@ namespace RenviNix.Tabs.SummaryView
         public override void OnActivated()
         {
             SDTLogger.Debug("SummaryPresenter: OnActivated");
+            if (!_activateChannelsByWork && _chStatus != null)
+            {
+                foreach (var num in ActuatorDataHelper.GetActiveChannels())
+                {
+                    if (_actuatorIsMonitored[num - 1])
+                        AddRequestsForActuator(num);
+                }
+            }
             _controller.ForceLastRequest();
             // Over USB the frame is read once, on first activation. A saved value of 0 counts as
             // not yet read, and _frameServiceInProcess stops a second request while a read is
@@ -244,7 +253,8 @@ namespace RenviNix.Tabs.SummaryView
             SDTLogger.Debug("SummaryPresenter: CheckAndSetFrameBitAlive");
             // When the saved frame has the bit clear, clearing it again still writes the saved
             // value back unchanged, and frameDataChanged is reset so Dispose does not rewrite it.
-            // When the bit is already set, only a request to clear it causes a write.
+            // When the bit is already set, the value is written with the bit cleared or restored
+            // as requested.
             if ((savedFrameData & bitAliveMask) != bitAliveMask)
             {
                 var newValue = savedFrameData;
@@ -261,14 +271,15 @@ namespace RenviNix.Tabs.SummaryView
                 _writer.SetFrameValue(DataFrameName, newValue);
                 _writer.Pause();
             }
-            else if (!toAliveState)
+            else
             {
                 uint newValue = savedFrameData;
                 // Example: with savedFrameData = 0x1234, bit 12 (0x1000) is set, and clearing it
                 // writes 0x0234.
-                newValue = newValue & (~bitAliveMask);
+                if (!toAliveState)
+                    newValue = newValue & (~bitAliveMask);
 
-                frameDataChanged = true;
+                frameDataChanged = !toAliveState;
 
                 _writer.Resume();
                 _writer.SetFrameValue(DataFrameName, newValue);
