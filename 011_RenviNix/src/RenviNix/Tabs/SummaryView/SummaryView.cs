@@ -350,9 +350,9 @@ namespace RenviNix.Tabs.SummaryView
             // the old offset.
             this.AutoScrollPosition = new System.Drawing.Point(Math.Abs(oldPos.X), Math.Abs(oldPos.Y));
 
-            // Column count uses integer truncation, e.g. 3 tables give 1.5 and become 1, so a
-            // partial last column is not counted in the width.
-            AutoScrollMinSize = new Size(ControlConstants.LeftControlsGap * 2 + width * (int)(num * 1.0 / ActuatorsInColumn), minY + _labelNote.Height + 15 - AutoScrollPosition.Y);
+            // The width reaches the right edge of the last column, partial columns and gaps
+            // included.
+            AutoScrollMinSize = new Size(ControlConstants.LeftControlsGap + Math.Max(minX, ControlConstants.LeftControlsGap), minY + _labelNote.Height + 15 - AutoScrollPosition.Y);
             this.ResumeLayout();
 
         }
@@ -405,7 +405,7 @@ namespace RenviNix.Tabs.SummaryView
             {
                 // Actuator handlers are detached before disposal so the view is not referenced
                 // from the disposed tables.
-                foreach (var element in Controls)
+                foreach (var element in new System.Collections.ArrayList(Controls))
                 {
                     var control = element as Control;
                     var actuator = control as ActuatorTableInfo<MELVALINDataValueType>;
