@@ -515,7 +515,10 @@ namespace RenviNix.Tabs.TroubleShooting
             _startReadData = false;
 
             SaveAllRegisters(values);
-            _dialogService.ShowCustomDialog("The report has been sent to email.", 300, 120);
+            // The archive is deleted only when the mail is sent; a failed send has already been
+            // reported by the mail helper.
+            if (!File.Exists(Path.Combine(ViewDllDirectory, zipFileName)))
+                _dialogService.ShowCustomDialog("The report has been sent to email.", 300, 120);
         }
 
         /// <summary>
