@@ -154,6 +154,14 @@ namespace RenviNix.Tabs.TroubleShooting
                 actuatorTable = null;
             }
 
+            if (saveDataButton != null)
+            {
+                saveDataButton.Click -= OnSaveBtnClick;
+                Controls.Remove(saveDataButton);
+                saveDataButton.Dispose();
+                saveDataButton = null;
+            }
+
             // With no active channel nothing is built, and actuatorTable stays null after the
             // removal above.
             if (!activeChanels.Contains(true))
@@ -175,12 +183,15 @@ namespace RenviNix.Tabs.TroubleShooting
             Controls.Add(actuatorTable);
 
             // Add statistic panel on the right side
-            controlBoxStatisticsControl = new StatisticsInfo(controlBoxStatisticTexts)
+            if (controlBoxStatisticsControl == null)
             {
-                Location = new System.Drawing.Point(labelTitleNote.Location.X + labelTitleNote.Width + (ControlConstants.GapBetweenControls * 5), labelTitle.Location.Y + 10)
-            };
+                controlBoxStatisticsControl = new StatisticsInfo(controlBoxStatisticTexts)
+                {
+                    Location = new System.Drawing.Point(labelTitleNote.Location.X + labelTitleNote.Width + (ControlConstants.GapBetweenControls * 5), labelTitle.Location.Y + 10)
+                };
 
-            Controls.Add(controlBoxStatisticsControl);
+                Controls.Add(controlBoxStatisticsControl);
+            }
 
             AddSaveBtn();
             // Scroll area width is the table plus the button to its right with a 60 px margin;
@@ -313,7 +324,7 @@ namespace RenviNix.Tabs.TroubleShooting
             {
                 // Unhooks the save handler before disposing each child, so a disposed button no
                 // longer refers back to this view.
-                foreach (Control item in Controls)
+                foreach (Control item in new System.Collections.ArrayList(Controls))
                 {
                     Control control = item as Control;
                     if (control is RoundedButton)
