@@ -97,6 +97,7 @@ namespace RenviNix.Tabs.WeAssist
             // After a cancel, the current register list is queued again, so reading resumes where
             // the presenter left off.
             _dataReader.CancelOneShotReading();
+            _reportRequest = false;
             _dataReader.Stop();
             _dataReader.AddContinuousRequest(WeAssistRegistersHelper.Nad, _currentRegisterList);
             _dataReader.Start();
