@@ -80,6 +80,7 @@ public static class ExtOBConfigParser
         writer.WriteLine($"----------------------------------------------------------------------------------------------");
 
         bool deviceWritten = false;
+        string lastDevice = null;
 
         while (collected.Count > 0)
         {
@@ -89,11 +90,12 @@ public static class ExtOBConfigParser
             // groups come out empty.
             var items = Regex.Match(outStruct.param, @"device#([0-9]+)\.register#([0-9]+)");
 
-            // Only the first entry's device is written, so every later register is read back under
-            // that device.
-            if (deviceWritten == false)
+            // A device line is written before the first entry and whenever the device changes, so
+            // each register is read back under its own device.
+            if (deviceWritten == false || lastDevice != items.Groups[1].Value)
             {
                 deviceWritten = true;
+                lastDevice = items.Groups[1].Value;
                 writer.WriteLine($":D,{items.Groups[1]}   \t\t//Device number");
             }
 
