@@ -75,7 +75,7 @@ public static class MaskHandler
         for (int i = 0; i < totalUlongs; i++)
         {
             int startIndex = Math.Max(0, hexMask.Length - (i + 1) * chunkSize);
-            int length = Math.Min(chunkSize, hexMask.Length - startIndex);
+            int length = hexMask.Length - i * chunkSize - startIndex;
             string hexPart = hexMask.Substring(startIndex, length);
             ulongs[i] = ulong.Parse(hexPart, NumberStyles.HexNumber);
         }
