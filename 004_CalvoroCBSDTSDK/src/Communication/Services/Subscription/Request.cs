@@ -30,8 +30,8 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.Subscription
         }
 
         /// <summary>
-        /// Array is sized for every channel; slots that match no signal stay null, so Length can
-        /// exceed the number of names filled.
+        /// Array is sized for every bound signal, then trimmed to the signals that match the
+        /// channels.
         /// </summary>
         public Request(T type, Byte[] channels, RequestPriority priority)
         {
@@ -39,9 +39,8 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.Subscription
 
             Priority = priority;
             UpdateType = type;
-            RegisterOrFrameNames = new string[channels.Length];
-
             string[] validSignals = BindingsRegistry<T>.GetInstance().GetBinding(type);
+            RegisterOrFrameNames = new string[validSignals.Length];
             int count = 0;
 
             foreach (string signal in validSignals)
@@ -76,6 +75,7 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.Subscription
                     }
                 }
             }
+            Array.Resize(ref RegisterOrFrameNames, count);
             IsInitializid = false;
             Forced = false;
         }
