@@ -12,6 +12,7 @@ namespace Calvoro.CB.SDT.SDK.Communication.Types
     where T : struct, IConvertible
     {
         private static DataConvertionRegistry<T> _instance = null;
+        private static readonly object _instanceLocker = new object();
 
         private IDictionary<string, T[]> _bindings = null;
         private IDictionary<T, IConvertion> _convertions = null;
@@ -25,7 +26,7 @@ namespace Calvoro.CB.SDT.SDK.Communication.Types
         }
 
         /// <summary>
-        /// The same unlocked lazy creation as in BindingsRegistry.
+        /// The same locked lazy creation as in BindingsRegistry.
         /// </summary>
         public static DataConvertionRegistry<T> GetInstance()
         {
@@ -33,12 +34,17 @@ namespace Calvoro.CB.SDT.SDK.Communication.Types
             {
                 throw new ArgumentException("T must be an enum");
             }
-            else if (_instance == null)
-            {
-                _instance = new DataConvertionRegistry<T>();
-            }
 
-            return _instance;
+            // Lazy creation under a lock, so only one registry is ever created.
+            lock (_instanceLocker)
+            {
+                if (_instance == null)
+                {
+                    _instance = new DataConvertionRegistry<T>();
+                }
+
+                return _instance;
+            }
         }
 
         public void RegisterBinding(string regName, T enumValue)
