@@ -12,6 +12,7 @@ namespace Calvoro.CB.SDT.SDK.Communication.Types
     where T : struct, IConvertible
     {
         private static BindingsRegistry<T> _instance = null;
+        private static readonly object _instanceLocker = new object();
 
         private IDictionary<T, string[]> _bindings = null;
         private readonly object _bindingLocker = new object();
@@ -23,8 +24,7 @@ namespace Calvoro.CB.SDT.SDK.Communication.Types
 
         /// <summary>
         /// The enum check is made at run time because C# generic constraints here allow any
-        /// IConvertible struct. The lazy creation is not locked, so two threads calling it for the
-        /// first time could each create an instance.
+        /// IConvertible struct.
         /// </summary>
         public static BindingsRegistry<T> GetInstance()
         {
@@ -32,12 +32,17 @@ namespace Calvoro.CB.SDT.SDK.Communication.Types
             {
                 throw new ArgumentException("T must be an enum");
             }
-            else if (_instance == null)
-            {
-                _instance = new BindingsRegistry<T>();
-            }
 
-            return _instance;
+            // Lazy creation under a lock, so only one registry is ever created.
+            lock (_instanceLocker)
+            {
+                if (_instance == null)
+                {
+                    _instance = new BindingsRegistry<T>();
+                }
+
+                return _instance;
+            }
         }
 
         public void RegisterBinding(T enumValue, string[] registers)
