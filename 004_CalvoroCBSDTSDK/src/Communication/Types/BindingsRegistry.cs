@@ -15,6 +15,7 @@ namespace Calvoro.CB.SDT.SDK.Communication.Types
     /// There is one instance per closed generic type T, so each enum has its own registry.
     /// </summary>
     private static BindingsRegistry<T> _instance;
+    private static readonly object _instanceLocker = new object();
     private IDictionary<T, string[]> _bindings;
 
     private readonly object _bindingLocker = new object();
@@ -39,11 +40,13 @@ namespace Calvoro.CB.SDT.SDK.Communication.Types
         throw new ArgumentException("T must be an enum");
       }
 
-      // The lazy creation is not locked, so two threads racing on first use can each create an
-      // instance.
-      if (_instance == null)
-        _instance = new BindingsRegistry<T>();
-      return _instance;
+      // Lazy creation under a lock, so only one registry is ever created.
+      lock (_instanceLocker)
+      {
+        if (_instance == null)
+          _instance = new BindingsRegistry<T>();
+        return _instance;
+      }
     }
 
     /// <summary>
