@@ -170,14 +170,13 @@ namespace LCICommunicationInterface
             using var reader = XmlReader.Create(fileName);
             while (reader.Read())
             {
-                if (reader.Name != "Command")
+                if (reader.NodeType != XmlNodeType.Element || reader.Name != "Command")
                 {
                     continue;
                 }
 
                 string type = reader.GetAttribute("type");
-                // Throws if a Command element lacks a name attribute. Closing tags named Command
-                // match too and add a duplicate entry.
+                // Throws if a Command element lacks a name attribute. Closing tags are skipped.
                 var newCmd = new RequestCommand(reader.GetAttribute("name").Replace("Write ", ""), type);
                 commands.Add(newCmd);
             }
