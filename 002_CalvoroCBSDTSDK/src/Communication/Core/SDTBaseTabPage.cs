@@ -151,6 +151,11 @@ namespace Calvoro.CB.SDT.SDK.Communication.Core
 
             _xmlRegistersList = new XmlRegistersList(SDTGlobal.DeviceRegistersXmlPath);
             Initialize();
+            if (_vitalsReady && !_isDeviceValid && _directServiceLocator == null)
+            {
+                _directServiceLocator = new DirectAccessServiceLocator(this, _xmlRegistersList);
+                ThreadPool.QueueUserWorkItem(o => ValidateDeviceAndExecuteViewIsVisibleConditions());
+            }
         }
 
         /// <summary>
@@ -213,9 +218,10 @@ namespace Calvoro.CB.SDT.SDK.Communication.Core
                 _dialogService = new DialogService(this);
             }
 
+            Form activeForm = null;
             try
             {
-                Form activeForm = Form.ActiveForm;
+                activeForm = Form.ActiveForm;
                 // Waits, polling every 10 ms, until some form exists to marshal the progress
                 // dialog onto; if no form is ever opened this loop never ends.
                 while (activeForm == null)
@@ -241,14 +247,13 @@ namespace Calvoro.CB.SDT.SDK.Communication.Core
                 // Direct register access is opened only for the span of the scan and is turned off
                 // again before the progress dialog closes.
                 _directServiceLocator.IsAccessEnabled = true;
+                _isDeviceValid = false;
                 foreach (Configuration configuration in _configurations)
                 {
-                    // Every configuration in the assembly is tried in turn; _isDeviceValid ends up
-                    // reflecting the last configuration checked, so a later failing configuration
-                    // resets it to false even after an earlier one matched.
+                    // Every configuration in the assembly is tried in turn; one that does not
+                    // match leaves the result of an earlier matching configuration in place.
                     if (!configuration.ValidateDevice(_directServiceLocator))
                     {
-                        _isDeviceValid = false;
                         continue;   //If device is not valid the checks if any others will be the correct device
                     }
 
@@ -374,6 +379,7 @@ namespace Calvoro.CB.SDT.SDK.Communication.Core
             catch (Exception ex)
             {
                 SDTLogger.Debug("ValidateDevice Exception:", ex);
+                activeForm?.BeginInvoke(new System.Windows.Forms.MethodInvoker(() => _dialogService?.CloseProgressWindow()));
             }
             finally
             {
@@ -687,6 +693,7 @@ namespace Calvoro.CB.SDT.SDK.Communication.Core
 
                 DataAccessor.Controller.GetInstance().Clear();
                 this.Load -= new EventHandler(SDTBaseTabPage_Load);
+                SDTGlobal.PrimarySecondaryChanged -= SDTGlobal_PrimarySecondaryChanged;
                 SDTGlobal.ActivatedChannels = ActiveChannels.NotActivated;
                 foreach (Configuration configuration in _configurations)
                 {
