@@ -543,7 +543,7 @@ namespace Calvoro.CB.SDT.SDK.Controls
             {
                 // Handlers are detached before each child is disposed. Every PictureBox is
                 // unhooked from the troubleshoot click, not only the title icon.
-                foreach (var o in this.Controls)
+                foreach (var o in new System.Collections.ArrayList(this.Controls))
                 {
                     if (o is Control c)
                     {
