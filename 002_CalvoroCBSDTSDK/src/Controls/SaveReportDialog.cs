@@ -111,7 +111,7 @@ namespace Calvoro.CB.SDT.SDK.Controls
             {
                 // Also disposes the Cancel button and any other child controls, not only radio
                 // buttons.
-                foreach (var c in Controls)
+                foreach (var c in new System.Collections.ArrayList(Controls))
                 {
                     Control control = c as Control;
                     if (control is CustomRadioButton)
