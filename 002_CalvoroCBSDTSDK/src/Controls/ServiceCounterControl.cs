@@ -66,7 +66,7 @@ namespace Calvoro.CB.SDT.SDK.Controls
             _maxDays = maxDays;
             _maxCycles = maxCycles;
             //Dispose
-            foreach(var item in panel.Controls)
+            foreach(var item in new System.Collections.ArrayList(panel.Controls))
             {
                 (item as LinearScaleControl)?.Dispose();
             }
