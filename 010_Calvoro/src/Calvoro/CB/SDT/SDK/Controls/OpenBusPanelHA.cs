@@ -81,26 +81,30 @@ namespace Calvoro.CB.SDT.SDK.Controls
 
 
         /// <summary>
-        /// PowerRequest requires the panel to have been built with powerRequest true, because
-        /// otherwise powerRequestLed is null.
+        /// A PowerRequest frame when the panel was built without the lamp, or any frame before
+        /// Load, is ignored.
         /// </summary>
         public void UpdateData(Frames frame, uint value)
         {
             switch (frame)
             {
                 case Frames.PowerRequest:
-                    powerRequestLed.Status = (value == 0 ? LedStatus.Normal : LedStatus.Active);
+                    if (powerRequestLed != null)
+                        powerRequestLed.Status = (value == 0 ? LedStatus.Normal : LedStatus.Active);
                     break;
 
                 case Frames.FrameHB:
-                    hFrame.UpdateIndicators(value);
+                    if (hFrame != null)
+                        hFrame.UpdateIndicators(value);
                     break;
 
                 case Frames.FrameACP:
-                    aFrameLeds.UpdateIndicators(value);
+                    if (aFrameLeds != null)
+                        aFrameLeds.UpdateIndicators(value);
                     // Both grids take the whole A frame value, and each shows only its own bit
                     // range, 0..11 and 12..31.
-                    aFrameInput.UpdateIndicators(value);
+                    if (aFrameInput != null)
+                        aFrameInput.UpdateIndicators(value);
                     break;
             }
         }
