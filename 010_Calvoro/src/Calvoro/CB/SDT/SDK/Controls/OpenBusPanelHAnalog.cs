@@ -52,9 +52,9 @@ namespace Calvoro.CB.SDT.SDK.Controls
 
                 Controls.Add(label);
 
-                // The width grows by the label's right edge so the panel reaches past the power
-                // request text.
-                X += label.Location.X + label.Width;
+                // The width must reach at least the label's right edge plus a gap; the wider of
+                // this and the frame decides the final width.
+                X = label.Location.X + label.Width + ControlConstants.GapBetweenControls;
                 Y += ControlConstants.GapBetweenControls;
             }
 
@@ -64,26 +64,28 @@ namespace Calvoro.CB.SDT.SDK.Controls
             Controls.Add(hFrame);
             // Without the power request, X = LeftControlsGap + 369 + gap. The 369 is 5 + 43*8 + 20
             // from the frame's own sizing.
-            X += hFrame.Width + ControlConstants.GapBetweenControls;
+            X = Math.Max(X, ControlConstants.LeftControlsGap + hFrame.Width + ControlConstants.GapBetweenControls);
 
             this.Size = new Size(X, hFrame.Location.Y + hFrame.Height + ControlConstants.GapBetweenControls);
 
         }
 
         /// <summary>
-        /// PowerRequest needs powerRequestLed, which exists only when the panel was built with
-        /// powerRequest true.
+        /// A PowerRequest frame when the panel was built without the lamp, or any frame before
+        /// Load, is ignored.
         /// </summary>
         public void UpdateData(Frames frame, uint value)
         {
             switch (frame)
             {
                 case Frames.PowerRequest:
-                    powerRequestLed.Status = (value == 0 ? LedStatus.Normal : LedStatus.Active);
+                    if (powerRequestLed != null)
+                        powerRequestLed.Status = (value == 0 ? LedStatus.Normal : LedStatus.Active);
                     break;
 
                 case Frames.FrameHB:
-                    hFrame.UpdateIndicators(value);
+                    if (hFrame != null)
+                        hFrame.UpdateIndicators(value);
                     break;
             }
         }
