@@ -161,16 +161,15 @@ namespace Calvoro.CB.SDT.SDK
         }
 
         /// <summary>
-        /// The second header band is placed at half the height measured from 0, not from y, so it
-        /// lines up only when y is 0. With height 200 it starts at row 102 and is headerSize minus
-        /// 2 tall.
+        /// The second header band is placed at half the height measured from y. With height 200 it
+        /// starts 102 pixels below y and is headerSize minus 2 tall.
         /// </summary>
         public static void DrawTableWithDoubleHead(Graphics g, Pen p, float x, float y, float width, float height, int headerSize, float radius)
         {
             DrawTableWithTopHead(g, p, x, y, width, height, headerSize, radius);
 
             Brush br = new SolidBrush(ControlConstants.PanelsColor);
-            g.FillRectangle(br, new Rectangle((int)x + 1, (int)(height / 2.0f) + 2, (int)width - 1, headerSize - 2));
+            g.FillRectangle(br, new Rectangle((int)x + 1, (int)(y + height / 2.0f) + 2, (int)width - 1, headerSize - 2));
             br.Dispose();
         }
 
