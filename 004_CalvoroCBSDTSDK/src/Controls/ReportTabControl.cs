@@ -208,7 +208,7 @@ namespace Calvoro.CB.SDT.SDK.Controls
                 }
                 _savePanel.Controls.Clear();
 
-                foreach (var child in MainPanel.Controls)
+                foreach (var child in new System.Collections.ArrayList(MainPanel.Controls))
                 {
                     var childControl = child as Control;
                     // Tabs were registered for DataFilled in AddTab, so they are detached here
