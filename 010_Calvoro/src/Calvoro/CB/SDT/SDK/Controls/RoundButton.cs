@@ -25,8 +25,11 @@ namespace Calvoro.CB.SDT.SDK.Controls
             // The button is the image size plus 11 px. The icon sits at (5, 5), leaving 5 px on
             // the left and top and 6 px on the right and bottom. A 16 px image gives a 27 px
             // button.
-            Width = iconBox.Image.Width + 11;
-            Height = iconBox.Image.Height + 11;
+            if (iconBox.Image != null)
+            {
+                Width = iconBox.Image.Width + 11;
+                Height = iconBox.Image.Height + 11;
+            }
             iconBox.Location = new Point(5, 5);
         }
 
