@@ -97,6 +97,7 @@ namespace LCICommunicationInterface
             if (_dataRetriever != null)
             {
                 _dataRetriever.Dispose();
+                _dataRetriever = null;
             }
             _bleConnectionStarted = false;
         }
@@ -318,6 +319,7 @@ namespace LCICommunicationInterface
             if (_dataRetriever != null)
             {
                 _dataRetriever.Dispose();
+                _dataRetriever = null;
             }
             _communicationService.Dispose();
             _communicationService = null;
@@ -585,10 +587,12 @@ namespace LCICommunicationInterface
             if (_dataRetriever != null)
             {
                 _dataRetriever.Dispose();
+                _dataRetriever = null;
             }
             if (_dataWriter != null)
             {
                 _dataWriter.Dispose();
+                _dataWriter = null;
             }
         }
 
@@ -640,8 +644,8 @@ namespace LCICommunicationInterface
         }
 
         /// <summary>
-        /// Reading is paused during the writes; the result is that of the last entry's write, as on
-        /// the cable.
+        /// Reading is paused during the writes; the result is true only when every entry's write
+        /// succeeds, as on the cable.
         /// </summary>
         public static async Task<bool> WriteData(string name, Dictionary<string, uint> data)
         {
@@ -650,12 +654,12 @@ namespace LCICommunicationInterface
                 return false;
             }
             _dataRetriever.Pause();
-            var retval = false;
+            var retval = data.Count > 0;
             SDTLoggerBase.Debug($"BLE: Write {name} register");
             foreach (var parameter in data)
             {
                 (bool value, string retMessage) = await _dataWriter.WriteValue(parameter.Key, parameter.Value);
-                retval = value;
+                retval = retval && value;
                 Thread.Sleep(100);
             }
             _dataWriter.GetWriteResponse();
