@@ -70,9 +70,9 @@ namespace PribeVel
             {
                 if (DataMap.ContainsKey(param))
                 {
-                    // Add throws if the frame is already subscribed; that exception is not caught
-                    // here.
-                    subscribtion.Add(DataMap[param], param);
+                    // A frame that is already subscribed keeps its entry, and its parameter name
+                    // is replaced.
+                    subscribtion[DataMap[param]] = param;
                 }
                 else
                 {
@@ -80,7 +80,7 @@ namespace PribeVel
                     {
                         // New names must parse as "frame#N"; any other name fails the whole call.
                         DataMap.Add(param, new OpenbusIndex(param));
-                        subscribtion.Add(DataMap[param], param);
+                        subscribtion[DataMap[param]] = param;
                     }
                     catch
                     {
