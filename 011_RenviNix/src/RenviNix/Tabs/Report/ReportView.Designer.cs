@@ -27,7 +27,7 @@ namespace RenviNix.Tabs.Report
         {
             if (disposing)
             {
-                foreach (var control in mainPanel.Controls)
+                foreach (var control in new System.Collections.ArrayList(mainPanel.Controls))
                 {
                     Control ctrl = control as Control;
                     if (ctrl is ReportTabControl repCtrl)
@@ -36,7 +36,7 @@ namespace RenviNix.Tabs.Report
                 }
                 mainPanel.Controls.Clear();
 
-                foreach (var control in Controls)
+                foreach (var control in new System.Collections.ArrayList(Controls))
                 {
                     Control ctrl = control as Control;
                     ctrl.Dispose();
