@@ -237,8 +237,8 @@ namespace Lift.Helpers
 
         public static bool GetErrorStatusOnChannel(uint actNum, uint directionStatus)
         {
-            // Channels up to 4, including 0, test bits 5-4. Higher channels test bits 1-0.
-            if ((actNum <= 4 && (directionStatus & 0b00110000) != 0) || (actNum > 4 && ((directionStatus & 0b00000011) != 0))) return true;
+            // Channels up to 4, including 0, report an error when bits 3-2 are both set. Higher channels test bits 1-0.
+            if ((actNum <= 4 && (directionStatus & 0b00001100) == 0b00001100) || (actNum > 4 && ((directionStatus & 0b00000011) != 0))) return true;
             else return false;
         }
     }
