@@ -90,6 +90,11 @@ namespace Calvoro.Tests
             Assert.Equal(20u, d.SetValue);
             Assert.True(Prepare("300", out d, type: "Int16"));
             Assert.Equal(300u, d.SetValue);
+            // Negative input of a signed type is sent in two's complement.
+            Assert.True(Prepare("-5", out d, type: "Int16"));
+            Assert.Equal(0xFFFBu, d.SetValue);
+            Assert.True(Prepare("-1", out d, type: "Int32"));
+            Assert.Equal(0xFFFFFFFFu, d.SetValue);
             Assert.True(Prepare("1.5", out d, type: "Float", scale: "0.5"));
             Assert.Equal(3u, d.SetValue);
             Assert.True(Prepare("ff", out d, type: "Hex"));
@@ -100,6 +105,8 @@ namespace Calvoro.Tests
             Assert.Equal("0x4142", d.SetBigValue);
             Assert.True(Prepare("Slow", out d, enumeration: "Modes"));
             Assert.Equal(1u, d.SetValue);
+            Assert.True(Prepare("Ten", out d, enumeration: "Modes"));
+            Assert.Equal(10u, d.SetValue);
             // A masked field is merged into the register's other bits: mask 0x0F0, 3 into 0xABC gives 0xA3C.
             Assert.True(Prepare("3", out d, "P@0x0F0", "Uint", current: 0xABC));
             Assert.Equal(0xA3Cu, d.SetValue);

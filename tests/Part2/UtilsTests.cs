@@ -49,6 +49,13 @@ namespace Calvoro.Tests
         {
             var regs = ExtOBConfigParser.parseFile(Temp("Header text\n:D,3   //Device number\n:R,0x10, 5 // note\n :R,17,0x20\n"));
             Assert.Equal(new Dictionary<string, uint> { ["device#3.register#16"] = 5, ["device#3.register#17"] = 32 }, regs);
+
+            // A saved file holding two devices reads back each register under its own device.
+            string file = Path.GetTempFileName();
+            var writer = new StreamWriter(file);
+            ExtOBConfigParser.SaveFile(new Queue<ExtOBConfigParser.DataMap>(new[] { new ExtOBConfigParser.DataMap("device#16.register#1", 4), new ExtOBConfigParser.DataMap("device#17.register#2", 9) }), ref writer);
+            writer.Dispose();
+            Assert.Equal(new Dictionary<string, uint> { ["device#16.register#1"] = 4, ["device#17.register#2"] = 9 }, ExtOBConfigParser.parseFile(file));
         }
     }
 }

@@ -45,6 +45,16 @@ namespace Calvoro.Tests
         }
 
         [Fact]
+        public void TroubleshootingErrorFlag_ReadsEachChannelsStatusLayout()
+        {
+            // Channels 1-4: bits 2-3 both set is an error, one of them alone an end of stroke; external channels: bits 0-1.
+            Assert.True(ActuatorDataHelper.GetErrorStatusOnChannel(1, 0x0C));
+            Assert.False(ActuatorDataHelper.GetErrorStatusOnChannel(1, 0x04));
+            Assert.False(ActuatorDataHelper.GetErrorStatusOnChannel(4, 0x30));
+            Assert.True(ActuatorDataHelper.GetErrorStatusOnChannel(5, 0x01));
+        }
+
+        [Fact]
         public void Configuration_PowerRequestIsBit4ExceptOverLci()
         {
             RenviNixView.RegisterConfiguration();
