@@ -208,6 +208,13 @@ namespace Calvoro.CB.SDT.GUI
         {
             lock (syncObj)
             {
+                // A device found after the handle was created but before the Shown handler ran is
+                // drawn by that handler and again by its own queued call.
+                if (flowLayoutPanel.Controls.OfType<BLEDeviceItem>().Any(x => x.DeviceId == device.DeviceId))
+                {
+                    return;
+                }
+
                 BLEDeviceItem bleDeviceItem = new(ConnectDeviceMethod)
                 {
                     Name = $"Device{_devices.Count}",
