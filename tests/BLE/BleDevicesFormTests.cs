@@ -8,7 +8,7 @@ using LCICommunicationInterface;
 namespace Calvoro.Tests
 {
     /// <summary>
-    /// Issue 7, job 3: the BLE device list (005 BLEDevicesForm) on Context's BLE link to the
+    /// The BLE device list (005 BLEDevicesForm) on Context's BLE link to the
     /// simulated boxes: it fills from the scan, sorts by signal or by name, and Connect connects the
     /// chosen box and closes the list. Also the sort itself (SignalStrengthComparer).
     /// </summary>

@@ -6,7 +6,7 @@ using LCICommunicationInterface;
 namespace Calvoro.Tests
 {
     /// <summary>
-    /// The BLE jobs of issue 7, through BLEConnectionInterface as Context calls it, against the
+    /// The BLE jobs, through BLEConnectionInterface as Context calls it, against the
     /// simulated box's two advertised boxes: MELVALIN-2041 (strong signal, always in range) and
     /// MELVALIN-1187 (weaker, in range 4 s of every 11 s).
     /// </summary>

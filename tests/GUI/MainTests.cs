@@ -11,7 +11,7 @@ using MenuItem = Calvoro.CB.SDT.GUI.UserControls.MenuItem;
 namespace Calvoro.Tests
 {
     /// <summary>
-    /// The program's start and the jobs of its menu (issue 9): Main on a copy of the shipped run-time
+    /// The program's start and the jobs of its menu: Main on a copy of the shipped run-time
     /// data (005_CalvoroCBSDTGUI/AppData; the device folders as built in bin/app, with their view DLLs)
     /// in Application.StartupPath, where the program reads it, started on the LCI cable. The box is
     /// the simulated MELVALIN box (with the QLCI2 scale) on a pty linked as /dev/ttyUSB67.
@@ -187,7 +187,7 @@ namespace Calvoro.Tests
             Assert.Equal(CommunicationTypeEnum.Cable, (CommunicationTypeEnum)Enum.Parse(typeof(CommunicationTypeEnum), saved.CommunicationType.Value));
         }
 
-        /// <summary>Issue 21: switched to remote access after the configuration was loaded on the cable.</summary>
+        /// <summary>Switched to remote access after the configuration was loaded on the cable.</summary>
         [Fact]
         public void RemoteAccess_LoggedIn_SetsTheConfigurationAgain_AndReadsThroughTheRelay()
         {
@@ -215,7 +215,7 @@ namespace Calvoro.Tests
         }
 
         /// <summary>
-        /// Issue 18: the communication type changed from the cable to the IB box while the program runs, as the
+        /// The communication type changed from the cable to the IB box while the program runs, as the
         /// Communication menu does. Both devices of the shipped configuration read their vitals over the IB box,
         /// and the view shown before the change reads again.
         /// </summary>
@@ -237,7 +237,7 @@ namespace Calvoro.Tests
         }
 
         /// <summary>
-        /// Issue 19: auto-detect on the cable with the shipped configuration and options, as the Communication menu
+        /// Auto-detect on the cable with the shipped configuration and options, as the Communication menu
         /// turns it on. The range scan adds the unknown boxes that answer (device#1, device#2); the configured
         /// devices read their vitals again and the view shown before reads again.
         /// </summary>
@@ -257,7 +257,7 @@ namespace Calvoro.Tests
         }
 
         /// <summary>
-        /// Issue 17: the RenviNix page, shown after the scale's page as the side menu shows them (the
+        /// The RenviNix page, shown after the scale's page as the side menu shows them (the
         /// box's Registers, the scale, the box again, its RenviNix tab), reads WeAssist and names the
         /// box beside its tabs. The scale's page, now hidden, keeps its services off the link.
         /// </summary>
@@ -288,7 +288,7 @@ namespace Calvoro.Tests
         }
 
         /// <summary>
-        /// Issue 23: a configuration of the QLCI2 scale alone, opened as File > Open configuration does
+        /// A configuration of the QLCI2 scale alone, opened as File > Open configuration does
         /// after the scale and the box were shown: its one item is selected and its page's external-device
         /// step ends, closing its progress dialog (the vitals read again for the page shown start no second
         /// step), and the page reads the weights (the replaced configuration's scale page is disposed).

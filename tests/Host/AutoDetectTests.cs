@@ -4,7 +4,7 @@ using GlobalCommunication;
 namespace Calvoro.Tests
 {
     /// <summary>
-    /// Issue 8, job 5: Context.AutoDetect scans the Extended OpenBus id registers that
+    /// Context.AutoDetect scans the Extended OpenBus id registers that
     /// Devices/AutoScan/ExtendedOpenbusOptions.xml names (UInt8 reads) and merges the Default.xml of what answers into
     /// the configuration. The LCI cable does not read UInt8 registers, so the id register values are handed to
     /// Context as a link hands on its data.

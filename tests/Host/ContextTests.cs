@@ -20,7 +20,7 @@ namespace Calvoro.Tests
     }
 
     /// <summary>
-    /// Issue 8, job 4: Context on the LCI cable to the simulated box: start, restart, stop and change of the
+    /// Context on the LCI cable to the simulated box: start, restart, stop and change of the
     /// communication type with the events the window listens to; the active page's subscriptions and writes reach the
     /// link; vitals received and not received.
     /// </summary>

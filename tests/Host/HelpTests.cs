@@ -3,7 +3,7 @@ using Calvoro.CB.SDT.Business;
 
 namespace Calvoro.Tests
 {
-    /// <summary>Issue 8, job 8: BaseTabPage.ShowHelp hands the view folder's help file to the desktop's opener.</summary>
+    /// <summary>BaseTabPage.ShowHelp hands the view folder's help file to the desktop's opener.</summary>
     public sealed class HelpTests : IDisposable
     {
         private readonly HostApp _app = new HostApp();

@@ -4,7 +4,7 @@ using Calvoro.CB.SDT.GUI.BaseTabPage;
 
 namespace Calvoro.Tests
 {
-    /// <summary>Issue 8, job 1: Options.xml and Configurations/&lt;Name&gt;.xml load and save; schemas refuse broken files.</summary>
+    /// <summary>Options.xml and Configurations/&lt;Name&gt;.xml load and save; schemas refuse broken files.</summary>
     public sealed class OptionsConfigurationTests : IDisposable
     {
         private readonly HostApp _app = new HostApp();

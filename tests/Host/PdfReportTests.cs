@@ -5,7 +5,7 @@ using PdfSharp.Pdf.IO;
 
 namespace Calvoro.Tests
 {
-    /// <summary>Issue 8, job 6: PdfHelper.GenerateReport writes the active page's report through the iText stand-in.</summary>
+    /// <summary>PdfHelper.GenerateReport writes the active page's report through the iText stand-in.</summary>
     public sealed class PdfReportTests : IDisposable
     {
         private readonly HostApp _app = new HostApp();

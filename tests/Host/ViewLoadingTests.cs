@@ -5,7 +5,7 @@ using Calvoro.CB.SDT.GUI.BaseTabPage;
 namespace Calvoro.Tests
 {
     /// <summary>
-    /// Issue 8, job 2: ConfigurationDeviceView.Initialize builds a view from Devices/&lt;Device&gt;/Views/&lt;View&gt;/
+    /// ConfigurationDeviceView.Initialize builds a view from Devices/&lt;Device&gt;/Views/&lt;View&gt;/
     /// (under Application.StartupPath): a view DLL, else &lt;View&gt;.xml, else a legacy file, else the missing
     /// definition is reported.
     /// </summary>

@@ -8,7 +8,7 @@ using GlobalCommunication;
 namespace Calvoro.Tests
 {
     /// <summary>
-    /// Issue 8, job 3: XML views against the simulated box over the LCI cable, as the menu runs them (ActiveView
+    /// XML views against the simulated box over the LCI cable, as the menu runs them (ActiveView
     /// starts the subscription, Context forwards the data), and Set buttons writing to the box.
     /// </summary>
     public sealed class XmlViewLinkTests : IDisposable
@@ -105,7 +105,7 @@ namespace Calvoro.Tests
     }
 
     /// <summary>
-    /// Issue 8, job 3 (ExtendedTableTabPage): its SetValueActions join every Set, and what it reads is kept for the
+    /// ExtendedTableTabPage: its SetValueActions join every Set, and what it reads is kept for the
     /// "ProductionConfig" .cfg file. Its protocol is Extended OpenBus (the IB box), so the data is handed to the page
     /// as Context hands it on.
     /// </summary>

@@ -3,7 +3,7 @@ using Calvoro.CB.SDT.Business;
 
 namespace Calvoro.Tests
 {
-    /// <summary>Issue 8, job 7: configuration zip export and import, and the import's refusal of foreign entries.</summary>
+    /// <summary>Configuration zip export and import, and the import's refusal of foreign entries.</summary>
     public sealed class ZipHelperTests : IDisposable
     {
         private readonly HostApp _app = new HostApp();

@@ -6,7 +6,7 @@ using LCICommunicationInterface;
 namespace Calvoro.Tests
 {
     /// <summary>
-    /// The LCI cable jobs of issue 4, through LCIConnectionInterface as Context calls it, against
+    /// The LCI cable jobs, through LCIConnectionInterface as Context calls it, against
     /// the simulated box on a pty linked as /dev/ttyUSB47. Data/wrong.pem is a throwaway EC key the
     /// box does not know.
     /// </summary>

@@ -5,7 +5,7 @@ using qlci2::QLCI2SDKView;
 namespace Calvoro.Tests
 {
     /// <summary>
-    /// Issue 11: QLCI2Configuration's conversions as the SDK applies them to the values a read returns (the scheduler's
+    /// QLCI2Configuration's conversions as the SDK applies them to the values a read returns (the scheduler's
     /// DataConverter call): interface version bits, the signed X/Y bytes of the centre of mass, the 14 + 9 bit destination
     /// weight, gravity scaling and the gram registers.
     /// </summary>

@@ -5,7 +5,7 @@ using qlci2::QLCI2SDKView.Tabs.WeightsView;
 namespace Calvoro.Tests
 {
     /// <summary>
-    /// Issue 11, jobs 1-3: the QLCI2SDKView page on the simulated QLCI2 scale, through the presenters and views that
+    /// The QLCI2SDKView page on the simulated QLCI2 scale, through the presenters and views that
     /// QLCI2Configuration pairs and the conversions it registers: the scale validates and both tabs show; Weights with
     /// interface version below 5 and from 5 on, in kg with 3 decimals; the Center of mass point follows the scale's
     /// position (X high byte, Y low byte, each signed).

@@ -6,7 +6,7 @@ using RemoteAcceessCommunication;
 namespace Calvoro.Tests
 {
     /// <summary>
-    /// Issue 6, remote access (001) through RemoteAccessInterface against the relay stand-in.
+    /// Remote access (001) through RemoteAccessInterface against the relay stand-in.
     /// </summary>
     public sealed class RemoteAccessTests : IClassFixture<RemoteRelayFixture>, IDisposable
     {

@@ -84,7 +84,7 @@ namespace Calvoro.Tests
     }
 
     /// <summary>
-    /// Issue 10: the SDK's command protocol (COWriteService) on the shipped register map: a command is written as
+    /// The SDK's command protocol (COWriteService) on the shipped register map: a command is written as
     /// command, argument 1, argument 2 (16-bit halves) and CRC, then Commands.ResponseCommand is watched for the state in
     /// bits 14-15. Done, refused and unsupported answers, a failed write, a stopped service, no answer and a link
     /// without the protocol.

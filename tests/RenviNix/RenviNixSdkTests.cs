@@ -14,7 +14,7 @@ using renvinix::RenviNix.Tabs.WeAssist;
 namespace Calvoro.Tests
 {
     /// <summary>
-    /// Issue 10: the RenviNix configuration's bindings and conversions as the SDK applies them, the helpers the tabs use,
+    /// The RenviNix configuration's bindings and conversions as the SDK applies them, the helpers the tabs use,
     /// and the shipped data the configuration and the tabs read (register map, Tabs.xml, Commands.xml, report inputs).
     /// </summary>
     public class RenviNixSdkTests

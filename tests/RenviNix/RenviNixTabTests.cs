@@ -42,9 +42,9 @@ namespace Calvoro.Tests
     }
 
     /// <summary>
-    /// Issue 10, jobs 1-10: the RenviNix page on the simulated MELVALIN box over the LCI cable, each tab's presenter and
+    /// The RenviNix page on the simulated MELVALIN box over the LCI cable, each tab's presenter and
     /// the SDK services as the configuration joins them: what each tab reads from the box, and what it sends.
-    /// Issue 20: Controls analog's power request over the cable, the statistics table's actuator columns under Mono.
+    /// Controls analog's power request over the cable, the statistics table's actuator columns under Mono.
     /// </summary>
     public sealed class RenviNixTabTests : IClassFixture<RenviNixPageFixture>
     {
@@ -100,7 +100,7 @@ namespace Calvoro.Tests
         }
 
         [Fact]
-        public void Job1_BoxValidates_AndTheTabsItSupportsShow()
+        public void BoxValidates_AndTheTabsItSupportsShow()
         {
             Assert.True(_valid, "the box was not accepted");
             Assert.Equal((ulong)0x1A2B, SDTGlobal.DeviceId);
@@ -122,7 +122,7 @@ namespace Calvoro.Tests
         }
 
         [Fact]
-        public void Job2_Summary_ShowsPowerBatteryAndEachActuator()
+        public void Summary_ShowsPowerBatteryAndEachActuator()
         {
             Assert.True(_valid);
             string[] texts = ShowAndWaitFor("SummaryView.SummaryView", "80 %", "ACT 7", "80 mm");
@@ -131,7 +131,7 @@ namespace Calvoro.Tests
         }
 
         [Fact]
-        public void Job3_Actuators_ShowStatistics_AndReplaceSendsTheCommand()
+        public void Actuators_ShowStatistics_AndReplaceSendsTheCommand()
         {
             Assert.True(_valid);
             Control view = _page.ShowTab(Tabs + "Actuators.ActuatorsView");
@@ -148,7 +148,7 @@ namespace Calvoro.Tests
         }
 
         [Fact]
-        public void Job4_Controls_ShowFramesAndIbCodes()
+        public void Controls_ShowFramesAndIbCodes()
         {
             Assert.True(_valid);
             AssertShows(ShowAndWaitFor("Controls.ControlsView", "H31"), "H-Frame", "A-Frame", "H31", "Power request");
@@ -156,7 +156,7 @@ namespace Calvoro.Tests
         }
 
         [Fact]
-        public void Job4_ControlsAnalog_ShowsThePowerRequestOverTheCable()
+        public void ControlsAnalog_ShowsThePowerRequestOverTheCable()
         {
             Assert.True(_valid);
             Control view = _page.ShowTab(Tabs + "Controls.ControlsAnalogView");
@@ -177,7 +177,7 @@ namespace Calvoro.Tests
         }
 
         [Fact]
-        public void Job5_Report_ShowsServiceAndSystemData_AndSavesServiceNotes()
+        public void Report_ShowsServiceAndSystemData_AndSavesServiceNotes()
         {
             Assert.True(_valid);
             Control view = _page.ShowTab(Tabs + "Report.ReportView");
@@ -192,7 +192,7 @@ namespace Calvoro.Tests
         }
 
         [Fact]
-        public void Job5_Report_SavesToAFile_WithTheBatteryData()
+        public void Report_SavesToAFile_WithTheBatteryData()
         {
             Assert.True(_valid);
             Control view = _page.ShowTab(Tabs + "Report.ReportView");
@@ -223,7 +223,7 @@ namespace Calvoro.Tests
         }
 
         [Fact]
-        public void Job6_AdvancedSettings_SaveDataWritesTheChangedStatistic()
+        public void AdvancedSettings_SaveDataWritesTheChangedStatistic()
         {
             Assert.True(_valid);
             Control view = _page.ShowTab(Tabs + "AdvancedSettings.AdvSettingsView");
@@ -240,7 +240,7 @@ namespace Calvoro.Tests
         }
 
         [Fact]
-        public void Job6_AdvancedSettings_ActuatorColumnsHoldEveryRow()
+        public void AdvancedSettings_ActuatorColumnsHoldEveryRow()
         {
             Assert.True(_valid);
             ShowAndWaitFor("AdvancedSettings.AdvSettingsView", "1350");
@@ -252,7 +252,7 @@ namespace Calvoro.Tests
         }
 
         [Fact]
-        public void Job7_Troubleshooting_ShowsCounters_AndSavesAllRegistersZipped()
+        public void Troubleshooting_ShowsCounters_AndSavesAllRegistersZipped()
         {
             Assert.True(_valid);
             Control view = _page.ShowTab(Tabs + "TroubleShooting.TroubleShootingView");
@@ -282,7 +282,7 @@ namespace Calvoro.Tests
         }
 
         [Fact]
-        public void Job9_Battery_ShowsChargeHealthAndDetails()
+        public void Battery_ShowsChargeHealthAndDetails()
         {
             Assert.True(_valid);
             string[] texts = ShowAndWaitFor("Battery.BatteryView", "21086 / 1.2", "97 %");
@@ -297,7 +297,7 @@ namespace Calvoro.Tests
         }
 
         [Fact]
-        public void Job10_LA42AndPj2_ShowTheirIdentification()
+        public void LA42AndPj2_ShowTheirIdentification()
         {
             Assert.True(_valid);
             AssertShows(ShowAndWaitFor("LA42.LA42View", "999536", "V2-3"), "999536", "V2-3", "12/2024", "123456-3");
@@ -327,7 +327,7 @@ namespace Calvoro.Tests
         }
 
         [Fact]
-        public void Job8_SystemControl_SendsUpdatesAndStopsIbCodes()
+        public void SystemControl_SendsUpdatesAndStopsIbCodes()
         {
             Assert.True(_valid);
             Control view = _page.ShowTab(Tabs + "SystemControl.SystemControlView");
@@ -365,7 +365,7 @@ namespace Calvoro.Tests
     }
 
     /// <summary>
-    /// Issue 10, job 11 on a page of its own. Under Mono the WeAssist report's progress dialog, hidden once the report is
+    /// WeAssist on a page of its own. Under Mono the WeAssist report's progress dialog, hidden once the report is
     /// written, returns Cancel; its cancel path joins the reader while the reader waits for the window's thread to show
     /// the report's note, the join gives up after 10 s and the reader goes on in two threads. On the shared page, a later
     /// battery read of the Report tab was then still running when the page closed.
@@ -377,7 +377,7 @@ namespace Calvoro.Tests
         public RenviNixWeAssistTests(RenviNixPageFixture fixture) => _fixture = fixture;
 
         [Fact]
-        public void Job11_WeAssist_ShowsStaticAndDynamicValues()
+        public void WeAssist_ShowsStaticAndDynamicValues()
         {
             Assert.True(_fixture.Valid);
             string[] texts = RenviNixTabTests.ShowAndWaitFor(_fixture.Page, "WeAssist.WeAssist", "3456", "1.500");
@@ -389,7 +389,7 @@ namespace Calvoro.Tests
     }
 
     /// <summary>
-    /// Issue 28 on a page of its own (WeAssist not shown before): the user leaves Battery while its pass waits for the
+    /// On a page of its own (WeAssist not shown before): the user leaves Battery while its pass waits for the
     /// box status (the box keeps the answer back); the paused subscription service lets the request go, and the battery
     /// presenter leaves the shared reader to WeAssist, which reads its own registers.
     /// </summary>
@@ -413,7 +413,7 @@ namespace Calvoro.Tests
     }
 
     /// <summary>
-    /// Issue 32 on a page of its own: WeAssist was shown, then Battery is left while the battery's software number
+    /// On a page of its own: WeAssist was shown, then Battery is left while the battery's software number
     /// (register 35 of NAD 1, WeAssist's is NAD 13) is read; the late answer comes to the shared reader while WeAssist
     /// shows, and WeAssist takes only values read from its own NAD.
     /// </summary>
@@ -443,7 +443,7 @@ namespace Calvoro.Tests
     }
 
     /// <summary>
-    /// Issue 27: over Bluetooth LE the SDK's readers and writer take the LCI path, as over the cable: the same box gives
+    /// Over Bluetooth LE the SDK's readers and writer take the LCI path, as over the cable: the same box gives
     /// the same tabs (LA42 and WeAssist found by the scans), the Port Junction Box reads without flooding the window, and
     /// Advanced settings writes.
     /// </summary>
@@ -480,7 +480,7 @@ namespace Calvoro.Tests
     }
 
     /// <summary>
-    /// Issue 10 over the IB box (IB30): the SDK's command protocol writes its registers through the IB link and waits for
+    /// Over the IB box (IB30): the SDK's command protocol writes its registers through the IB link and waits for
     /// the box's answer. Advanced settings stops at the first command not answered Done, so both statistics reach the box
     /// only when the first command's answer came back.
     /// </summary>
@@ -508,7 +508,7 @@ namespace Calvoro.Tests
     }
 
     /// <summary>
-    /// Issue 10, job 2 over the IB box (IB30): "Prevent power down" (shown on the IB box only) sets and clears the
+    /// Over the IB box (IB30): "Prevent power down" (shown on the IB box only) sets and clears the
     /// keep-alive bit of Frame.DATA. A class of its own: a second page in the same process meets the first one's services
     /// on the static IB link.
     /// </summary>
