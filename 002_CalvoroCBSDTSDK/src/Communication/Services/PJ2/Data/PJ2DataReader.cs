@@ -269,7 +269,7 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.PJ2.Data
         private void _threadFunc()
         {
             int registerIndex = 0;
-            D key;
+            D key = default;
             int channelChangedCount = 0;
             while (IsStarted)
             {
@@ -342,7 +342,6 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.PJ2.Data
 				{
 					PJ2IdsDescription? param = null;
 					byte channel = 0;
-					D currentKey = default;
 					int registerCount = 0;
 					int channelCount = 0;
 					lock (_continuousReadListLocked)
@@ -359,7 +358,6 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.PJ2.Data
 							key = _continuousReadList.ElementAt(registerIndex).Key;
 							param = _continuousReadList[key];
 							channel = _continuousReadChannelNums[channelChangedCount];
-							currentKey = key;
 							registerCount = _continuousReadList.Count;
 							channelCount = _continuousReadChannelNums.Length;
 						}
@@ -377,7 +375,6 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.PJ2.Data
 					}
 					else
 					{
-						key = currentKey;
 						PJ2Data result = ReadData(channel, param);
 						if (IsStarted && DataReady != null)
 						{
