@@ -79,7 +79,6 @@ public static class ExtOBConfigParser
         writer.WriteLine($"Description: Auto generated Config file");
         writer.WriteLine($"----------------------------------------------------------------------------------------------");
 
-        bool deviceWritten = false;
         string lastDevice = null;
 
         while (collected.Count > 0)
@@ -92,9 +91,8 @@ public static class ExtOBConfigParser
 
             // A device line is written before the first entry and whenever the device changes, so
             // each register is read back under its own device.
-            if (deviceWritten == false || lastDevice != items.Groups[1].Value)
+            if (lastDevice != items.Groups[1].Value)
             {
-                deviceWritten = true;
                 lastDevice = items.Groups[1].Value;
                 writer.WriteLine($":D,{items.Groups[1]}   \t\t//Device number");
             }
