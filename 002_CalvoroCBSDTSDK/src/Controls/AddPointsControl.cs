@@ -320,6 +320,15 @@ namespace Calvoro.CB.SDT.SDK.Controls
         }
 
         /// <summary>
+        /// The "x={X}, y={Y}" text of the values the NumericUpDowns show: a typed fraction is
+        /// rounded to the whole number on screen, which ParsePointString reads back.
+        /// </summary>
+        private static string PointString(decimal x, decimal y)
+        {
+            return $"x={(int)Math.Round(x, MidpointRounding.AwayFromZero)}, y={(int)Math.Round(y, MidpointRounding.AwayFromZero)}";
+        }
+
+        /// <summary>
         /// Parses the "x={X}, y={Y}" text written by the Add/Edit handlers and FillPoints. For
         /// example, "x=10, y=20" splits into "x=10" and " y=20", and the text after each '=' gives
         /// 10 and 20 (int.Parse accepts the leading space). It returns false only when the comma
@@ -389,12 +398,12 @@ namespace Calvoro.CB.SDT.SDK.Controls
         {
             if (_pointsListBox1.SelectedIndex == -1)
             {
-                _pointsListBox1.Items.Add($"x={(int)Math.Round(_numericUpDownX1.Value, MidpointRounding.AwayFromZero)}, y={(int)Math.Round(_numericUpDownY1.Value, MidpointRounding.AwayFromZero)}");
+                _pointsListBox1.Items.Add(PointString(_numericUpDownX1.Value, _numericUpDownY1.Value));
                 return;
             }
 
             _pointsListBox1.Items[_pointsListBox1.SelectedIndex] =
-                $"x={(int)Math.Round(_numericUpDownX1.Value, MidpointRounding.AwayFromZero)}, y={(int)Math.Round(_numericUpDownY1.Value, MidpointRounding.AwayFromZero)}";
+                PointString(_numericUpDownX1.Value, _numericUpDownY1.Value);
             _pointsListBox1.SelectedItems.Clear();
         }
 
@@ -406,12 +415,12 @@ namespace Calvoro.CB.SDT.SDK.Controls
         {
             if (_pointsListBox2.SelectedIndex == -1)
             {
-                _pointsListBox2.Items.Add($"x={(int)Math.Round(_numericUpDownX2.Value, MidpointRounding.AwayFromZero)}, y={(int)Math.Round(_numericUpDownY2.Value, MidpointRounding.AwayFromZero)}");
+                _pointsListBox2.Items.Add(PointString(_numericUpDownX2.Value, _numericUpDownY2.Value));
                 return;
             }
 
             _pointsListBox2.Items[_pointsListBox2.SelectedIndex] =
-                $"x={(int)Math.Round(_numericUpDownX2.Value, MidpointRounding.AwayFromZero)}, y={(int)Math.Round(_numericUpDownY2.Value, MidpointRounding.AwayFromZero)}";
+                PointString(_numericUpDownX2.Value, _numericUpDownY2.Value);
 
             _pointsListBox2.SelectedItems.Clear();
         }
