@@ -12,7 +12,7 @@ namespace Calvoro.Tests
         {
             string dir = Path.Combine(Path.GetTempPath(), "launcher-" + Guid.NewGuid().ToString("N").Substring(0, 8));
             Directory.CreateDirectory(dir);
-            string launcher = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../bin/app/Calvoro.CB.SDT.AppLauncher.exe");
+            string launcher = Path.Combine(Path.GetDirectoryName(typeof(LauncherTests).Assembly.Location), "../../bin/app/Calvoro.CB.SDT.AppLauncher.exe");
             File.Copy(launcher, Path.Combine(dir, "Calvoro.CB.SDT.AppLauncher.exe"));
             var options = new CompilerParameters { GenerateExecutable = true, OutputAssembly = Path.Combine(dir, "Calvoro.CB.SDT.GUI.exe") };
             var result = new CSharpCodeProvider().CompileAssemblyFromSource(options,
