@@ -179,7 +179,7 @@ namespace Calvoro.CB.SDT.Business
             // one of them reports a change.
             if (Add(configuration, addedDevices) | Remove(configuration, removedDevices) | UpdateParameters(configuration, parameters))
             {                
-                configuration.Initialize(true, devicePath, true);
+                configuration.Initialize(true, devicePath, BaseTabPage.IsPrimary);
                 configuration.IsDirty = true;
             }
         }
@@ -242,7 +242,7 @@ namespace Calvoro.CB.SDT.Business
                     viewList.Sort((v1, v2) => string.Compare(v1.Name, v2.Name));
                     cD.Views = viewList.ToArray();
                 }
-                configuration.Initialize(true, devicePath, true);
+                configuration.Initialize(true, devicePath, BaseTabPage.IsPrimary);
                 configuration.IsDirty = true;
             }
         }

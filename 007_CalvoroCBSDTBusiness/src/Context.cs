@@ -546,7 +546,7 @@ namespace Calvoro.CB.SDT.Business
             StartCommunication();
             if(_configuration != null)
             {
-                _configuration.Initialize(true, DevicePath, true);
+                _configuration.Initialize(true, DevicePath, BaseTabPage.IsPrimary);
             }
         }
 
@@ -695,7 +695,7 @@ namespace Calvoro.CB.SDT.Business
                 // Initialize reads DevicePath, so ApplicationPath must be set before a
                 // configuration is assigned. Assigning null only logs and returns, without raising
                 // ConfigurationChanged. A replaced configuration is disposed with its views first.
-                _configuration.Initialize(true, DevicePath, true);
+                _configuration.Initialize(true, DevicePath, BaseTabPage.IsPrimary);
 
                 if (ConfigurationChanged != null)
                 {
@@ -736,7 +736,7 @@ namespace Calvoro.CB.SDT.Business
 
                     if (_configuration != null)
                     {
-                        _configuration.Initialize(true, DevicePath, true);
+                        _configuration.Initialize(true, DevicePath, BaseTabPage.IsPrimary);
                     }
                 }
             }

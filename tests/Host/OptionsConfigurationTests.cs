@@ -106,6 +106,27 @@ namespace Calvoro.Tests
         }
 
         [Fact]
+        public void Configuration_FromASecondaryFile_StaysSecondaryWhenSetAndEdited()
+        {
+            string secondary = Path.Combine(_app.Dir, "Configurations", "Main Secondary.xml");
+            File.Copy(Path.Combine(_app.Dir, "Configurations", "Main.xml"), secondary);
+            try
+            {
+                // As the program loads a file: into the context, which initializes it again; then an edit.
+                Context.Instance.ApplicationPath = _app.Dir;
+                Context.Instance.Configuration = Configuration.LoadFromXmlDocument(secondary, Context.Instance.DevicePath);
+                Assert.False(BaseTabPage.IsPrimary);
+                Configuration.Edit(Context.Instance.Configuration, null, null, new[] { new ConfigurationParameter { Name = "Customer", Value = "Workshop" } }, Context.Instance.DevicePath);
+                Assert.False(BaseTabPage.IsPrimary);
+            }
+            finally
+            {
+                Context.Instance.Configuration = null;
+                BaseTabPage.IsPrimary = true;
+            }
+        }
+
+        [Fact]
         public void ExtendedOpenbusOptions_LoadSaveRoundTrip()
         {
             var options = ExtendedOpenbusOptions.LoadFromXmlDocument(Path.Combine(_app.Dir, "Devices", "AutoScan", "ExtendedOpenbusOptions.xml"));

@@ -226,6 +226,22 @@ namespace Calvoro.Tests
         }
 
         [Fact]
+        public void ServiceData_ReplyAnsweredAgainAfterADamagedOne_ReplacesItsValue()
+        {
+            // File 1 is one single request, file 2 one collected request; with no box the requests are dropped.
+            var service = new Service();
+            service.Subscribe(new SortedDictionary<ServiceDataIndex, string>(new MyComparer())
+                { { new ServiceDataIndex(1, 0), "A" }, { new ServiceDataIndex(2, 0), "B" }, { new ServiceDataIndex(2, 1), "C" } });
+            var result = new Dictionary<string, ulong>();
+            Assert.Equal(HandleDataResult.Parsed, service.HandleData("<Ser resp=\"data\" file=\"1\" offset=\"0\" range=\"1\">5</Ser>", ref result));
+            // A damaged reply restarts the chain, so file 1 is answered again.
+            service.HandleData("<Ser resp=\"data\" file=\"2\"", ref result);
+            Assert.Equal(HandleDataResult.Parsed, service.HandleData("<Ser resp=\"data\" file=\"1\" offset=\"0\" range=\"1\">6</Ser>", ref result));
+            Assert.Equal(HandleDataResult.ParsedDataReady, service.HandleData("<Ser resp=\"data\" file=\"2\" offset=\"0\" range=\"2\">7,8</Ser>", ref result));
+            Assert.Equal((6UL, 7UL, 8UL), (result["A"], result["B"], result["C"]));
+        }
+
+        [Fact]
         public void LineParser_DropsNoiseAndDamagedLines()
         {
             var reader = new LineReader();

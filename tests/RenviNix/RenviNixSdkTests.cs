@@ -55,6 +55,20 @@ namespace Calvoro.Tests
         }
 
         [Fact]
+        public void RoundedButton_WithADialogResult_ClosesItsModalDialog()
+        {
+            using var form = new Form();
+            var button = new RoundedButton("Ok", GlobalUI.FontsManager.Lato11) { DialogResult = DialogResult.OK };
+            form.Controls.Add(button);
+            form.Shown += (sender, e) => button.PerformClick();
+            // A dialog the click leaves open is closed with Cancel.
+            using var timer = new System.Windows.Forms.Timer { Interval = 5000 };
+            timer.Tick += (sender, e) => form.DialogResult = DialogResult.Cancel;
+            timer.Start();
+            Assert.Equal(DialogResult.OK, form.ShowDialog());
+        }
+
+        [Fact]
         public void Configuration_PowerRequestIsBit4ExceptOverLci()
         {
             RenviNixView.RegisterConfiguration();

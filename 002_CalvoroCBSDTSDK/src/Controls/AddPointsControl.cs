@@ -151,11 +151,15 @@ namespace Calvoro.CB.SDT.SDK.Controls
 
         /// <summary>
         /// Loading replaces only the list box contents. Points1 stays unchanged until Ok is
-        /// clicked.
+        /// clicked. A cancelled dialog leaves the list box as it was.
         /// </summary>
         private void _buttonLoad1_Click(object sender, EventArgs e)
         {
-            FillPoints(_pointsListBox1, LoadFromXml());
+            List<Point> points = LoadFromXml();
+            if (points != null)
+            {
+                FillPoints(_pointsListBox1, points);
+            }
         }
 
         /// <summary>
@@ -169,12 +173,16 @@ namespace Calvoro.CB.SDT.SDK.Controls
 
         private void _buttonLoad2_Click(object sender, EventArgs e)
         {
-            FillPoints(_pointsListBox2, LoadFromXml());
+            List<Point> points = LoadFromXml();
+            if (points != null)
+            {
+                FillPoints(_pointsListBox2, points);
+            }
         }
 
         /// <summary>
-        /// Always clears the list box first. A null list (for example, a cancelled load dialog) or
-        /// an empty list therefore leaves the list box empty.
+        /// Always clears the list box first. A null or empty list therefore leaves the list box
+        /// empty.
         /// </summary>
         private void FillPoints(ListBox listBox, List<Point> points)
         {
@@ -214,8 +222,7 @@ namespace Calvoro.CB.SDT.SDK.Controls
         }
 
         /// <summary>
-        /// Returns null when the user cancels the dialog. The caller passes that to FillPoints,
-        /// which empties the list box.
+        /// Returns null when the user cancels the dialog.
         /// </summary>
         private List<Point> LoadFromXml()
         {

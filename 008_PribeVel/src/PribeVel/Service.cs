@@ -154,8 +154,9 @@ namespace PribeVel
                         if (subsc.ContainsKey(scanner))
                         {
                             found = true;
-                            // Add throws if the name already holds a value from an earlier reply.
-                            resultData.Add(subsc[scanner], values[0]);
+                            // A reply that comes again, after a restarted chain, replaces the
+                            // earlier value.
+                            resultData[subsc[scanner]] = values[0];
                         }
                     }
                 }

@@ -737,8 +737,10 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.Subscription
                         {
                             foreach (var r in result)
                             {
+                                // Keys carry no NUD, so a name read from two addresses keeps the
+                                // later value.
                                 if (r.Key.Contains("_errorCode"))
-                                    accumulator.Accumulator.Add(nameWithoutNUD + "_errorCode", r.Value);
+                                    accumulator.Accumulator[nameWithoutNUD + "_errorCode"] = r.Value;
                                 else if (r.Key.Contains("_part")) //Add _part1 _part2 _part3 parameter to nameWithoutNUD
                                 {
                                     int position = r.Key.IndexOf("_part") + "_part".Length;
@@ -753,7 +755,7 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.Subscription
                                     }
                                 }
                                 else
-                                    accumulator.Accumulator.Add(nameWithoutNUD, r.Value);
+                                    accumulator.Accumulator[nameWithoutNUD] = r.Value;
                             }
                         }
                     }

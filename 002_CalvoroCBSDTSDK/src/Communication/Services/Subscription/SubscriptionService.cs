@@ -254,6 +254,7 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.Subscription
                     _syncOperationWaitHandle.Set();
                 });
                 if (!IsStarted) { Start(); }
+                if (IsPaused) { Resume(); }
                 _syncOperationWaitHandle.WaitOne();
             }
             return res;

@@ -790,10 +790,11 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.Subscription
                 {
                     foreach (var value in values)
                     {
-                        // Part suffixes keep only one digit after "_part". A duplicate key makes
-                        // Add throw, which is not caught except in the part branch.
+                        // Part suffixes keep only one digit after "_part". Keys carry no NAD, so
+                        // a name read from two addresses keeps the later value; a duplicate part
+                        // makes Add throw, which the part branch catches.
                         if (value.Key.Contains("_errorCode"))
-                            accumulator.Accumulator.Add(paramName + "_errorCode", value.Value);
+                            accumulator.Accumulator[paramName + "_errorCode"] = value.Value;
                         else if (value.Key.Contains("_part"))
                         {
                             int partIndex = value.Key.IndexOf("_part") + "_part".Length;
@@ -808,7 +809,7 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.Subscription
                             }
                         }
                         else
-                            accumulator.Accumulator.Add(paramName, value.Value);
+                            accumulator.Accumulator[paramName] = value.Value;
                     }
                 }
             }

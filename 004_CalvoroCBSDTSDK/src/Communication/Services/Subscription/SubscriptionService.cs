@@ -321,6 +321,9 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.Subscription
                 if (!IsStarted)
                     Start();
 
+                if (IsPaused)
+                    Resume();
+
                 _syncOperationWaitHandle.WaitOne();
             }
 

@@ -278,9 +278,9 @@ namespace RenviNix.Tabs.WeAssist
         {
             if (reportValues == null)
             {
-                readProgressDialog.Hide();
                 Invoke(new Action(() =>
                 {
+                    readProgressDialog.Hide();
                     ShowNotificationDialog("Error getting report values.");
                 }));
 

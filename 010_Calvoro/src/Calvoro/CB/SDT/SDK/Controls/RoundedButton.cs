@@ -366,6 +366,18 @@ namespace Calvoro.CB.SDT.SDK.Controls
             }
         }
 
+        protected override void OnClick(EventArgs e)
+        {
+            // As a Button does: a DialogResult other than None is given to the form, which closes
+            // a modally shown dialog.
+            Form form = FindForm();
+            if (form != null && DialogResult != DialogResult.None)
+            {
+                form.DialogResult = DialogResult;
+            }
+            base.OnClick(e);
+        }
+
         protected override void OnPaint(PaintEventArgs e)
         {
             base.OnPaint(e);

@@ -371,9 +371,8 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.BA21.Data
                   // and RegNumber 345 give 12345. Other entries are keyed by the register number
                   // alone.
                   string nustr = val.Nad.ToString() + val.RegNumber.ToString();
-                  // Dictionary.Add throws on a duplicate key, so every register in a batch needs a
-                  // distinct key.
-                  allData.Add(uint.Parse(nustr), val);
+                  // Different pairs can give the same key; the later one is kept.
+                  allData[uint.Parse(nustr)] = val;
                 }
                 else
                   allData.Add(val.RegNumber, val);
@@ -389,7 +388,7 @@ namespace Calvoro.CB.SDT.SDK.Communication.Services.BA21.Data
                 RegisterReadData val = ReadRegister(oneShotReadList[i]);
                 if (oneShotReadList[i].NidNadRequest)
                 {
-                  allData.Add((uint.Parse((oneShotReadList[i].Nad).ToString() + oneShotReadList[i].RegNumber.ToString())), val);
+                  allData[uint.Parse((oneShotReadList[i].Nad).ToString() + oneShotReadList[i].RegNumber.ToString())] = val;
                 }
                 else
                   allData.Add(oneShotReadList[i].RegNumber, val);
