@@ -39,5 +39,6 @@ export LD_PRELOAD="$root/bin/ttyshim.so"
 if [ -n "${DISPLAY:-}" ]; then
   bash "$root/start.sh" --in-display "$@"
 else
-  xvfb-run -a bash "$root/start.sh" --in-display "$@"
+  # -noreset: the launcher's and the program's connections must not meet a server resetting after the last client left.
+  xvfb-run -a -s "-screen 0 1280x1024x24 -noreset" bash "$root/start.sh" --in-display "$@"
 fi

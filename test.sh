@@ -20,12 +20,14 @@ status=0
 # The links and Context are static singletons, so each test class runs in a process of its own, in that process's own
 # domain (-noappdomain): unloading a test domain aborts Mono's timer thread, and an abort that lands in its sort is an
 # unhandled exception during the unload, which kills the runner after the tests passed. A class still running
-# after 10 minutes (a hang) prints its threads (SIGQUIT), is stopped and fails.
+# after 10 minutes (a hang) prints its threads (SIGQUIT), is stopped and fails. Xvfb runs with -noreset: Mono connects
+# to the display, disconnects and connects again, and a server resetting after its last client left now and then refused
+# that second connection ("Could not open display").
 # Only classes that hold tests: the class declared last before each [Fact] or [Theory] (not fixtures or helpers).
 classes=$(for f in $(grep -rl '\[Fact\]\|\[Theory\]' tests --include=*.cs); do
   grep -oP '^\s*(public |internal )?(sealed )?class \K\w+(?=\s*(:|$))|\[(Fact|Theory)\b' "$f" | awk '/^\[/ {print c; next} {c=$0}'; done | sort -u)
 run_class() {
-  LD_PRELOAD="$PWD/bin/ttyshim.so" xvfb-run -a timeout -s QUIT -k 60 600 mono "$pkgs/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" \
+  LD_PRELOAD="$PWD/bin/ttyshim.so" xvfb-run -a -s "-screen 0 1280x1024x24 -noreset" timeout -s QUIT -k 60 600 mono "$pkgs/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" \
     tests/bin/Calvoro.Tests.dll -noshadow -noappdomain -nologo -class "Calvoro.Tests.$1" -xml "tests/bin/results-$1.xml" "${@:2}"
 }
 # A stopped class leaves its simulated box running.
