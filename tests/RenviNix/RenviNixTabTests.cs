@@ -383,6 +383,13 @@ namespace Calvoro.Tests
             string[] texts = RenviNixTabTests.ShowAndWaitFor(_fixture.Page, "WeAssist.WeAssist", "3456", "1.500");
             RenviNixTabTests.AssertShows(texts, "3456", "1.500");
 
+            // The row being read blinks; its colours change on the window's thread only, never on the reader's.
+            int offThread = 0;
+            foreach (Control control in RenviNixPage.All((Control)_fixture.Page.Views["RenviNix.Tabs.WeAssist.WeAssist"]))
+                control.ForeColorChanged += (sender, e) => { if (((Control)sender).InvokeRequired) Interlocked.Increment(ref offThread); };
+            HostApp.Pump(() => false, 3000);
+            Assert.Equal(0, offThread);
+
             // The report reads ReportInput.json's registers.
             Assert.Contains("AC SW no.", RenviNixTabTests.SaveReportAsCsv((Control)_fixture.Page.Views["RenviNix.Tabs.WeAssist.WeAssist"]));
         }

@@ -310,10 +310,11 @@ public class BatteryPresenter : Presenter<BatteryView>, IDisposable
     private void _batteryReader_ProgressDataReading(RegisterDescription reg)
     {
         if(!this.IsActive) return;
-        // Registers of type Other get no progress mark in the view.
+        // Registers of type Other get no progress mark in the view, nor does a view whose window
+        // is gone (the page closed while the reader still runs).
         var type = BatteryRegistersHelper.RegisterToBatteryType(reg.RegNumber);
-        if(type != BatteryDataType.Other)
-            this.View.StartReadRegister(type);
+        if(type != BatteryDataType.Other && this.View.IsHandleCreated)
+            this.View.BeginInvoke(new MethodInvoker(() => this.View.StartReadRegister(type)));
     }
 
     /// <summary>

@@ -84,12 +84,13 @@ namespace RenviNix.Tabs.WeAssist
         
         private void _dataReader_ProgressDataReading(RegisterDescription reg)
         {
-            // Events that arrive while the tab is inactive are ignored.
+            // Events that arrive while the tab is inactive are ignored, and so are those that come
+            // after the view's window is gone (the page closed while the reader still runs).
             if (!IsActive)
                 return;
             WeAssistDataType type = WeAssistRegistersHelper.RegisterToWeAssistType(reg.RegNumber);
-            if (type != WeAssistDataType.Other)
-                View.StartReadRegister(type);
+            if (type != WeAssistDataType.Other && View.IsHandleCreated)
+                View.BeginInvoke(new MethodInvoker(() => View.StartReadRegister(type)));
         }
 
         private void View_CancelReadReportClick(object? sender, EventArgs? e)
@@ -239,7 +240,7 @@ namespace RenviNix.Tabs.WeAssist
                             // in _dataReader_OneShotDataReady. This request is sent each time
                             // AssistMode shows the bit set.
                             _dataReader.AddOneShotRequest(WeAssistRegistersHelper.Nad, WeAssistRegistersHelper.ErrorCodeRegisters);
-                            View.StartReadRegister(WeAssistDataType.DEC);
+                            View.BeginInvoke(new MethodInvoker(() => View.StartReadRegister(WeAssistDataType.DEC)));
                         }
                     }
                     View.BeginInvoke(new MethodInvoker(() => View.UpdateData(info.Value)));
